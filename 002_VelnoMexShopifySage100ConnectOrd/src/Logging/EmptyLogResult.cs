@@ -1,0 +1,5 @@
+namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Logging;
+
+internal class EmptyLogResult
+{
+}

@@ -1,0 +1,11 @@
+namespace VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer
+{
+    public enum CrudOperationType
+    {
+        None = 0,
+        Insert = 1,
+        Update = 2,
+        Delete = 3,
+        Upsert = 4
+    }
+}

@@ -1,0 +1,8 @@
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Model;
+
+namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
+
+public interface IObjectOperationsContext
+{
+    Task<IObjectOperation[]> GetObjectOperationsAsync();
+}

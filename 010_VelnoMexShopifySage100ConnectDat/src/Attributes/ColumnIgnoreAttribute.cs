@@ -1,0 +1,5 @@
+namespace VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Attributes;
+
+public class ColumnIgnoreAttribute : Attribute
+{
+}

@@ -1,0 +1,6 @@
+namespace VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Database;
+
+public interface IView
+{
+    string ViewName { get; }
+}

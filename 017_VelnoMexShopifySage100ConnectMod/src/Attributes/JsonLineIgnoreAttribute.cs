@@ -1,0 +1,3 @@
+namespace VelnoMex.Shopify.Sage100Connect.Model.Sdk.Attributes;
+
+public class JsonLineIgnoreAttribute : Attribute;

@@ -1,0 +1,6 @@
+namespace VelnoMex.Shopify.Sage100Connect.Model.Sdk.Contracts.DataTransfer;
+
+public interface ITransferResult
+{
+    bool IsOk { get; }
+}

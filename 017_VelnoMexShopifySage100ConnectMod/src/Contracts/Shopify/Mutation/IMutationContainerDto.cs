@@ -1,0 +1,9 @@
+using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.General;
+
+namespace VelnoMex.Shopify.Sage100Connect.Model.Sdk.Contracts.Shopify.Mutation;
+
+public interface IMutationContainerDto
+{
+    UserError[]? UserErrors { get; }
+    string? GetUserMessages();
+}

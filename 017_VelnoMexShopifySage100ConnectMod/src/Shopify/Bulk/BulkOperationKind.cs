@@ -1,0 +1,7 @@
+namespace VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk;
+
+public enum BulkOperationKind
+{
+    Query,
+    Mutation
+}

@@ -1,0 +1,27 @@
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Configuration;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Database;
+using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.OrderStatus;
+using System.Threading.Tasks;
+
+namespace VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.ChangeTracking;
+
+public class OrderDeliveryQueueProcessor : OrderStatusQueueProcessorBase
+{
+    public OrderDeliveryQueueProcessor
+      (
+        IViewContext viewContext,
+        IChangeRequestContext changeRequestContext,
+        IOrderStatusContext orderStatusContext,
+        IChangeTrackingManager changeTrackingManager,
+        IConfigurationDataProvider configurationDataProvider,
+        IOrderStatusQueueContext orderStatusQueueContext
+      )
+      : base(viewContext, changeRequestContext, orderStatusContext, changeTrackingManager, configurationDataProvider, orderStatusQueueContext)
+    { }
+
+    public override string ModelName => "OrderDelivery";
+
+    protected override Task<OrderStatusQueue[]> LoadChangesAsync(long currentChangeTrackingVersion, long latestChangeTrackingVersion)
+      => OrderStatusContext.GetDeliveryChangesAsync(currentChangeTrackingVersion, latestChangeTrackingVersion);
+}

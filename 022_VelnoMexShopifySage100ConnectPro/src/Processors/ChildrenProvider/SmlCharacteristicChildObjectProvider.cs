@@ -1,0 +1,76 @@
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Model;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Helpers;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Configuration;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.ChildrenProvider;
+
+/// <summary>
+/// Validates children for <see cref="VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.Model.Sml.CharacteristicModelName"/> and creates a change request for all according child models (dependencies).
+/// </summary>
+/// <remarks>
+/// If a characteristic's parent category is changed, its <see href="{docsPath}/sage-notes/entity-mapping/smartlistmapping/please-dont-move">stays behind</see> - this
+/// provider re-transfers the characteristic under its new category.<br />
+/// Characteristics are only children - when creating or deleting, the change should come from a change record; a characteristic itself must not be deleted.<br />
+/// Parent changes are handled by <see href="{docsPath}/status/changetracking">change tracking detection</see> via the foreign keys of the <see href="{docsPath}/sage-notes/entity-mapping/smartlistmapping">link table</see>!
+/// </remarks>
+public class SmlCharacteristicChildObjectProvider(
+    IViewContext viewContext,
+    IChangeRequestContext changeRequestContext,
+    IConfigurationDataProvider configurationDataProvider,
+    ISmlContext smlContext
+) : BaseChildObjectProvider(viewContext, changeRequestContext, configurationDataProvider)
+{
+    /// <inheritdoc />
+    /// <remarks>The <see cref="ModelName"/> of this provider.</remarks>
+    public override string ModelName => "SmlCharacteristic";
+    /// <inheritdoc />
+    public override HashSet<string> ParentModelNames => new(["SmlCategory"], StringComparer.OrdinalIgnoreCase);
+
+    /// <inheritdoc />
+    public override async Task<bool> CreateChildrenAsync(
+        string parentModelName,
+        CrudOperationType operationType,
+        IModelKeyMapping[]? modelKeyMappings)
+    {
+        var synchronizedModel = ConfigurationDataProvider.FindModel(ModelName);
+        if (synchronizedModel == null)
+        {
+            return true;
+        }
+        var relevantMappings = GetRelevantMappings(modelKeyMappings);
+        if (relevantMappings.IsNullOrEmpty())
+        {
+            return true;
+        }
+        var result = true;
+        foreach(var mapping in relevantMappings)
+        {
+            if (string.IsNullOrWhiteSpace(mapping.ShopifyId))
+            {
+                continue;
+            }
+            // a parent category changed - re-transfer all its characteristics under the new category
+            var keys = await smlContext.GetCharacteristicKeysForCategoryAsync(mapping.ShopifyId, mapping.ShopId);
+            if (keys.IsNullOrEmpty())
+            {
+                continue;
+            }
+            foreach(var key in keys)
+            {
+                var createSuccessful = await ChangeRequestContext.CreateChildChangeRequestAsync(
+                    mapping.ShopId,
+                    synchronizedModel.ClassName,
+                    key);
+                result = result && createSuccessful;
+            }
+        }
+        await ChangeRequestContext.CleanupQueueAsync(ModelName);
+        return result;
+    }
+}

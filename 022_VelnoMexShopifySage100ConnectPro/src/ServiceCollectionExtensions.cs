@@ -1,0 +1,108 @@
+using VelnoMex.Shopify.Sage100Connect.DataTransfer.Sdk.Contracts.TransferProcessors;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.Bulk;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.ChangeTracking;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.ChildrenProvider;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.DataProvider;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.DataTransfer;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.Metafield;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Scheduling;
+using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Jobs;
+using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Processing;
+using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Scheduling;
+using IDataProvider = VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Modules.IObjectCreationModule;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Media;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Sdk.Contracts.Media;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Sdk.Contracts.Processing;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Sdk.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace VelnoMex.Shopify.Sage100Connect.Processing.Models;
+
+public static class ServiceCollectionExtensions
+{
+    public static IServiceCollection AddModelProcessors(this IServiceCollection serviceCollection)
+    {
+        serviceCollection.AddSingleton<CatalogAssignmentProcessor>();
+        serviceCollection.AddSingleton<CatalogProvisioningProcessor>();
+        serviceCollection.AddSingleton<Processors.CatalogSyncProcessor>();
+        serviceCollection.AddSingleton<Processors.Catalog.CatalogWriteGate>();
+        serviceCollection.AddSingleton<IManualJobHandler, Jobs.CatalogJobHandler>();
+        serviceCollection.AddSingleton<IChangeTrackingScheduler, CatalogProvisioningScheduler>();
+        serviceCollection.AddSingleton<IChangeTrackingScheduler, CatalogSyncScheduler>();
+        serviceCollection.AddSingleton<IChangeTrackingScheduler, CatalogAssignmentPushScheduler>();
+        serviceCollection.AddSingleton<Lazy<IDataProvider>>(sp => new Lazy<IDataProvider>(
+            sp.GetRequiredService<IDataProvider>));
+        serviceCollection.AddModelProcessor<FulfillmentQueueProcessor>();
+        serviceCollection.AddModelProcessor<OrderCancellationQueueProcessor>();
+        serviceCollection.AddModelProcessor<OrderPartialCancellationQueueProcessor>();
+        serviceCollection.AddModelProcessor<OrderReturnQueueProcessor>();
+        serviceCollection.AddModelProcessor<OrderCreditQueueProcessor>();
+        serviceCollection.AddModelProcessor<ErpArticlePriceProcessor>();
+        serviceCollection.AddModelProcessor<ErpArticleDiscountProcessor>();
+        serviceCollection.AddModelProcessor<BundleQueueProcessor>();
+        serviceCollection.AddModelProcessor<GroupMemberQueueProcessor>();
+        serviceCollection.AddModelProcessor<VariantOptionQueueProcessor>();
+        serviceCollection.AddSingleton<ImageContentUploader>();
+        serviceCollection.AddSingleton<IImageFileStateSensor, ImageFileStateSensor>();
+        serviceCollection.AddSingleton<ProductMediaOrderStraightener>();
+        serviceCollection.AddSingleton<IBulkProcessor, ProductMediaBulkProcessor>();
+        serviceCollection.AddSingleton<IBulkProcessor, InventoryItemBulkProcessor>();
+        serviceCollection.AddSingleton<IBulkProcessor, ProductBulkProcessor>();
+        serviceCollection.AddSingleton<IBulkProcessor, ProductGroupBulkProcessor>();
+        serviceCollection.AddSingleton<IBulkProcessor, ProductVariantBulkProcessor>();
+        serviceCollection.AddSingleton<IBulkProcessor, SmlMetaObjectBulkProcessor>();
+        serviceCollection.AddSingleton<IBulkProcessor, SmlProductAssignmentBulkProcessor>();
+        serviceCollection.AddSingleton<IBulkProcessor, ProductMetafieldBulkProcessor>();
+        serviceCollection.AddSingleton<IBulkProcessor, ProductVariantMetafieldBulkProcessor>();
+        serviceCollection.AddSingleton<IModelDataProvider, ImageFileDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, ProductMediaDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, InventoryItemDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, ProductDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, ProductVariantDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, BundleDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, ProductGroupDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, SmlCategoryDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, SmlCharacteristicDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, SmlValueDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, SmlProductAssignmentDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, CatalogPriceDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, ProductMetafieldDataProvider>();
+        serviceCollection.AddSingleton<IModelDataProvider, ProductVariantMetafieldDataProvider>();
+        serviceCollection.AddSingleton<ITransferProcessor, ImageFileUpdateProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, ImageFileTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, ProductMediaTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, ProductMediaDeleteProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, ProductMediaUpdateProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, InventoryItemTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, ProductTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, ProductVariantTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, BundleTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, ProductGroupTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, SmlCategoryTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, SmlCharacteristicTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, SmlValueTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, SmlProductAssignmentTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, CatalogPriceTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, CatalogPriceDeleteProcessor>();
+        serviceCollection.AddSingleton<MetafieldDefinitionInitializer>();
+        serviceCollection.AddSingleton<ITransferProcessor, ProductMetafieldTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, ProductMetafieldDeleteProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, ProductVariantMetafieldTransferProcessor>();
+        serviceCollection.AddSingleton<ITransferProcessor, ProductVariantMetafieldDeleteProcessor>();
+        serviceCollection.AddSingleton<IChildObjectProvider, ImageFileChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, ProductMediaChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, InventoryItemChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, ProductVariantChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, BundleChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, BundlePriceChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, ProductGroupVariantChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, ProductGroupInventoryItemChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, SmlCharacteristicChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, SmlValueChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, SmlProductAssignmentChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, ProductMetafieldChildObjectProvider>();
+        serviceCollection.AddSingleton<IChildObjectProvider, ProductVariantMetafieldChildObjectProvider>();
+        return serviceCollection;
+    }
+}
