@@ -14,6 +14,8 @@ public class BulkProductCreateResponse : BaseProductResponse, IBulkOperationMode
 
     public bool Success => ProductCreate != null && ProductCreate.UserErrors.IsNullOrEmpty();
 
+    public bool DeserializedSuccess => ProductCreate != null;
+
     public string GetErrorMessages() =>
         ProductCreate == null || ProductCreate.UserErrors.IsNullOrEmpty()
             ? null

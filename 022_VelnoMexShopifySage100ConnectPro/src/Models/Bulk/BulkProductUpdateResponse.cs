@@ -12,6 +12,8 @@ public class BulkProductUpdateResponse : BaseProductResponse, IBulkOperationMode
 
     public bool Success => ProductUpdate != null && ProductUpdate.UserErrors.IsNullOrEmpty();
 
+    public bool DeserializedSuccess => ProductUpdate != null;
+
     public ProductContainer ProductUpdate { get; set; }
 
     public string GetErrorMessages() =>

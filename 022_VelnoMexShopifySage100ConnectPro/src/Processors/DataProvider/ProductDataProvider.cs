@@ -71,14 +71,15 @@ internal class ProductDataProvider : BaseModelDataProvider<Model.Sdk.Erp.Product
         
         var productVariantContainer = await GetProductVariantContainerAsync(variationData, productSeo);
 
-        var payload = new CreateTransferModel();
-
         var op = await GetOperationTypeAsync(shopId, model.ClassName, operation.PrimaryKey);
-        payload.OperationType = op;
-        payload.ErpPrimaryKey = operation.PrimaryKey;
-        payload.ModelName = "Product";
-        payload.Model = productVariantContainer;
-        payload.ShopId = shopId;
+        var payload = new CreateTransferModel
+        {
+            OperationType = op,
+            ErpPrimaryKey = operation.PrimaryKey,
+            ModelName = "Product",
+            Model = productVariantContainer,
+            ShopId = shopId
+        };
 
         return ModelProvisionResult.Ready([payload]);
     }
