@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Const;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.Config;
 
 namespace VelnoMex.Shopify.Sage100Connect.Web.Models.Settings;
@@ -17,7 +18,7 @@ public sealed class SettingsItemViewModel
     public bool SourceUnavailable { get; init; }
 
     /// <summary>True when this is a Csv setting whose value should be a multi-select over <see cref="Options"/>.</summary>
-    public bool IsMultiSelect => Row.Type == SettingType.Csv && Options is not null;
+    public bool IsMultiSelect => Row.Type == ConfigSettingTypes.MultiSelect && Options is not null;
 
     /// <summary>Values currently selected for a multi-select, split from the CSV-shaped value.</summary>
     public IReadOnlyList<string> SelectedValues =>
