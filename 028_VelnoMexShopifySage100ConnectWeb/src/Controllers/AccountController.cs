@@ -69,7 +69,7 @@ public sealed class AccountController : Controller
         }
 
         var result = await _authenticator.Value.AuthenticateLocalAsync(model.UserName, model.Password, cancellationToken);
-        if (result.Outcome != WebUserAuthenticationOutcome.Succeeded || result.User is null)
+        if (result.Outcome != WebUserAuthenticationOutcome.Success || result.User is null)
         {
             model.ErrorMessage = DescribeFailure(result.Outcome);
             model.Password = string.Empty;
@@ -184,7 +184,7 @@ public sealed class AccountController : Controller
 
         var name = User.Identity?.Name ?? string.Empty;
         var verified = await _authenticator.Value.AuthenticateLocalAsync(name, model.CurrentPassword, cancellationToken);
-        if (verified.Outcome != WebUserAuthenticationOutcome.Succeeded || verified.User is null)
+        if (verified.Outcome != WebUserAuthenticationOutcome.Success || verified.User is null)
         {
             ModelState.AddModelError(nameof(model.CurrentPassword), "Das aktuelle Passwort ist nicht korrekt.");
             return View(model);

@@ -46,7 +46,7 @@ public sealed class WindowsSignInService
         if (inAllowedGroup)
         {
             await TryBootstrapAsync(userName, cancellationToken);
-            return new WindowsSignInResult(BuildPrincipal(userName, null, WebUserRole.Viewer), null);
+            return new WindowsSignInResult(BuildPrincipal(userName, null, WebUserRole.Admin), null);
         }
 
         _logger.LogWarning("Windows sign-in denied for '{User}': not enabled and not in an allowed group.", userName);
@@ -90,7 +90,7 @@ public sealed class WindowsSignInService
                 {
                     UserName = userName,
                     LoginType = WebUserLoginType.Windows,
-                    Role = WebUserRole.Viewer,
+                    Role = WebUserRole.Admin,
                     DisplayName = userName,
                     IsEnabled = true
                 },

@@ -22,7 +22,7 @@ public sealed class ManualTransferFormViewModel
 
     /// <summary>Manual-transfer jobs; <see cref="Preview"/>/<see cref="LastTransfer"/> are selected
     /// from it for the shown model/shop.</summary>
-    public IReadOnlyList<ManualJobRow> Jobs { get; init; } = Array.Empty<ManualJobRow>();
+    public IReadOnlyList<ManualJobRow> Jobs { get; set; } = Array.Empty<ManualJobRow>();
 
     /// <summary>Age after which a preview's counts are treated as stale.</summary>
     static readonly TimeSpan PreviewFreshness = TimeSpan.FromHours(1);
@@ -79,7 +79,7 @@ public sealed class ManualTransferFormViewModel
     public bool IsWaitingForConnector => IsPreviewPending || IsTransferPending;
 
     /// <summary>The shown preview is too old to trust its counts.</summary>
-    public bool IsPreviewStale => Preview?.AgeInSeconds is > (int)PreviewFreshness.TotalSeconds;
+    public bool IsPreviewStale => Preview?.AgeInSeconds > PreviewFreshness.TotalSeconds;
 
     public bool CanStartTransfer => Preview is not null && !IsTransferPending;
 

@@ -15,9 +15,9 @@ public sealed class SchedulerIntervalListViewModel
     public string? DefaultIntervalError { get; set; }
 
     /// <summary>Link to the settings page; null when there is none to link to.</summary>
-    public string? SettingsPath { get; init; }
+    public string? SettingsPath { get; set; }
 
-    public bool CanWrite { get; init; }
+    public bool CanWrite { get; set; }
 
     public string? ErrorMessage { get; set; }
 
