@@ -7,7 +7,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Web.Security;
 
 /// <summary>
 /// Resolves Windows sign-in: enrolled accounts always resolve, while SSO users in
-/// an authorized Windows group are auto-provisioned as read-only accounts.
+/// an authorized Windows group are auto-provisioned as administrators, the full access those groups are granted.
 /// </summary>
 public sealed class WindowsSignInService
 {
