@@ -1,5 +1,4 @@
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
-using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Formatter;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts;
 using Microsoft.Data.SqlClient;
 

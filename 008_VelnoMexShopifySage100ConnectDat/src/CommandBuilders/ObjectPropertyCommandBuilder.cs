@@ -1,7 +1,6 @@
 using System.Data;
 using System.Text;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
-using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Formatter;
 using Microsoft.Data.SqlClient;
 
 namespace VelnoMex.Shopify.Sage100Connect.Data.Context.CommandBuilders;

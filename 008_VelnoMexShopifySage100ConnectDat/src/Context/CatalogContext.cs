@@ -18,7 +18,6 @@ using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Database;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
-using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Validation;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Query;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Database;

@@ -1,10 +1,7 @@
-using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Conversion;
-using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Enumeration;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Database;
-using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.SharpEntities;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Context;
 
 namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context;

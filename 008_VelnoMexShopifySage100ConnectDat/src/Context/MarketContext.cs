@@ -16,7 +16,6 @@ using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Database;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
-using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Extensions;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Query;
 using System;
 using System.Collections.Generic;

@@ -13,7 +13,7 @@ using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Result;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Helpers;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.CommandBuilders;
-using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Const.TableNames;
+using static VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Const.TableNames;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Database;

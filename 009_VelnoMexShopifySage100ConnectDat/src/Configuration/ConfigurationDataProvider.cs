@@ -5,7 +5,6 @@ using System.Runtime;
 using System.Threading;
 using System.Threading.Tasks;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.ChangeDetection;
-using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.ChangeDetection;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.ModelAnalysis;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Runtime;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Helpers;
