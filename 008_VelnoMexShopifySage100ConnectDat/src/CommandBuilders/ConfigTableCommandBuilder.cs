@@ -115,7 +115,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.CommandBuilders
 
         private static IReadOnlyList<ConfigColumnSchema> GetIdentityColumns(ConfigTableSchema schema)
         {
-            if (schema.IdentityMode == ConfigRowIdentityMode.Tuple)
+            if (schema.IdentityMode == ConfigRowIdentityMode.FullTuple)
             {
                 return schema.Columns;
             }

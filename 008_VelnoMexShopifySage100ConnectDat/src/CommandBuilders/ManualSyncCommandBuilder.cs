@@ -66,7 +66,7 @@ public static class ManualSyncCommandBuilder
         var queryBuilder = new SqlQueryBuilder();
         queryBuilder.AppendLine($"UPDATE {ChangeTracking}");
         queryBuilder.AppendLine("   SET [TargetChangeTrackingVersion] = ISNULL(CHANGE_TRACKING_CURRENT_VERSION(), 0)");
-        if (kind == ManualRunKind.SkipBacklog)
+        if (kind == ManualRunKind.ResetTrackingWindow)
         {
             queryBuilder.AppendLine("     , [LastChangeTrackingVersion] = ISNULL(CHANGE_TRACKING_CURRENT_VERSION(), 0)");
         }
@@ -75,7 +75,7 @@ public static class ManualSyncCommandBuilder
         queryBuilder.AppendLine("     , [ProcessingDescription] = @description");
         queryBuilder.AppendLine("     , [ModifiedAt] = GETDATE()");
         queryBuilder.AppendLine(" WHERE [ModelName] = @modelName");
-        if (kind == ManualRunKind.CatchUp)
+        if (kind == ManualRunKind.CheckAndTransfer)
         {
             queryBuilder.AppendLine($"   AND [ProcessingState] <> {(int)ProcessingState.Processing}");
         }

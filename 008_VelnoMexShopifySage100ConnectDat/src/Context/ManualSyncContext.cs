@@ -46,16 +46,16 @@ public sealed class ManualSyncContext(IDatabaseContext databaseContext, IQueryBu
         var description = BuildDescription(kind, requestedBy);
         var builder = ManualSyncCommandBuilder.BuildModelRun(modelName, kind, description);
 
-        // Saved means exactly one run row was written, hence Scheduled(1); Failed carries the raw
+        // Success means exactly one run row was written, hence Scheduled(1); SqlError carries the raw
         // error, with null turned into an empty string.
         var outcome = await ExecuteSingleRowAsync(builder, cancellationToken);
 
-        if (outcome.Outcome == VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.Config.ConfigWriteOutcome.Saved)
+        if (outcome.Outcome == VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.Config.ConfigWriteOutcome.Success)
         {
             return ManualSyncResult.Scheduled(1);
         }
 
-        if (outcome.Outcome == VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.Config.ConfigWriteOutcome.Failed)
+        if (outcome.Outcome == VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.Config.ConfigWriteOutcome.SqlError)
         {
             return ManualSyncResult.Failed(outcome.RawError ?? string.Empty);
         }
@@ -296,12 +296,12 @@ public sealed class ManualSyncContext(IDatabaseContext databaseContext, IQueryBu
 
     private static string BuildDescription(ManualRunKind kind, string requestedBy)
     {
-        // Unblock and ResetWindow get their own prefixes; any other kind falls back to the default
+        // Unlock and ResetTrackingWindow get their own prefixes; any other kind falls back to the default
         // prefix.
         var prefix = kind switch
         {
-            ManualRunKind.Unblock => "Manuell entsperrt",
-            ManualRunKind.ResetWindow => "Change-Tracking-Fenster manuell zurueckgesetzt",
+            ManualRunKind.Unlock => "Manuell entsperrt",
+            ManualRunKind.ResetTrackingWindow => "Change-Tracking-Fenster manuell zurueckgesetzt",
             _ => "Manuell angefordert"
         };
 
