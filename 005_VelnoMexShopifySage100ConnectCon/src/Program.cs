@@ -1,5 +1,4 @@
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk;
-using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Logging;
 using VelnoMex.Shopify.Sage100Connect.Data.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Configuration;
@@ -26,9 +25,9 @@ using Microsoft.Extensions.Logging;
 using log4net.Appender;
 using log4net.Config;
 using log4net;
-using log4net.Repository.Hierarchy;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Modules;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Scheduling;
+using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Scheduler;
 using Microsoft.Extensions.Options;
 using System;
 using System.Linq;
@@ -88,6 +87,10 @@ namespace VelnoMex.Shopify.Sage100Connect.ConsoleHost
                 {
                     configuration.GetSection("serviceSettings").Bind(options);
                 });
+
+            serviceCollection.AddOptions<SchedulerOptions>()
+                .Configure<IConfiguration>((options, configuration) => configuration.GetSection(SchedulerOptions.SectionName).Bind(options));
+            serviceCollection.AddSingleton(sp => sp.GetRequiredService<IOptions<SchedulerOptions>>().Value);
 
             return serviceCollection;
         }

@@ -1,7 +1,6 @@
 using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Logging;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Logging.Appender;
 using log4net.Appender;
-using log4net.Repository.Hierarchy;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
@@ -56,7 +55,7 @@ public static class ConnectorLoggingExtensions
     /// Haengt einen Sink-Appender an die Root-Hierarchie.
     /// </summary>
     private static void AttachAppender(
-        Hierarchy hierarchy,
+        log4net.Repository.Hierarchy.Hierarchy hierarchy,
         IAppender inner,
         ConnectorLoggingSinkOptions sinkOptions,
         Microsoft.Extensions.Logging.ILogger logger)
