@@ -65,6 +65,8 @@ namespace VelnoMex.Shopify.Sage100Connect.ConsoleHost
 
                     serviceCollection.AddSingleton<IOfficeLineConfiguration>(s => new OfficeLineConfigurationManager(s.GetRequiredService<IOptions<ServiceSettingsSection>>().Value));
 
+                    // A failed start (no database) is logged and leaves the host running until it is stopped.
+                    serviceCollection.Configure<HostOptions>(options => options.BackgroundServiceExceptionBehavior = BackgroundServiceExceptionBehavior.Ignore);
                     serviceCollection.AddHostedService<ChangeDetectionService>();
                 }).Build();
 
