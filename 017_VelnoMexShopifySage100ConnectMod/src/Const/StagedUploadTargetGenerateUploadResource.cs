@@ -32,5 +32,7 @@ public enum StagedUploadTargetGenerateUploadResource
     
     USER_PROFILE_PHOTO,
     
-    VIDEO
+    VIDEO,
+
+    BULK_MUTATION_VARIABLES
 }
