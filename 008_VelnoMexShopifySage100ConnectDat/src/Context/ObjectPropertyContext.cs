@@ -54,8 +54,8 @@ public class ObjectPropertyContext : DataContext, IObjectPropertyContext
 
     public async Task UpsertObjectPropertyAsync(ModelProperty modelProperty)
     {
-        // updateProperties: true is the only value this class passes to the builder.
-        var command = ObjectPropertyCommandBuilder.GetUpdatePropertiesMappingCommand(modelProperty, updateProperties: true);
+        // insertNotExistingItems: true is the only value this class passes to the builder.
+        var command = ObjectPropertyCommandBuilder.GetUpdatePropertiesMappingCommand(modelProperty, insertNotExistingItems: true);
         await this.DatabaseContext.ExecuteNonQueryAsync(command, closeConnection: false);
     }
 }

@@ -21,7 +21,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context
 
         public async System.Threading.Tasks.Task<IShopObjectApprovalMapping[]> GetObjectApprovalMappings()
         {
-            var command = ShopObjectApprovalCommandBuilder.GetApprovalMappings(isSystem: false);
+            var command = ShopObjectApprovalCommandBuilder.GetApprovalMappings(modelRelationsIncluded: false);
             var dataTable = await StaticSqlHelper.GetDataTableAsync(_databaseContext, command, isSystem: false);
             var approvalMappings = new List<IShopObjectApprovalMapping>();
 
