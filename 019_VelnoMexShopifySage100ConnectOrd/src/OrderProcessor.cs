@@ -7,11 +7,13 @@ using VelnoMex.Shopify.Sage100Connect.OrderService.Core.OrderServiceExtension;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.BaseServices;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.Contract;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.Helper;
+using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Tools;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.OrderProcessing;
 
 using logicbase.Common;
 using Sagede.Core.MultiUser;
 using Sagede.OfficeLine.Engine;
+using Sagede.OfficeLine.Data.Entities.Main;
 using Sagede.OfficeLine.Wawi.BelegEngine;
 using Sagede.OfficeLine.Wawi.Tools;
 using System;

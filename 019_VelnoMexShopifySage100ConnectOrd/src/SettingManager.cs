@@ -1,5 +1,4 @@
 using System;
-using VelnoMex.Shopify.Sage100Connect.Core.Standard.Sdk.Models;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Core;
 using Sagede.ApplicationServer.OfficeLine;
 using Sagede.OfficeLine.Data;

@@ -10,7 +10,7 @@ using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Helper.UserFields;
 
 namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.Helper
 {
-    public class CustomerHelper
+    public static class CustomerHelper
     {
         private const string UserFieldsProperty = "UserDefinedFields";
 
@@ -27,7 +27,7 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.Helper
         /// CustomerRequest and to the source type's name otherwise.
         /// </param>
         /// <returns><c>false</c> if a configured field cannot be transferred and the rule demands an abort; otherwise <c>true</c>.</returns>
-        public static bool SetAdditionals(CustomerRequest customer, object destination, Extensible source, Mapping.Provider.Proxy mappingProviderProxy, string targetModel = null)
+        public static bool SetAdditionals(this CustomerRequest customer, object destination, Extensible source, Mapping.Provider.Proxy mappingProviderProxy, string targetModel = null)
         {
             var sourceType = source.GetType();
             var destinationType = destination.GetType();
@@ -81,7 +81,7 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.Helper
             _ => destinationTypeName
         };
 
-        public static string CreateCustomerMessage(CustomerRequest customer, string message)
+        public static string CreateCustomerMessage(this CustomerRequest customer, string message)
         {
             return $"[{customer.ShopId}/{customer.CustomerId}] {message}";
         }

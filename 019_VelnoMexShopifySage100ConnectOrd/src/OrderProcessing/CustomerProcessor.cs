@@ -9,6 +9,7 @@ using VelnoMex.Shopify.Sage100Connect.OrderService.Core.OrderServiceExtension;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.Contract;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.BaseServices;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.Helper;
+using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Tools;
 using logicbase.Common;
 using logicbase.Common.DataAccess.Extensions;
 using logicbase.OfficeLine.Common;

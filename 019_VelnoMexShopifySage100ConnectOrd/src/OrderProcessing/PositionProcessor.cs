@@ -9,6 +9,7 @@ using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Mapping;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Mapping.Base;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.BaseServices;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.Helper;
+using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Tools;
 using Sagede.OfficeLine.Wawi.BelegEngine;
 using logicbase.Common;
 using Sagede.OfficeLine.Wawi.Tools;

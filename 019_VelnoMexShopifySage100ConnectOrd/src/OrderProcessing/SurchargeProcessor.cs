@@ -7,6 +7,7 @@ using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Mapping;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Mapping.Base;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.BaseServices;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.Helper;
+using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Tools;
 using Sagede.OfficeLine.Wawi.BelegEngine;
 
 namespace VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.OrderProcessing

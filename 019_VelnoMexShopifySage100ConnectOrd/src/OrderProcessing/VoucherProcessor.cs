@@ -8,6 +8,7 @@ using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Helper;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.BaseServices;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.Contract;
 using VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.Helper;
+using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Tools;
 using logicbase.Common;
 using Sagede.OfficeLine.Wawi.BelegEngine;
 using Sagede.OfficeLine.Wawi.Tools;
