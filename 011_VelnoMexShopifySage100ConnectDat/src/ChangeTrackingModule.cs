@@ -62,13 +62,13 @@ internal class ChangeTrackingModule : IChangeDetectionModule
     {
         var changeTrackings = await _changeTrackingManager.GetChangeTrackingsAsync();
 
-        var allProcessed = changeTrackings.All(x => x.ProcessingState != ConnectivityProcessingState.ReadyForProcessing);
+        var allProcessed = changeTrackings.All(x => x.ProcessingState != ConnectivityProcessingState.Pending);
         if (allProcessed)
         {
             return null;
         }
 
-        var anyAwaiting = changeTrackings.Any(x => x.ProcessingState == ConnectivityProcessingState.AwaitingConnectivity);
+        var anyAwaiting = changeTrackings.Any(x => x.ProcessingState == ConnectivityProcessingState.InProgress);
         if (anyAwaiting)
         {
             return null;
@@ -155,7 +155,7 @@ internal class ChangeTrackingModule : IChangeDetectionModule
     private ChangeTracking? GetPendingChangeTracking(IEnumerable<ChangeTracking> changeTrackings)
     {
         var changeTrackingParents = changeTrackings
-            .Where(x => x.ProcessingState == ConnectivityProcessingState.ReadyForProcessing)
+            .Where(x => x.ProcessingState == ConnectivityProcessingState.Pending)
             .OrderBy(x => x.ModelName)
             .ToList();
 

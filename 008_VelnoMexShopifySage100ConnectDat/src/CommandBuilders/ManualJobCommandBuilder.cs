@@ -42,9 +42,9 @@ public static class ManualJobCommandBuilder
     public static SqlQueryBuilder BuildEnqueue(ManualJobRequest request)
     {
         var builder = new SqlQueryBuilder(null);
-        builder.AppendLine("INSERT INTO [dbo].[SC_Queue_ManualJobs] ([JobKind], [ModelName], [ShopId], [RequestedBy])");
+        builder.AppendLine("INSERT INTO [dbo].[SC_Queue_ManualJobs] ([JobKind], [ModelName], [ShopId], [RequestedBy], [ProcessingState])");
         builder.AppendLine("OUTPUT INSERTED.[JobUId]");
-        builder.AppendLine("VALUES (@jobKind, @modelName, @shopId, @requestedBy)");
+        builder.AppendLine($"VALUES (@jobKind, @modelName, @shopId, @requestedBy, {(int)ConnectivityProcessingState.New})");
         builder.Parameters.Add("jobKind", request.JobKind);
         builder.Parameters.Add("modelName", request.ModelName);
         builder.Parameters.Add("shopId", request.ShopId);
@@ -61,8 +61,8 @@ public static class ManualJobCommandBuilder
             .Select("TOP 1 1")
             .From(ManualJobs, addMonitoringFilter: false)
             .AppendLine("WHERE [JobKind] = @jobKind")
-            .AppendLine($"  AND [ProcessingState] IN ({(int)ConnectivityProcessingState.Pending}," +
-                $" {(int)ConnectivityProcessingState.Processing})");
+            .AppendLine($"  AND [ProcessingState] IN ({(int)ConnectivityProcessingState.New}," +
+                $" {(int)ConnectivityProcessingState.InProgress})");
         builder.Parameters.Add("jobKind", jobKind);
         return builder;
     }
@@ -88,11 +88,11 @@ public static class ManualJobCommandBuilder
         builder.AppendLine("WITH [NextJob] AS (");
         builder.AppendLine($"    SELECT TOP 1 {SelectColumns}");
         builder.AppendLine("      FROM [dbo].[SC_Queue_ManualJobs] WITH (ROWLOCK, READPAST, UPDLOCK)");
-        builder.AppendLine($"     WHERE [ProcessingState] = {(int)ConnectivityProcessingState.Pending}");
+        builder.AppendLine($"     WHERE [ProcessingState] = {(int)ConnectivityProcessingState.New}");
         builder.AppendLine("     ORDER BY [RequestedAt] ASC");
         builder.AppendLine(")");
         builder.AppendLine("UPDATE [NextJob]");
-        builder.AppendLine($"   SET [ProcessingState] = {(int)ConnectivityProcessingState.Processing}");
+        builder.AppendLine($"   SET [ProcessingState] = {(int)ConnectivityProcessingState.InProgress}");
         builder.AppendLine("     , [StartedAt] = GETDATE()");
         builder.AppendLine("OUTPUT " + OutputColumns);
         return builder;
@@ -104,8 +104,8 @@ public static class ManualJobCommandBuilder
     public static SqlQueryBuilder BuildComplete(System.Guid jobUId, ManualJobExecutionResult result)
     {
         var processingState = result.IsSuccess
-            ? ConnectivityProcessingState.Succeeded
-            : ConnectivityProcessingState.Failed;
+            ? ConnectivityProcessingState.Finished
+            : ConnectivityProcessingState.Error;
 
         var builder = new SqlQueryBuilder(null);
         builder.AppendLine("UPDATE [dbo].[SC_Queue_ManualJobs]");

@@ -44,9 +44,9 @@ internal class ChangeDetectionCommandBuilder
     [
         ConnectivityProcessingState.New,
         ConnectivityProcessingState.InProgress,
-        ConnectivityProcessingState.BulkActive,
+        ConnectivityProcessingState.BulkWaiting,
         ConnectivityProcessingState.BulkListActive,
-        ConnectivityProcessingState.BulkResultActive,
+        ConnectivityProcessingState.BulkPending,
         ConnectivityProcessingState.BulkErrorHandlingActive,
         ConnectivityProcessingState.ConnectivityError,
         ConnectivityProcessingState.ProcessingError,

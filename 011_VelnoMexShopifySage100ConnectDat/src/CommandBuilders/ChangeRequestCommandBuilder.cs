@@ -405,7 +405,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
             commandText.AppendLine($@"'{String.Join(";", keys)}',");
             commandText.AppendLine("@PriorityValue,");
             commandText.AppendLine($@"@ChangeRequestSource,");
-            commandText.AppendLine($@"{(int)ConnectivityProcessingState.Created}");
+            commandText.AppendLine($@"{(int)ConnectivityProcessingState.New}");
             commandText.AppendLine($"FROM {tempTableName}");
             if (keys.Any())
             {
@@ -453,7 +453,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
         }
 
         /// <summary>
-        /// Parks the given requests on <see cref="ConnectivityProcessingState.RejectedNoAction"/>,
+        /// Parks the given requests on <see cref="ConnectivityProcessingState.WaitingForParent"/>,
         /// documenting the parent model they wait for.
         /// They are released again by <see cref="GetReleaseWaitersCommand"/>.
         /// </summary>
@@ -469,7 +469,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
 
             var command = new SqlCommand() { CommandText = commandText.ToString() };
             command.Parameters.Add("@State", SqlDbType.SmallInt).Value =
-                Core.Sdk.Helpers.DBConversionHelper.ToInt16(ConnectivityProcessingState.RejectedNoAction);
+                Core.Sdk.Helpers.DBConversionHelper.ToInt16(ConnectivityProcessingState.WaitingForParent);
             command.Parameters.Add("@ParentModel", SqlDbType.VarChar).Value =
                 Core.Sdk.Helpers.DBConversionHelper.ToString(parentModelName);
             for (var i = 0; i < guidArray.Length; i++)
@@ -481,7 +481,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
 
         /// <summary>
         /// Releases all waiters of a given parent model in a shop to the plain
-        /// <see cref="ConnectivityProcessingState.Rejected"/> and resets their retries.
+        /// <see cref="ConnectivityProcessingState.New"/> and resets their retries.
         /// </summary>
         internal static SqlCommand GetReleaseWaitersCommand(short shopId, string parentModelName)
         {
@@ -496,9 +496,9 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
 
             var command = new SqlCommand() { CommandText = commandText.ToString() };
             command.Parameters.Add("@NewState", SqlDbType.SmallInt).Value =
-                Core.Sdk.Helpers.DBConversionHelper.ToInt16(ConnectivityProcessingState.Rejected);
+                Core.Sdk.Helpers.DBConversionHelper.ToInt16(ConnectivityProcessingState.New);
             command.Parameters.Add("@WaitingState", SqlDbType.SmallInt).Value =
-                Core.Sdk.Helpers.DBConversionHelper.ToInt16(ConnectivityProcessingState.RejectedNoAction);
+                Core.Sdk.Helpers.DBConversionHelper.ToInt16(ConnectivityProcessingState.WaitingForParent);
             command.Parameters.Add("@ParentModel", SqlDbType.VarChar).Value =
                 Core.Sdk.Helpers.DBConversionHelper.ToString(parentModelName);
             command.Parameters.Add("@ShopId", SqlDbType.SmallInt).Value = shopId;

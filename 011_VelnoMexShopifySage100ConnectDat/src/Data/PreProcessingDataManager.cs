@@ -53,7 +53,7 @@ internal class PreProcessingDataManager : IPreProcessingDataManager
         }
 
         var changeTrackings = await _changeTrackingManager.GetChangeTrackingsAsync();
-        changeTrackings = changeTrackings.Where(x => x.ProcessingState != ConnectivityProcessingState.RunningImport).ToList();
+        changeTrackings = changeTrackings.Where(x => x.ProcessingState != ConnectivityProcessingState.InProgress).ToList();
 
         if (!changeTrackings.Any())
         {
@@ -78,13 +78,13 @@ internal class PreProcessingDataManager : IPreProcessingDataManager
 
             if (changedModels.Contains(changeTracking.ModelName))
             {
-                await _changeTrackingManager.UpdateChangeTrackingProcessingStateAsync(changeTracking, ConnectivityProcessingState.PendingImport);
+                await _changeTrackingManager.UpdateChangeTrackingProcessingStateAsync(changeTracking, ConnectivityProcessingState.Pending);
                 await _changeTrackingManager.UpdateTargetChangeTrackingVersionAsync(changeTracking, currentChangeTrackingVersion);
                 await _changeTrackingManager.UpdateLastDetectedChangeAsync(changeTracking, DateTime.Now);
             }
             else
             {
-                await _changeTrackingManager.UpdateChangeTrackingProcessingStateAsync(changeTracking, ConnectivityProcessingState.Done);
+                await _changeTrackingManager.UpdateChangeTrackingProcessingStateAsync(changeTracking, ConnectivityProcessingState.Finished);
                 await _changeTrackingManager.UpdateTargetChangeTrackingVersionAsync(changeTracking, currentChangeTrackingVersion);
                 await _changeTrackingManager.UpdateLastChangeTrackingVersionAsync(changeTracking, currentChangeTrackingVersion);
             }

@@ -86,11 +86,11 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
 
             parameters.Add("ShopId", shopId);
             parameters.Add("ProcessingPriority", 50000);
-            parameters.Add("ProcessingState", ConnectivityProcessingState.Waiting);
+            parameters.Add("ProcessingState", ConnectivityProcessingState.New);
             parameters.Add("ModelName", modelName);
             parameters.Add("ErpKeyColumns", string.Join(";", erpPrimaryKeyColumns));
             parameters.Add("Source", ChangeRequestSource.ChildrenProcessing);
-            parameters.Add("OperationType", CrudOperationType.Updated);
+            parameters.Add("OperationType", CrudOperationType.Update);
 
             var columns = erpPrimaryKeyColumns.Select((_, i) => $"Erp{i + 1}").ToList();
             columns.AddRange(new[]
@@ -238,7 +238,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
             foreach (var (order, add) in changeRequests)
             {
                 var changeRequest = add;
-                changeRequest.ProcessingState = ConnectivityProcessingState.Initiated;
+                changeRequest.ProcessingState = ConnectivityProcessingState.BulkWaiting;
                 changeRequest.OperationType = operationType;
                 changeRequest.BulkOrder = order;
                 changeRequest.BulkId = bulkId;
@@ -267,7 +267,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
                     continue;
                 }
 
-                changeRequest.ProcessingState = ConnectivityProcessingState.BatchWaiting;
+                changeRequest.ProcessingState = ConnectivityProcessingState.CustomBatchWating;
                 changeRequest.OperationType = operationType;
                 changeRequest.ShopifyId = shopifyId;
                 changeRequest.BatchUId = batchUId;
@@ -298,7 +298,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
                     continue;
                 }
 
-                changeRequest.ProcessingState = ConnectivityProcessingState.Prepared;
+                changeRequest.ProcessingState = ConnectivityProcessingState.ProductOperationWaiting;
                 changeRequest.OperationType = operationType;
                 changeRequest.BulkId = bulkId;
                 changeRequest.BulkOrder = order;
@@ -344,7 +344,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
             var selectCountOverSqlBuilder = QueryBuilderFactory.GetSqlBuilder<ChangeRequestObject>();
             selectCountOverSqlBuilder.SelectCountOver()
                 .From(TableNames.ChangeRequestTable)
-                .Where(x => x.ProcessingState,  ConnectivityProcessingState.Initiated)
+                .Where(x => x.ProcessingState,  ConnectivityProcessingState.BulkWaiting)
                 .Where(x => x.ShopId, shopId)
                 .GroupBy(x => x.BulkId);
 
@@ -363,7 +363,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
 
             selectBuilder.AppendLine("DECLARE @PendingChanges INT = (SELECT COUNT(0) FROM [" + tempTableName + "]);");
             selectBuilder.AppendLine($"DECLARE @PriorityValue INT = (SELECT CASE WHEN @PendingChanges > {limit} THEN {processingPriority.MassInsertProcessingPriorityValue} ELSE {processingPriority.RealTimeProcessingPriorityValue} END);");
-            selectBuilder.AppendLine($"DECLARE @ChangeRequestSource INT = (SELECT CASE WHEN @PendingChanges > {limit} THEN {(int)ChangeRequestSource.MassInsert} ELSE {(int)ChangeRequestSource.RealTime} END);");
+            selectBuilder.AppendLine($"DECLARE @ChangeRequestSource INT = (SELECT CASE WHEN @PendingChanges > {limit} THEN {(int)ChangeRequestSource.RealtimeLimitExceeded} ELSE {(int)ChangeRequestSource.PendingOperation} END);");
 
             // Add Insert 
             selectBuilder.AppendLine("");
@@ -387,7 +387,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
             selectBuilder.AppendLine($"'{string.Join(";", keys).Replace("'", "''")}',");
             selectBuilder.AppendLine($"@PriorityValue,");
             selectBuilder.AppendLine($"@ChangeRequestSource,");
-            selectBuilder.AppendLine($"{(int)ConnectivityProcessingState.Waiting}");
+            selectBuilder.AppendLine($"{(int)ConnectivityProcessingState.New}");
             selectBuilder.AppendLine($"FROM {tempTableName}");
 
             if (keys.Any())

@@ -216,15 +216,15 @@ internal class ChangeTrackingDomain(
 
         switch (state)
         {
-            case ConnectivityProcessingState.Processed:
+            case ConnectivityProcessingState.Finished:
                 await _changeTrackingManager.UpdateLastChangeTrackingVersionAsync(changeTracking, changeTracking.TargetChangeTrackingVersion);
                 break;
             case ConnectivityProcessingState.Pending:
-            case ConnectivityProcessingState.PerformingOperations:
+            case ConnectivityProcessingState.InProgress:
             case ConnectivityProcessingState.Completed:
             case ConnectivityProcessingState.Error:
             case ConnectivityProcessingState.Waiting:
-            case ConnectivityProcessingState.BatchWaiting:
+            case ConnectivityProcessingState.CustomBatchWating:
             case ConnectivityProcessingState.ShopifyPolling:
             case ConnectivityProcessingState.SystemError:
                 break;
@@ -244,11 +244,11 @@ internal class ChangeTrackingDomain(
 
         switch (state)
         {
-            case ConnectivityProcessingState.Processed:
+            case ConnectivityProcessingState.Finished:
                 await _changeTrackingManager.UpdateLastChangeTrackingVersionAsync(changeTracking, changeTracking.TargetChangeTrackingVersion);
                 break;
             case ConnectivityProcessingState.Pending:
-            case ConnectivityProcessingState.PerformingOperations:
+            case ConnectivityProcessingState.InProgress:
             case ConnectivityProcessingState.Completed:
             case ConnectivityProcessingState.Error:
             case ConnectivityProcessingState.Waiting:
@@ -363,20 +363,20 @@ internal class ChangeTrackingDomain(
 
         switch (changeRequestSource)
         {
-            case ChangeRequestSource.DetectionService:
+            case ChangeRequestSource.PendingOperation:
             case ChangeRequestSource.RealTimeHandler:
                 return priority.RealTimeProcessingPriorityValue;
 
-            case ChangeRequestSource.ManualClient:
+            case ChangeRequestSource.ManualInsertion:
                 return priority.ManualInsertProcessingPriorityValue;
 
-            case ChangeRequestSource.MassUpdateMonitor:
+            case ChangeRequestSource.RealtimeLimitExceeded:
                 return priority.MassInsertProcessingPriorityValue;
 
-            case ChangeRequestSource.Polling:
+            case ChangeRequestSource.ProcessingError:
                 return priority.ErrorProcessingPriorityValue;
 
-            case ChangeRequestSource.Dependency:
+            case ChangeRequestSource.SystemError:
                 return priority.SystemErrorProcessingPriorityValue;
 
             default:

@@ -85,7 +85,7 @@ internal class ChangeTrackingSetup : IChangeTrackingSetup
 
         foreach (var changeTracking in changeTrackings)
             await _changeTrackingManager.UpdateChangeTrackingProcessingStateAsync(changeTracking,
-                ConnectivityProcessingState.Cancelled,
+                ConnectivityProcessingState.Canceled,
                 "Cancelled after connecitivity restart.");
     }
 

@@ -70,13 +70,13 @@ internal class ModelDataManager : Contracts.ApprovalManagement.IModelDataManager
 
             switch (provision.Status)
             {
-                case Core.Sdk.Contracts.Processing.Result.ModelProvisionStatus.Ignored:
+                case Core.Sdk.Contracts.Processing.Result.ModelProvisionStatus.Empty:
                     {
                         // Ignored skips only this shop; the loop goes on with the remaining shops.
                         continue;
                     }
 
-                case Core.Sdk.Contracts.Processing.Result.ModelProvisionStatus.Postpone:
+                case Core.Sdk.Contracts.Processing.Result.ModelProvisionStatus.NotReady:
                     {
                         // Objects from other shops keep being gathered, yet they are dropped if
                         // any shop postponed.
@@ -84,7 +84,7 @@ internal class ModelDataManager : Contracts.ApprovalManagement.IModelDataManager
                         break;
                     }
 
-                case Core.Sdk.Contracts.Processing.Result.ModelProvisionStatus.ShopReady:
+                case Core.Sdk.Contracts.Processing.Result.ModelProvisionStatus.Ready:
                     {
                         transferObjects.AddRange(provision.Objects);
                         break;

@@ -31,7 +31,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Processing.Service.Scheduling
 
         protected override async Task InternalProcessAsync(CancellationToken cancellationToken)
         {
-            var changeRequests = await _changeDetectionModule.GetPendingAsyncOperationsAsync(ConnectivityProcessingState.ASYNC_PREPARED, cancellationToken);
+            var changeRequests = await _changeDetectionModule.GetPendingAsyncOperationsAsync(ConnectivityProcessingState.BulkWaiting, cancellationToken);
             if (changeRequests.IsNullOrEmpty())
                 return;
 
@@ -43,7 +43,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Processing.Service.Scheduling
             {
                 try
                 {
-                    await SetProcessingStateAsync(ConnectivityProcessingState.ASYNC_IN_PROCESS, changeRequestsOfBulk);
+                    await SetProcessingStateAsync(ConnectivityProcessingState.BulkPending, changeRequestsOfBulk);
                     await ProcessBulkOperationAsync(bulkOperation.BulkId, changeRequestsOfBulk);
                 }
                 catch(Exception ex)
@@ -84,7 +84,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Processing.Service.Scheduling
                     return false;
                 case "RUNNING":
                 case "CREATED":
-                    await SetProcessingStateAsync(ConnectivityProcessingState.ASYNC_PREPARED, changeRequests);
+                    await SetProcessingStateAsync(ConnectivityProcessingState.BulkWaiting, changeRequests);
                     return false;
                 case "COMPLETED":
                     await ProcessSucceededBulkAsync(bulkOperationStatus, changeRequests);

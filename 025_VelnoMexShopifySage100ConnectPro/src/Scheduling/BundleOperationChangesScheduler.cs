@@ -82,7 +82,7 @@ internal class BundleOperationChangesScheduler : ChangeTrackingSchedulerBase
     protected override async Task InternalProcessAsync(CancellationToken cancellationToken)
     {
         var changeRequests = await _changeDetectionModule.GetPendingAsyncOperationsAsync(
-            ConnectivityProcessingState.PendingAsyncOperation,
+            ConnectivityProcessingState.ProductOperationWaiting,
             cancellationToken
         );
         if (changeRequests.IsNullOrEmpty())
@@ -98,7 +98,7 @@ internal class BundleOperationChangesScheduler : ChangeTrackingSchedulerBase
         {
             try
             {
-                await SetProcessingStateAsync(ConnectivityProcessingState.ProcessedAsyncOperation, changeRequestsOfOperationSum);
+                await SetProcessingStateAsync(ConnectivityProcessingState.ProductOperationPending, changeRequestsOfOperationSum);
                 await ProcessOperationAsync(operationId, changeRequestsOfOperationSum);
             }
             catch (Exception ex)
@@ -143,7 +143,7 @@ internal class BundleOperationChangesScheduler : ChangeTrackingSchedulerBase
             }
             case CreatedStatus:
             case OperationRunningStatus:
-                await SetProcessingStateAsync(ConnectivityProcessingState.PendingAsyncOperation, changeRequests);
+                await SetProcessingStateAsync(ConnectivityProcessingState.ProductOperationWaiting, changeRequests);
                 return;
             default:
                 Logger.LogError($"Unexpected status '{status}' for product operation '{operationId}'.");

@@ -91,24 +91,24 @@ internal class PendingChangesChangeTrackingScheduler : ChangeTrackingSchedulerBa
     {
         try
         {
-            await _changeDetectionModule.SetConnectivityProcessingStateAsync(modelName, ConnectivityProcessingState.WorkingOnIt);
+            await _changeDetectionModule.SetConnectivityProcessingStateAsync(modelName, ConnectivityProcessingState.InProgress);
 
             if (await _changeDetectionModule.SavePendingOperationsAsync(modelName))
             {
-                await _changeDetectionModule.SetConnectivityProcessingStateAsync(modelName, ConnectivityProcessingState.Processed);
+                await _changeDetectionModule.SetConnectivityProcessingStateAsync(modelName, ConnectivityProcessingState.Finished);
             }
             else
             {
                 await _changeDetectionModule.SetConnectivityProcessingStateAsync(
                     modelName,
-                    ConnectivityProcessingState.ErrorDuringTransfer,
+                    ConnectivityProcessingState.Error,
                     "Realtime changes save failed.");
             }
         }
         catch (Exception exception)
         {
             Logger.LogError(exception, exception.Message);
-            await _changeDetectionModule.SetConnectivityProcessingStateAsync(modelName, ConnectivityProcessingState.ErrorDuringTransfer, exception.Message);
+            await _changeDetectionModule.SetConnectivityProcessingStateAsync(modelName, ConnectivityProcessingState.Error, exception.Message);
         }
     }
 

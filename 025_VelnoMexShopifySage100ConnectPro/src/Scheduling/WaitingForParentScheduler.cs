@@ -91,16 +91,16 @@ internal class WaitingForParentScheduler : ChangeTrackingSchedulerBase
         switch (provisionResult.Status)
         {
             case ModelProvisionStatus.Ready:
-                changeRequest.ProcessingState = ConnectivityProcessingState.NotStartedYet;
+                changeRequest.ProcessingState = ConnectivityProcessingState.New;
                 changeRequest.Retries = 0;
                 toUpdate.Add(changeRequest);
                 break;
 
-            case ModelProvisionStatus.Excluded:
+            case ModelProvisionStatus.Empty:
                 toDelete.Add(changeRequest);
                 break;
 
-            case ModelProvisionStatus.WaitingForParent:
+            case ModelProvisionStatus.NotReady:
                 await HandleStillWaitingAsync(changeRequest, toUpdate, toDelete);
                 break;
         }

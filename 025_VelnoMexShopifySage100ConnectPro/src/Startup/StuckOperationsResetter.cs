@@ -13,11 +13,11 @@ public class StuckOperationsResetter : IRunOnInit
 {
     internal static readonly (ConnectivityProcessingState Stuck, ConnectivityProcessingState Reset)[] ResetMap =
     [
-        (ConnectivityProcessingState.CHANGES_PREPARING, ConnectivityProcessingState.CHANGES_PREPARED),
-        (ConnectivityProcessingState.ASYNC_IN_PROCESS, ConnectivityProcessingState.ASYNC_PREPARED),
+        (ConnectivityProcessingState.CHANGES_PREPARING, ConnectivityProcessingState.New),
+        (ConnectivityProcessingState.BulkPending, ConnectivityProcessingState.BulkWaiting),
         (ConnectivityProcessingState.ASYNC_RESULT_DOWNLOAD, ConnectivityProcessingState.ASYNC_RESULT_PREPARED),
-        (ConnectivityProcessingState.OPERATION_IS_IN_PROCESS, ConnectivityProcessingState.OPERATION_IS_PREPARING),
-        (ConnectivityProcessingState.CHANGES_IN_PROCESS, ConnectivityProcessingState.CHANGES_PREPARED)
+        (ConnectivityProcessingState.ProductOperationPending, ConnectivityProcessingState.ProductOperationWaiting),
+        (ConnectivityProcessingState.InProgress, ConnectivityProcessingState.New)
     ];
 
     private readonly Lazy<IChangeRequestContext> _changeRequestContext;

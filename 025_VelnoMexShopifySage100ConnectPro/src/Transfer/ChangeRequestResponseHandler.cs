@@ -105,7 +105,7 @@ internal class ChangeRequestResponseHandler : IChangeRequestResponseHandler
         if (!await _changeDetectionModule.CreateChildrenAsync(modelName, operationType, successfulMappings))
         {
             // Failed to generate dependent objects, retry.
-            changeRequests.ForEach(x => x.ProcessingState = ConnectivityProcessingState.TransferFailed);
+            changeRequests.ForEach(x => x.ProcessingState = ConnectivityProcessingState.CreateChildrenError);
             await _changeDetectionModule.UpdateChangeRequestsAsync(changeRequests);
 
             return false;
@@ -269,7 +269,7 @@ internal class ChangeRequestResponseHandler : IChangeRequestResponseHandler
         var dueTime = DateTime.Now + PostponedBulkRetryDelay;
         changeRequests.ForEach(x =>
         {
-            x.ProcessingState = ConnectivityProcessingState.Pending;
+            x.ProcessingState = ConnectivityProcessingState.New;
             x.NextAttemptAt = dueTime;
         });
         await _changeDetectionModule.UpdateChangeRequestsAsync(changeRequests);
@@ -316,7 +316,7 @@ internal class ChangeRequestResponseHandler : IChangeRequestResponseHandler
             }
             else
             {
-                changeRequest.ProcessingState = ConnectivityProcessingState.Pending;
+                changeRequest.ProcessingState = ConnectivityProcessingState.New;
                 changeRequest.NextAttemptAt = DateTime.Now + RetryPolicy.ComputeBackoff(changeRequest.Retries.Value);
 
                 toRetry.Add(changeRequest);

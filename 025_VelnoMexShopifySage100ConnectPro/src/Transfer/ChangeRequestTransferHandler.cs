@@ -118,7 +118,7 @@ internal class ChangeRequestTransferHandler : IChangeRequestTransferHandler
             }
             
             // Step 1: Mark all change-requests as "processing"
-            await this.SetChangeRequestStatusAsync(changeRequestList, ConnectivityProcessingState.Processing);
+            await this.SetChangeRequestStatusAsync(changeRequestList, ConnectivityProcessingState.InProgress);
             
             // Step 2: Preload data per change-request
             ConcurrentDictionary<IConnectivityChangeRequest, ModelProvisionResult> preloadedConnectivityDataObjects = await this.PreloadDataAsync(changeRequestList, cancellationToken);
@@ -127,7 +127,7 @@ internal class ChangeRequestTransferHandler : IChangeRequestTransferHandler
             await this.RemoveInvalidChangeRequestsAsync(preloadedConnectivityDataObjects);
 
             // Step 4: Map remaining connectivity-data with corresponding change-requests
-            ChangeRequestMappings[] mappedConnectivityDataObjects = preloadedConnectivityDataObjects.Where(x => x.Value.Status == ModelProvisionStatus.Ok).Select(x => new ChangeRequestMappings(x.Key, x.Value.Objects.ToArray())).ToArray();
+            ChangeRequestMappings[] mappedConnectivityDataObjects = preloadedConnectivityDataObjects.Where(x => x.Value.Status == ModelProvisionStatus.Ready).Select(x => new ChangeRequestMappings(x.Key, x.Value.Objects.ToArray())).ToArray();
             
             // Step 5: Separate and transfer connectivity objects by system and model
             if (!await this.TransferConnectivityObjectsAsync(mappedConnectivityDataObjects))
@@ -241,7 +241,7 @@ internal class ChangeRequestTransferHandler : IChangeRequestTransferHandler
         await this.ParkWaitersForMissingParentsAsync(preloadedConnectivityDataObjects);
         
         // Step 2: Get invalid change-requests
-        List<IConnectivityChangeRequest> invalidChangeRequests = preloadedConnectivityDataObjects.Where(x => x.Value.Status == ModelProvisionStatus.FailedSaved).Select(x => x.Key).ToList();
+        List<IConnectivityChangeRequest> invalidChangeRequests = preloadedConnectivityDataObjects.Where(x => x.Value.Status == ModelProvisionStatus.Empty).Select(x => x.Key).ToList();
         if (invalidChangeRequests.Any())
         {
             // Step 3: Delete invalid change-requests
@@ -249,7 +249,7 @@ internal class ChangeRequestTransferHandler : IChangeRequestTransferHandler
         }
         
         // Step 4: Validate remaining change-requests
-        Dictionary<string, KeyValuePair<IConnectivityChangeRequest, ModelProvisionResult>[]> groupedChangeRequests = preloadedConnectivityDataObjects.Where(x => x.Value.Status == ModelProvisionStatus.Ok)
+        Dictionary<string, KeyValuePair<IConnectivityChangeRequest, ModelProvisionResult>[]> groupedChangeRequests = preloadedConnectivityDataObjects.Where(x => x.Value.Status == ModelProvisionStatus.Ready)
                                                                                                                                                       .GroupBy(m => m.Key.ModelName)
                                                                                                                                                       .ToDictionary(k => k.Key, v => v.ToArray());
         if (groupedChangeRequests.IsNullOrEmpty())
@@ -281,7 +281,7 @@ internal class ChangeRequestTransferHandler : IChangeRequestTransferHandler
     /// </param>
     private async Task ParkWaitersForMissingParentsAsync(ConcurrentDictionary<IConnectivityChangeRequest, ModelProvisionResult> preloadedConnectivityDataObjects)
     {
-        var waitersByParent = preloadedConnectivityDataObjects.Where(x => x.Value.Status == ModelProvisionStatus.Waiting && !string.IsNullOrWhiteSpace(x.Value.ParentModelName)).GroupBy(x => x.Value.ParentModelName);
+        var waitersByParent = preloadedConnectivityDataObjects.Where(x => x.Value.Status == ModelProvisionStatus.NotReady && !string.IsNullOrWhiteSpace(x.Value.ParentModelName)).GroupBy(x => x.Value.ParentModelName);
         
         foreach (var parentGroup in waitersByParent)
         {
@@ -493,7 +493,7 @@ internal class ChangeRequestTransferHandler : IChangeRequestTransferHandler
     }
     
     /// <summary>
-    ///     Puts the change-requests back to <c>Pending</c> and moves their due time by the delay.
+    ///     Puts the change-requests back to <c>New</c> and moves their due time by the delay.
     /// </summary>
     /// <param name="changeRequests">
     ///     The change-requests of the gate to postpone.
@@ -506,7 +506,7 @@ internal class ChangeRequestTransferHandler : IChangeRequestTransferHandler
         DateTime dueTime = DateTime.Now + delay;
         changeRequests.ForEach(x =>
         {
-            x.ProcessingState = ConnectivityProcessingState.Pending;
+            x.ProcessingState = ConnectivityProcessingState.New;
             x.NextAttemptAt = dueTime;
         });
         await this._changeDetectionModule.UpdateChangeRequestsAsync(changeRequests);

@@ -3,9 +3,10 @@ namespace VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer
     public enum CrudOperationType
     {
         None = 0,
-        Insert = 1,
+        Create = 1,
         Update = 2,
         Delete = 3,
-        Upsert = 4
+        Upsert = 4,
+        DeleteMedia = 5
     }
 }

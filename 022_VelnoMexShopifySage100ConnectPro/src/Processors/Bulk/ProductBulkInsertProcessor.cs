@@ -18,7 +18,7 @@ internal class ProductBulkInsertProcessor(
     protected override string ModelName => "Product";
 
     public override async ValueTask<bool> CanProcessAsync(string modelName, CrudOperationType crudOperationType) =>
-        await base.CanProcessAsync(modelName, crudOperationType) && crudOperationType == CrudOperationType.Insert;
+        await base.CanProcessAsync(modelName, crudOperationType) && crudOperationType == CrudOperationType.Create;
 
     protected override IEnumerable<IModelKeyMapping> GetModelKeyMappings(IBulkOperationResponse<BulkProductCreateResponse> operationResponse,
         CrudOperationType operationType, IConnectivityChangeRequest changeRequest)

@@ -58,7 +58,7 @@ public class BundleQueueProcessor(
         }
         var discriminators = await ChangeRequestContext.GetChangeRequestDiscriminatorsAsync(
             SourceModelName,
-            ConnectivityProcessingState.LogicalWaiting,
+            ConnectivityProcessingState.New,
             ProductViewName,
             StuecklistentypColumn);
         var bundleGuids = discriminators

@@ -65,7 +65,7 @@ public class GroupMemberQueueProcessor(
     /// </summary>
     private async Task RekeyToGroupAsync(string modelName)
     {
-        var rekeyed = await productGroupContext.RekeyToGroupAsync(modelName, ConnectivityProcessingState.LogicalWaiting);
+        var rekeyed = await productGroupContext.RekeyToGroupAsync(modelName, ConnectivityProcessingState.New);
         if (rekeyed == 0)
         {
             return;
@@ -81,7 +81,7 @@ public class GroupMemberQueueProcessor(
     {
         var memberGuids = await productGroupContext.GetGroupMemberChangeRequestGuidsAsync(
             modelName,
-            ConnectivityProcessingState.LogicalWaiting);
+            ConnectivityProcessingState.New);
         if (memberGuids.Count == 0)
         {
             return;

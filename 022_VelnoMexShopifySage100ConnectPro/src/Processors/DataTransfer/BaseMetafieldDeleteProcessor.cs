@@ -29,7 +29,7 @@ internal abstract class BaseMetafieldDeleteProcessor : ITransferProcessor
     }
 
     public Task<bool> CanHandleAsync(string modelName, CrudOperationType operationType, ConnectivityProcessingState processingState, SortedList<int, IShopifyTransferObject> transferObject)
-        => Task.FromResult(modelName.Equals(ModelName, StringComparison.OrdinalIgnoreCase) && operationType == CrudOperationType.DELETE);
+        => Task.FromResult(modelName.Equals(ModelName, StringComparison.OrdinalIgnoreCase) && operationType == CrudOperationType.Delete);
 
     public async Task<ITransferResult> ProcessAsync(short shopId, string modelName, CrudOperationType crudOperationType, ConnectivityProcessingState processingState, CrudOperationType operationType, SortedList<int, IShopifyTransferObject> transferObjects)
     {

@@ -71,7 +71,7 @@ internal static class ProductMediaRemovals
                              .Select(x => new ModelKeyMapping
                              {
                                  ShopifyPrimaryKey = new ShopifyPrimaryKey(shopId, x.ShopifyIdentifier!, [KeyValuePair.Create<string, object>(nameof(ProductMedia.ProductId), ((ProductMedia)x.Model).ProductId)]),
-                                 OperationType = CrudOperationType.DELETE,
+                                 OperationType = CrudOperationType.Delete,
                                  ErpPrimaryKey = x.ErpPrimaryKey,
                                  ModelName = x.ModelName
                              })

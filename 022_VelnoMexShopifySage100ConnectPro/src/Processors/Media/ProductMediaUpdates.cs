@@ -104,7 +104,7 @@ internal static class ProductMediaUpdates
                              .Select(x => new ModelKeyMapping
                              {
                                  ShopifyPrimaryKey = new ShopifyPrimaryKey(shopId, x.Value!, [KeyValuePair.Create<string, object>(nameof(ProductMedia.ProductId), ((ProductMedia)x.Key.Model).ProductId)]),
-                                 OperationType = CrudOperationType.UPDATE,
+                                 OperationType = CrudOperationType.Update,
                                  ErpPrimaryKey = x.Key.ErpPrimaryKey,
                                  ModelName = x.Key.ModelName
                              })
