@@ -4,5 +4,7 @@ public enum PrimaryKeyCheckResult
 {
     Valid,
     Vague,
-    Invalid
+    Invalid,
+    TooMuch,
+    TooLittle
 }

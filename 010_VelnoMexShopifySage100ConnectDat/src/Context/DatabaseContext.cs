@@ -26,4 +26,9 @@ public partial class DatabaseContext : IDatabaseContext
     }
 
     public IDatabaseConnection DatabaseConnection { get; }
+
+    public void RegisterLock(string tableName, SemaphoreSlim? lockObject = null)
+    {
+        ((Dictionary<string, SemaphoreSlim>)TableLocks)[tableName] = lockObject ?? new SemaphoreSlim(1, 1);
+    }
 }

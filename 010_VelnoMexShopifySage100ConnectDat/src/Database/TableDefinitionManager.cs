@@ -139,7 +139,7 @@ public class TableDefinitionManager(
         }
 
         var columns = (await StaticSqlHelper.GetTableDefinitionAsync(
-            context: Context,
+            databaseContext: Context,
             tableName: tableName
         )).ToList();
 

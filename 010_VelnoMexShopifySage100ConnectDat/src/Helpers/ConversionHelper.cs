@@ -968,7 +968,7 @@ public static class ConversionHelper
     /// <param name="expression">The expression.</param>
     /// <param name="type">The type.</param>
     /// <returns></returns>
-    public static object ToType(object expression, Type type)
+    public static object ToType(this object expression, Type type)
     {
         if (!TypeConversionMapping.TryGetValue(type, out var func))
         {
@@ -1000,7 +1000,7 @@ public static class ConversionHelper
     /// </summary>
     /// <param name="dbType">Type of the db.</param>
     /// <returns></returns>
-    public static Type ToType(DbType dbType)
+    public static Type ToType(this DbType dbType)
     {
         return DbTypeTypeMapping.GetValueOrDefault(dbType, typeof(object));
     }
@@ -1043,7 +1043,7 @@ public static class ConversionHelper
         return sqlDbType;
     }
 
-    public static DbType ToDbType(string sqlDbType)
+    public static DbType ToDbType(this string sqlDbType)
     {
         switch (sqlDbType.ToUpperInvariant())
         {

@@ -185,7 +185,7 @@ public static class StaticSqlHelper
         }, withLocking);
     }
 
-    public static async Task ExecuteNonQueryAsync(IDatabaseContext databaseContext, MsSqlClient.SqlCommand command, bool withLocking = false)
+    public static async Task ExecuteNonQueryAsync(this IDatabaseContext databaseContext, MsSqlClient.SqlCommand command, bool withLocking = false)
     {
         await ExecuteCommandWithCleanupAsync(databaseContext, command, async () =>
         {
@@ -205,7 +205,7 @@ public static class StaticSqlHelper
         return result;
     }
 
-    public static async Task<object?> ExecuteScalarAsync(IDatabaseContext databaseContext, MsSqlClient.SqlCommand command, bool withLocking = false)
+    public static async Task<object?> ExecuteScalarAsync(this IDatabaseContext databaseContext, MsSqlClient.SqlCommand command, bool withLocking = false)
     {
         object? result = null;
         await ExecuteCommandWithCleanupAsync(databaseContext, command, async () =>
@@ -223,12 +223,12 @@ public static class StaticSqlHelper
         return result switch { null => default!, TValue value => value, _ => defaultValue };
     }
 
-    public static async Task<DataTable> GetDataTableAsync(IDatabaseContext databaseContext, string command, bool withLocking = false)
+    public static async Task<DataTable> GetDataTableAsync(this IDatabaseContext databaseContext, string command, bool withLocking = false)
     {
         return await GetDataTableAsync(databaseContext, new MsSqlClient.SqlCommand(command), withLocking, CultureInfo.InvariantCulture);
     }
 
-    public static async Task<DataTable> GetDataTableAsync(IDatabaseContext databaseContext, MsSqlClient.SqlCommand command, bool withLocking = false)
+    public static async Task<DataTable> GetDataTableAsync(this IDatabaseContext databaseContext, MsSqlClient.SqlCommand command, bool withLocking = false)
     {
         return await GetDataTableAsync(databaseContext, command, withLocking, CultureInfo.InvariantCulture);
     }

@@ -20,7 +20,7 @@ public class InsertQueryBuilder<TModel> : BaseQueryBuilder
 			.ToArray();
 
 		QueryBuilder
-			.AppendLine($"INSERT INTO {tableName} {columns})")
+			.AppendLine($"INSERT INTO {tableName} ({columns})")
 			.AppendLine($"VALUES ({string.Join(", ", valueParameters)})");
 
 		foreach (var propertyValue in propertyValues)

@@ -61,9 +61,14 @@ public class SqlQueryBuilder<TModel> : SqlQueryBuilder where TModel : class
   public new SqlQueryBuilder<TModel> Select(string columns, int? top = null) => (SqlQueryBuilder<TModel>)base.Select(columns, top);
 
   /// <summary>
+  /// Defines to select all the model's properties as columns.
+  /// </summary>
+  public SqlQueryBuilder<TModel> Select() => Select(string.Join(", ", GetPropertyNames().Select(x => $"[{x}]")));
+
+  /// <summary>
   /// Defines to select the count.
   /// </summary>
-  public SqlQueryBuilder<TModel> SelectCount() => Select("COUNT(0) AS [Count]");
+  public new SqlQueryBuilder<TModel> SelectCount() => Select("COUNT(0) AS [Count]");
 
   /// <summary>
   /// Defines to select the count over.
