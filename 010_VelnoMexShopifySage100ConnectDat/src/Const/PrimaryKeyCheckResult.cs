@@ -4,7 +4,5 @@ public enum PrimaryKeyCheckResult
 {
     Valid,
     Vague,
-    Invalid,
-    TooMuch,
-    TooLittle
+    Invalid
 }
