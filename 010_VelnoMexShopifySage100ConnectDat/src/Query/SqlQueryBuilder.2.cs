@@ -61,9 +61,9 @@ public class SqlQueryBuilder<TModel> : SqlQueryBuilder where TModel : class
   public new SqlQueryBuilder<TModel> Select(string columns, int? top = null) => (SqlQueryBuilder<TModel>)base.Select(columns, top);
 
   /// <summary>
-  /// Defines to select all the model's properties as columns.
+  /// Defines to select all columns, which Dapper maps to the model's properties.
   /// </summary>
-  public SqlQueryBuilder<TModel> Select() => Select(string.Join(", ", GetPropertyNames().Select(x => $"[{x}]")));
+  public SqlQueryBuilder<TModel> Select() => Select("*");
 
   /// <summary>
   /// Defines to select the count.
