@@ -37,9 +37,8 @@ public class ObjectPropertyContext : DataContext, IObjectPropertyContext
     public async Task<IObjectProperty[]> GetObjectPropertiesAsync(string modelName)
     {
         var command = ObjectPropertyCommandBuilder.GetModelPropertyListCommand(modelName);
-        // closeConnection: false is passed on both calls, so neither method asks the database
-        // context to close its connection when the command finishes.
-        var dataTable = await this.DatabaseContext.GetDataTableAsync(command, closeConnection: false);
+        // withLocking: false is passed on both calls, so neither call waits for a table lock.
+        var dataTable = await this.DatabaseContext.GetDataTableAsync(command, withLocking: false);
         var list = new List<IObjectProperty>();
 
         // One ObjectProperty is built per row, in the order the table returns them; an empty table
@@ -56,6 +55,6 @@ public class ObjectPropertyContext : DataContext, IObjectPropertyContext
     {
         // insertNotExistingItems: true is the only value this class passes to the builder.
         var command = ObjectPropertyCommandBuilder.GetUpdatePropertiesMappingCommand(modelProperty, insertNotExistingItems: true);
-        await this.DatabaseContext.ExecuteNonQueryAsync(command, closeConnection: false);
+        await this.DatabaseContext.ExecuteNonQueryAsync(command, withLocking: false);
     }
 }
