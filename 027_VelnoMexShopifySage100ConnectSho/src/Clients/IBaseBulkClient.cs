@@ -7,5 +7,5 @@ namespace VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Clients;
 /// </summary>
 public interface IBaseBulkClient : IBaseClient, IDisposable
 {
-    Task<BulkStatusDto> GetBulkStatusByIdAsync(string bulkId, CancellationToken cancellationToken);
+    Task<BulkStatusDto> GetBulkStatusByIdAsync(string bulkId, CancellationToken cancellationToken = default);
 }

@@ -15,16 +15,16 @@ public interface IFileUploadClient : IBaseClient
     /// <summary>
     /// Reserves targets for several images in one call.
     /// </summary>
-    Task<StagedUploadDto> CreateImagesUploadAsync(FileUploadInfo[] fileUploadInfos, CancellationToken cancellationToken);
+    Task<StagedUploadDto> CreateImagesUploadAsync(FileUploadInfo[] fileUploadInfos, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// File creation runs asynchronously, so statuses are polled by file id after creation.
     /// </summary>
-    Task<FileCreationStatuses> GetFilesStatusesAsync(string[] fileIds, CancellationToken cancellationToken);
+    Task<FileCreationStatuses> GetFilesStatusesAsync(string[] fileIds, CancellationToken cancellationToken = default);
 
-    Task<BulkStatusDto> GetBulkStatusByIdAsync(string bulkId, CancellationToken cancellationToken);
+    Task<BulkStatusDto> GetBulkStatusByIdAsync(string bulkId, CancellationToken cancellationToken = default);
 
     Task<FilesCreateDto> CreateFilesAsync(
         CreateFileInfo[] fileCreateInfo,
-        CancellationToken cancellationToken);
+        CancellationToken cancellationToken = default);
 }

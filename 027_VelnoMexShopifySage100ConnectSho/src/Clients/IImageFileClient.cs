@@ -8,5 +8,5 @@ namespace VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Clients;
 /// </summary>
 public interface IImageFileClient : IBaseClient
 {
-    Task<UpdateFilesContainerDto> UpdateFilesAsync(ImageFile[] imageFiles, CancellationToken cancellationToken);
+    Task<UpdateFilesContainerDto> UpdateFilesAsync(ImageFile[] imageFiles, CancellationToken cancellationToken = default);
 }

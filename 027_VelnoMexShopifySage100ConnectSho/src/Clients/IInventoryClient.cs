@@ -7,5 +7,5 @@ public interface IInventoryClient : IBaseClient
     /// <summary>
     /// Starts a bulk mutation over a JSONL file already uploaded to fileUploadPath.
     /// </summary>
-    Task<BulkOperationContainerDto> BulkUpdateInventoryItemsAsync(string fileUploadPath, CancellationToken cancellationToken);
+    Task<BulkOperationContainerDto> BulkUpdateInventoryItemsAsync(string fileUploadPath, CancellationToken cancellationToken = default);
 }

@@ -49,11 +49,11 @@ public interface IOrderClient : IBaseClient
     /// </summary>
     Task<CreateFulfillmentWithEmptyTrackingData> CreateFulfillmentAsync(
         IReadOnlyList<FulfillmentOrderGroupInput> groups,
-        string trackingCompany,
-        string trackingNumber,
-        string trackingUrl,
-        bool notifyCustomer,
-        CancellationToken cancellationToken);
+        string? trackingCompany = null,
+        string? trackingNumber = null,
+        string? trackingUrl = null,
+        bool notifyCustomer = false,
+        CancellationToken cancellationToken = default);
 
     Task<OrderMarkAsPaidData> MarkOrderAsPaidAsync(string orderId, CancellationToken cancellationToken);
 

@@ -22,7 +22,7 @@ public interface IProductBundleClient : IBaseClient
     /// <summary>
     /// productOperation(id) — статус выполнения асинхронной продукт-операции.
     /// </summary>
-    Task<ProductOperationContainerDto> GetProductOperationAsync(string operationId, CancellationToken cancellationToken);
+    Task<ProductOperationContainerDto> GetProductOperationAsync(string operationId, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Опции запрошенных продуктов-компонентов.
@@ -43,5 +43,5 @@ public interface IProductBundleClient : IBaseClient
     /// <summary>
     /// productUpdate — обновление продукта bundle'а.
     /// </summary>
-    Task<ProductUpdateContainerDto> UpdateBundleProductAsync(BundleProductUpdate update, CancellationToken cancellationToken);
+    Task<ProductUpdateContainerDto> UpdateBundleProductAsync(BundleProductUpdate update, CancellationToken cancellationToken = default);
 }

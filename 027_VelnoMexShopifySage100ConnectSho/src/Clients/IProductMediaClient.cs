@@ -12,9 +12,9 @@ public interface IProductMediaClient : IBaseClient
     /// <summary>
     /// Returns the ids of the removed media.
     /// </summary>
-    Task<string[]> RemoveProductMediaAsync(string productId, string[] mediaIds, CancellationToken cancellationToken);
-    Task<string> AddProductMediumAsync(string productId, string originalSource, string altText, CancellationToken cancellationToken);
-    Task<string[]> UpdateProductMediaAltTextsAsync(string productId, ProductMediumAltText[] altTexts, CancellationToken cancellationToken);
+    Task<string[]> RemoveProductMediaAsync(string productId, string[] mediaIds, CancellationToken cancellationToken = default);
+    Task<string> AddProductMediumAsync(string productId, string originalSource, string altText, CancellationToken cancellationToken = default);
+    Task<string[]> UpdateProductMediaAltTextsAsync(string productId, ProductMediumAltText[] altTexts, CancellationToken cancellationToken = default);
     Task<ProductMediumDto[]> GetProductMediaAsync(string productId, CancellationToken cancellationToken);
     /// <summary>
     /// mediaIdsInOrder gives the full target order of the product media.
