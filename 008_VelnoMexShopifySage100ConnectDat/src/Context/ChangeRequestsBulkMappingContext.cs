@@ -11,8 +11,8 @@ using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Query;
 
 namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context;
 
-public class ChangeRequestsBulkMappingContext(IDatabaseContext databaseContext, IPrimaryKeyManager primaryKeyManager)
-	: DataContext(databaseContext, primaryKeyManager), IChangeRequestsBulkMappingContext {
+public class ChangeRequestsBulkMappingContext(IDatabaseContext databaseContext, IPrimaryKeyManager primaryKeyManager, IQueryBuilderFactory queryBuilderFactory)
+	: DataContext(databaseContext, primaryKeyManager, queryBuilderFactory), IChangeRequestsBulkMappingContext {
 
 	public async Task<IChangeRequestBulkMapping[]> GetByBulkIdAsync(string bulkId) {
 		SqlQueryBuilder<ChangeRequestBulkMapping> builder = new();
@@ -33,7 +33,11 @@ public class ChangeRequestsBulkMappingContext(IDatabaseContext databaseContext, 
 
 		SqlQueryBuilder<ChangeRequestBulkMapping> builder = new();
 
-		builder.InsertParameters("[dbo].[SC_ChangeRequests_BulkMappings]", (ChangeRequestBulkMapping[])mappings);
+		builder.InsertParameters("[dbo].[SC_ChangeRequests_BulkMappings]", mappings
+			.Select(m => m as ChangeRequestBulkMapping ?? new ChangeRequestBulkMapping {
+				ChangeRequestUId = m.ChangeRequestUId, ShopId = m.ShopId, BulkId = m.BulkId,
+				ProcessingState = m.ProcessingState, CreatedAt = m.CreatedAt })
+			.ToArray());
 
 		int rowsAffected = await ExecuteAsync(builder);
 

@@ -36,7 +36,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context
                 .Select(false)
                 .AppendLine("ORDER BY [Group], [GroupPosition], [Name]");
 
-            return await this.GetResultsAsync(query) ?? System.Array.Empty<ConfigSettingAdminRow>();
+            return await this.GetResultsAsync<ConfigSettingAdminRow>(query) ?? System.Array.Empty<ConfigSettingAdminRow>();
         }
 
         public async Task<ConfigSettingAdminRow> FindAsync(short shopId, int id, CancellationToken cancellationToken)
@@ -47,7 +47,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context
                 .Where(x => x.ShopId, "=", shopId)
                 .Where(x => x.Id, "=", id);
 
-            return await this.GetFirstResultAsync(query, false);
+            return await this.GetFirstResultAsync<ConfigSettingAdminRow>(query, false);
         }
 
         /// <summary>

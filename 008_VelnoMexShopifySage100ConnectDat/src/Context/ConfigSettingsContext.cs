@@ -35,7 +35,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context
 
             // Takes the value from the first returned row; when the read yields null or no rows
             // the result is null, which GetBoolAsync treats as missing.
-            var rows = await this.GetResultsAsync(query);
+            var rows = await this.GetResultsAsync<ConfigSettingRow>(query);
             return rows?.FirstOrDefault()?.Value;
         }
 

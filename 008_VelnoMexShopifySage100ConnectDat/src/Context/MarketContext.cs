@@ -59,7 +59,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context
                 .Where(x => x.Mandant, mandant)
                 .Where(x => x.ShopId, shopId);
 
-            var result = await GetResultsAsync(query);
+            var result = await GetResultsAsync<Market>(query);
             // A null result from the base context becomes an empty array, so callers never receive
             // null.
             return result?.ToArray<IMarket>() ?? Array.Empty<IMarket>();

@@ -7,15 +7,15 @@ using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.OrderShipment;
 
 namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context;
 
-public class OrderShipmentContext(IDatabaseContext databaseContext, IPrimaryKeyManager primaryKeyManager)
-	: DataContext(databaseContext, primaryKeyManager), IOrderShipmentContext {
+public class OrderShipmentContext(IDatabaseContext databaseContext, IPrimaryKeyManager primaryKeyManager, IQueryBuilderFactory queryBuilderFactory)
+	: DataContext(databaseContext, primaryKeyManager, queryBuilderFactory), IOrderShipmentContext {
 
 	public async Task<OrderShipmentQueue[]> GetLatestChangesAsync(long currentChangeTrackingVersion, long latestChangeTrackingVersion) {
 		SelectQueryBuilder<OrderShipmentEntity> builder = new("[", "]");
 
 		builder
 			.Select([
-				$"Bel.USER_ShopifyFulfillmentId AS {nameof(OrderShipmentEntity.FulfillmentId)}",
+				$"Bel.USER_ShopifyFulfillmentId AS FulfillmentId",
 				$"Bel.USER_ShopifyOrderId AS {nameof(OrderShipmentEntity.OrderId)}",
 				$"Bel.USER_ShopifyShopId AS {nameof(OrderShipmentEntity.ShopId)}",
 				$"""

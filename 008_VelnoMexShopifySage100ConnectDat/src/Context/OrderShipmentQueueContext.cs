@@ -8,8 +8,8 @@ using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.OrderShipment;
 
 namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context;
 
-public class OrderShipmentQueueContext(IDatabaseContext databaseContext, IPrimaryKeyManager primaryKeyManager)
-	: DataContext(databaseContext, primaryKeyManager), IOrderShipmentQueueContext {
+public class OrderShipmentQueueContext(IDatabaseContext databaseContext, IPrimaryKeyManager primaryKeyManager, IQueryBuilderFactory queryBuilderFactory)
+	: DataContext(databaseContext, primaryKeyManager, queryBuilderFactory), IOrderShipmentQueueContext {
 
     public async Task WriteQueueAsync(OrderShipmentQueue[] latestChanges) {
         if (latestChanges.IsNullOrEmpty()) {

@@ -52,7 +52,7 @@ public class OrderStatusQueueContext : DataContext, IOrderStatusQueueContext
 			.Select(true)
 			.Where(x => x.ShopId, "=", shopId);
 
-		OrderStatusQueue[] results = await this.GetResultsAsync(queryBuilder);
+		OrderStatusQueue[] results = await this.GetResultsAsync<OrderStatusQueue>(queryBuilder);
 
 		// A null result becomes an empty array, so callers can iterate without a null check.
 		return results ?? [];

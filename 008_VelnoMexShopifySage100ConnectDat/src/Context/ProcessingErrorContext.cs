@@ -41,7 +41,7 @@ public class ProcessingErrorContext : DataContext, IProcessingErrorContext
 			.From("[dbo].[SC_ProcessingErrors]")
 			.Where(x => x.ProcessingErrorUId, errorUId);
 
-		return await this.GetFirstResultAsync(queryBuilder);
+		return await this.GetFirstResultAsync<ProcessingError>(queryBuilder);
 	}
 
 	public async Task<IProcessingError?> GetByModelKeyAsync(string modelName, short shopId, string erpPrimaryKey)
@@ -69,7 +69,7 @@ public class ProcessingErrorContext : DataContext, IProcessingErrorContext
 			.From("[dbo].[SC_ProcessingErrors]")
 			.Where(x => x.ErrorType, ProcessingErrorType.Retry);
 
-		ProcessingError[]? results = await this.GetResultsAsync(queryBuilder);
+		ProcessingError[]? results = await this.GetResultsAsync<ProcessingError>(queryBuilder);
 
 		return results?.ToArray<IProcessingError>() ?? [];
 	}

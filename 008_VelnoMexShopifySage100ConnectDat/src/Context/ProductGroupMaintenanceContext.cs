@@ -138,7 +138,7 @@ public sealed class ProductGroupMaintenanceContext : DataProvider, IProductGroup
             .Select(row => new ProductGroupShopOption(
                 ShopId: (Int16)row.ShopId,
                 Mandant: row.Mandant,
-                Description: DescribeShop(row),
+                Label: DescribeShop(row),
                 ApiUrl: row.ApiUrl!))
             .ToArray();
     }
@@ -181,7 +181,7 @@ public sealed class ProductGroupMaintenanceContext : DataProvider, IProductGroup
         return rows
             .Select(row => new ProductGroupListItem(
                 GroupUId: row.GroupUId,
-                Description: DescribeGroup(row),
+                Label: DescribeGroup(row),
                 MemberCount: row.MemberCount,
                 IsManagedInErp: row.IsManagedInErp))
             .ToArray();

@@ -290,7 +290,7 @@ public class PrimaryKeyManager : DataProvider, IPrimaryKeyManager
         }
 
         // The value read back is treated as the number of deleted rows, and 1 counts as success.
-        int queryResult = await base.GetFirstResultAsync(
+        int queryResult = await base.GetFirstResultAsync<int>(
             sqlBuilder,
             true,
             i => i == 1);
