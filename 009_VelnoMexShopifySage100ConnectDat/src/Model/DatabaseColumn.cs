@@ -189,7 +189,7 @@ public class DatabaseColumn : IDatabaseColumn, ICloneable
     /// <returns>Returns a sql string with the value from the column</returns>
     public string GetFormattedValue(bool unicode = true)
     {
-        return StaticSqlHelper.ToSqlString(Value, addQuotes: true, unicode);
+        return StaticSqlHelper.ToSqlString(Value, allowEmptyString: true, unicode);
     }
 
     /// <summary>

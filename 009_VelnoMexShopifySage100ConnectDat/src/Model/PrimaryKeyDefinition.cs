@@ -88,8 +88,8 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model
             }
 
             return (givenSet.Count > definedSet.Count || !givenSet.All(definedSet.Contains))
-                ? PrimaryKeyCheckResult.TooMuch
-                : PrimaryKeyCheckResult.TooLittle;
+                ? PrimaryKeyCheckResult.Invalid
+                : PrimaryKeyCheckResult.Vague;
         }
     }
 }
