@@ -1,15 +1,34 @@
 using System.Data;
 using Microsoft.Data.SqlClient;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer;
+using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Configuration;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Context;
+using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Context;
+using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Database;
+using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Server;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Helpers;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.DataCore;
 
 public class HelperTests
 {
+    [Fact]
+    public void Services_ResolveWithTheConfiguredConnection()
+    {
+        using var provider = new ServiceCollection()
+            .Configure<DatabaseConnectionConfiguration>(o => { o.Server = "localhost"; o.Database = "d"; o.User = "u"; o.Password = "p"; })
+            .AddDataCoreSdkServices()
+            .BuildServiceProvider();
+
+        Assert.Contains("Initial Catalog=d", provider.GetRequiredService<IDatabaseContext>().DatabaseConnection.ConnectionString);
+        Assert.Same(provider.GetRequiredService<IDatabaseContext>(), provider.GetRequiredService<ITableDefinitionManager>().Context);
+        Assert.NotNull(provider.GetRequiredService<IQueryBuilderFactory>().GetSelectBuilder<HelperTests>());
+        Assert.NotNull(provider.GetRequiredService<ISqlServerSafeMode>());
+    }
+
     [Fact]
     public async Task TableLock_TimesOutWhileHeld_AndNeedsARegisteredTable()
     {
