@@ -25,7 +25,7 @@ public class SqlServerSafeMode(IDatabaseContext databaseContext) : ISqlServerSaf
 
     public async Task WaitIfCpuUsageOverAsync(short maxCpuUsageInPercent, int waitMilliseconds)
     {
-        var cpuUsage = ConversionHelper.ToInt32(await databaseContext.ExecuteScalarAsync(new SqlCommand(CpuUsageCommand)));
+        var cpuUsage = ConversionHelper.ToInt32(await databaseContext.ExecuteScalarAsync(new SqlCommand(CpuUsageCommand))!);
 
         if (cpuUsage > maxCpuUsageInPercent)
         {
