@@ -59,7 +59,7 @@ public static class ManualJobCommandBuilder
     {
         var builder = new SqlQueryBuilder(null)
             .Select("TOP 1 1")
-            .From(ManualJobs, addMonitoringFilter: false)
+            .From(ManualJobs)
             .AppendLine("WHERE [JobKind] = @jobKind")
             .AppendLine($"  AND [ProcessingState] IN ({(int)ConnectivityProcessingState.Pending}," +
                 $" {(int)ConnectivityProcessingState.Processing})");
@@ -74,7 +74,7 @@ public static class ManualJobCommandBuilder
     {
         return new SqlQueryBuilder(null)
             .Select($"TOP {count} {SelectColumns}, {AgeColumn}")
-            .From(ManualJobs, addMonitoringFilter: false)
+            .From(ManualJobs)
             .AppendLine("ORDER BY [RequestedAt] DESC");
     }
 

@@ -43,7 +43,7 @@ public class ImageFileStateContext
 			.Select(
 				"F.Mandant, F.Quelle, F.FileLastWriteAt, F.FileLength"
 			)
-			.From("SC_PreCalc_ImageFiles F", withLock: true)
+			.From("SC_PreCalc_ImageFiles F", noLock: true)
 			.AppendLine("INNER JOIN SC_Config_Shops S (NOLOCK)")
 			.AppendLine("ON S.Mandant = F.Mandant")
 			.AppendLine("WHERE S.ShopId = @ShopId")

@@ -1,7 +1,7 @@
 /*
  * Loads and saves field metadata for a named model through the shared database context. Reading
  * runs the builder's property list command and turns each returned row into an ObjectProperty.
- * Saving runs the builder's mapping command with updateProperties set. The SQL text for both comes
+ * Saving runs the builder's mapping command with insertNotExistingItems set. The SQL text for both comes
  * from ObjectPropertyCommandBuilder.
  */
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
@@ -37,9 +37,7 @@ public class ObjectPropertyContext : DataContext, IObjectPropertyContext
     public async Task<IObjectProperty[]> GetObjectPropertiesAsync(string modelName)
     {
         var command = ObjectPropertyCommandBuilder.GetModelPropertyListCommand(modelName);
-        // closeConnection: false is passed on both calls, so neither method asks the database
-        // context to close its connection when the command finishes.
-        var dataTable = await this.DatabaseContext.GetDataTableAsync(command, closeConnection: false);
+        var dataTable = await this.DatabaseContext.GetDataTableAsync(command);
         var list = new List<IObjectProperty>();
 
         // One ObjectProperty is built per row, in the order the table returns them; an empty table
@@ -56,6 +54,6 @@ public class ObjectPropertyContext : DataContext, IObjectPropertyContext
     {
         // insertNotExistingItems: true is the only value this class passes to the builder.
         var command = ObjectPropertyCommandBuilder.GetUpdatePropertiesMappingCommand(modelProperty, insertNotExistingItems: true);
-        await this.DatabaseContext.ExecuteNonQueryAsync(command, closeConnection: false);
+        await this.DatabaseContext.ExecuteNonQueryAsync(command);
     }
 }

@@ -22,7 +22,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context
         public async System.Threading.Tasks.Task<IShopObjectApprovalMapping[]> GetObjectApprovalMappings()
         {
             var command = ShopObjectApprovalCommandBuilder.GetApprovalMappings(modelRelationsIncluded: false);
-            var dataTable = await StaticSqlHelper.GetDataTableAsync(_databaseContext, command, isSystem: false);
+            var dataTable = await StaticSqlHelper.GetDataTableAsync(_databaseContext, command, withLocking: false);
             var approvalMappings = new List<IShopObjectApprovalMapping>();
 
             foreach (DataRow approvalMappingRow in dataTable.Rows)
@@ -42,7 +42,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context
         private async System.Threading.Tasks.Task<IShopObjectApprovalRelationMapping[]> GetRelationsAsync(string mappingIdentifier)
         {
             var command = ShopObjectApprovalRelationCommandBuilder.GetShopObjectRelationMappings(mappingIdentifier);
-            var dataTable = await StaticSqlHelper.GetDataTableAsync(_databaseContext, command, isSystem: false);
+            var dataTable = await StaticSqlHelper.GetDataTableAsync(_databaseContext, command, withLocking: false);
             var relationMappings = new List<IShopObjectApprovalRelationMapping>();
             foreach (DataRow relationMappingRow in dataTable.Rows)
             {
