@@ -1,3 +1,5 @@
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.ChangeDetection;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Const;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.ManualSync;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Query;
@@ -17,16 +19,16 @@ public static class ManualSyncCommandBuilder
 
     private static readonly int[] UnprocessedStates =
     [
-        (int)ProcessingState.Ready,
-        (int)ProcessingState.Preparation,
-        (int)ProcessingState.Processing,
-        (int)ProcessingState.ComparisonPending,
-        (int)ProcessingState.RecreationRequired,
-        (int)ProcessingState.ComparisonNextPending,
-        (int)ProcessingState.NeedsPrimeChangeTracking,
-        (int)ProcessingState.WaitingPrimeChangeTracking,
-        (int)ProcessingState.FullLoadReady,
-        (int)ProcessingState.FullLoadProcessing
+        (int)ConnectivityProcessingState.New,
+        (int)ConnectivityProcessingState.Pending,
+        (int)ConnectivityProcessingState.InProgress,
+        (int)ConnectivityProcessingState.Waiting,
+        (int)ConnectivityProcessingState.PostPoned,
+        (int)ConnectivityProcessingState.WaitingForParent,
+        (int)ConnectivityProcessingState.BulkWaiting,
+        (int)ConnectivityProcessingState.BulkPending,
+        (int)ConnectivityProcessingState.ProductOperationWaiting,
+        (int)ConnectivityProcessingState.ProductOperationPending
     ];
 
     /// <summary>
@@ -71,13 +73,13 @@ public static class ManualSyncCommandBuilder
             queryBuilder.AppendLine("     , [LastChangeTrackingVersion] = ISNULL(CHANGE_TRACKING_CURRENT_VERSION(), 0)");
         }
 
-        queryBuilder.AppendLine($"     , [ProcessingState] = {(int)ProcessingState.Preparation}");
+        queryBuilder.AppendLine($"     , [ProcessingState] = {(int)ConnectivityProcessingState.Pending}");
         queryBuilder.AppendLine("     , [ProcessingDescription] = @description");
         queryBuilder.AppendLine("     , [ModifiedAt] = GETDATE()");
         queryBuilder.AppendLine(" WHERE [ModelName] = @modelName");
         if (kind == ManualRunKind.CheckAndTransfer)
         {
-            queryBuilder.AppendLine($"   AND [ProcessingState] <> {(int)ProcessingState.Processing}");
+            queryBuilder.AppendLine($"   AND [ProcessingState] <> {(int)ConnectivityProcessingState.InProgress}");
         }
 
         queryBuilder.Parameters.Add("modelName", modelName);
@@ -237,8 +239,8 @@ public static class ManualSyncCommandBuilder
         queryBuilder.AppendLine("VALUES (");
         queryBuilder.AppendLine("    @shopId, @modelName, @erpKeyColumns, @processingPriority,");
         queryBuilder.AppendLine(
-            $"    {(int)ProcessingSource.ChangeTracking}, {(int)ProcessingState.Ready},"
-            + $" {(int)OperationType.Create}, {erpValues})");
+            $"    {(int)ChangeRequestSource.PendingOperation}, {(int)ConnectivityProcessingState.New},"
+            + $" {(int)CrudOperationType.Create}, {erpValues})");
 
         queryBuilder.Parameters.Add("shopId", shopId);
         queryBuilder.Parameters.Add("modelName", modelName);
