@@ -576,7 +576,7 @@ public sealed class ProductGroupMaintenanceContext : DataProvider, IProductGroup
                 groupUId,
                 hasSearch = hasSearch ? 1 : 0,
                 like = hasSearch ? $"%{search!.Trim()}%" : string.Empty,
-                leadLimit = LeadCandidateLimit,
+                limit = LeadCandidateLimit,
             }) ?? Array.Empty<LeadCandidateProjection>();
 
         return rows

@@ -234,7 +234,8 @@ public class PrimaryKeyManager : DataProvider, IPrimaryKeyManager
 
         SqlQueryBuilder sqlBuilder = base.QueryBuilderFactory.GetSqlBuilder();
         sqlBuilder
-            .InsertInto(tableDefinition)
+            .InsertInto(tableDefinition.Name, values.Keys
+                .OrderBy(x => x, StringComparer.OrdinalIgnoreCase).Select(x => $"[{x}]").ToArray())
             .Values(values);
 
         int queryResult = await base.ExecuteAsync(sqlBuilder);
