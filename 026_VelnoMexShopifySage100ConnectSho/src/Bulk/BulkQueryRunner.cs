@@ -47,7 +47,7 @@ internal class BulkQueryRunner : IBulkQueryRunner
             _logger.LogInformation("Shop {ShopId} is running a bulk query that is not ours ({BulkId}); skipping this cycle.", shopId, current?.Id);
             return new BulkQueryOutcome
             {
-                Kind = BulkQueryOutcomeKind.Deferred,
+                Kind = BulkQueryOutcomeKind.SkippedForeignOperation,
                 BulkId = current?.Id,
                 Message = "A foreign bulk query is running on this shop."
             };

@@ -28,7 +28,7 @@ public class FileUploadClient:
             new StagedUploadInput()
             {
                 Resource = Model.Sdk.Const.StagedUploadTargetGenerateUploadResource.BULK_MUTATION_VARIABLES,
-                HttpMethod = Model.Sdk.Const.HttpMethods.POST,
+                HttpMethod = Model.Sdk.Const.HttpMethods.Post,
                 MimeType = "text/jsonl",
                 FileName = fileName
             }

@@ -1,6 +1,5 @@
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer.Models;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Market;
-using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Store;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Clients;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Validation;
 using GraphQL.Client.Http;

@@ -38,7 +38,7 @@ public class GraphQLResponseValidator
     /// <param name="variables">The variables sent with the GraphQL operation.</param>
     /// <param name="userErrors">The user errors extracted from a mutation payload, if any.</param>
     /// <exception cref="ShopifyApiException">Thrown when the response contains validation errors.</exception>
-    public void EnsureSuccess<T>(GraphQLResponse<T> response, string query, object? variables, string userErrors)
+    public void EnsureSuccess<T>(GraphQLResponse<T> response, string query, object? variables, string? userErrors = null)
     {
         if (IsSuccess(response, variables))
         {
