@@ -1,6 +1,5 @@
 using System.Reflection;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.ModelAnalysis;
-using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Extensions;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Helpers;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Model.Provider.Cache;

@@ -43,7 +43,7 @@ public class LocationClient
             }}";
 
             var createResponse = await SendMutationAsync<LocationCreateDto>(createLocationMutation,
-                createVariables, cancellationToken);
+                new { input = createVariables }, cancellationToken);
 
             return createResponse.LocationAdd;
         }
