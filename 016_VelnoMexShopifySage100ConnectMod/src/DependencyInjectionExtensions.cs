@@ -50,13 +50,13 @@ public static class DependencyInjectionExtensions
         serviceCollection.AddSingleton<CompositeApprovalSource>();
         // Being a singleton, this factory runs once, so the options are read at first resolution.
         // If no ArticleReleaseOptions is registered, a newly constructed instance is used in its
-        // place. CatalogAssignment mode selects FlagApprovalSource, and every other mode selects
-        // CompositeApprovalSource.
+        // place. Flag mode selects FlagApprovalSource, and every other mode selects
+        // CompositeApprovalSource (catalog assignments for articles).
         serviceCollection.AddSingleton<IApprovalSource>(serviceProvider =>
         {
             var options = serviceProvider.GetService<ArticleReleaseOptions>() ?? new ArticleReleaseOptions();
 
-            if (options.Mode == ArticleReleaseMode.CatalogAssignment)
+            if (options.Mode == ArticleReleaseMode.Flag)
                 return serviceProvider.GetRequiredService<FlagApprovalSource>();
 
             return serviceProvider.GetRequiredService<CompositeApprovalSource>();

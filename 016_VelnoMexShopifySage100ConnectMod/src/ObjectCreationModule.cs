@@ -155,7 +155,7 @@ internal class
     {
         var error = new ProcessingError
         {
-            ErpPrimaryKey = erpPrimaryKey.ToString(),
+            ErpPrimaryKey = erpPrimaryKey?.ToString() ?? string.Empty,
             OperationType = operationType, CreatedAt = DateTime.Now,
             ErrorType = errorType, ModelName = modelName, Message = message, ShopId = shopId
         };

@@ -54,7 +54,7 @@ internal class ChangeDetectionCommandBuilder
 
     private const string GetChangeRequestObjectsCommand = "SELECT [Guid], [ModelName], [ShopId], [Retries], " +
                                                           " [Erp1], [Erp2], [Erp3], [Erp4], [Erp5], [Erp6], [Erp7], [Erp8], [Erp9], [Erp10], [ErpKeyColumns], " +
-                                                          " [Source], [ProcessingState], [BulkId], [BulkOrder], [OperationType], [BatchUId], [ShopifyId], [CreatedAt] "
+                                                          " [ProcessingPriority], [Source], [ProcessingState], [BulkId], [BulkOrder], [OperationType], [BatchUId], [ShopifyId], [CreatedAt] "
                                                           + " FROM [dbo].[SC_ChangeRequests] WITH(READUNCOMMITTED)";
 
     public const string ChangeRequestTransferAllCount = "SELECT COUNT(0) FROM #items";

@@ -21,23 +21,23 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
     {
         internal const string ChangeTrackingCurrentVersionCommand = "SELECT ISNULL(CHANGE_TRACKING_CURRENT_VERSION(), 0) AS CT_CurrentVersion";
 
-        internal const string MinLastChangeTrackingVersionCommand = "SELECT MIN(ISNULL([LastChangeTrackingVersion], 0)) FROM [[dbo].[SC_ChangeTracking]]";
+        internal const string MinLastChangeTrackingVersionCommand = "SELECT MIN(ISNULL([LastChangeTrackingVersion], 0)) FROM [dbo].[SC_ChangeTracking]";
 
-        private const string ChangeTrackingsCommand = "SELECT [ModelName], [LastChangeTrackingVersion], [TargetChangeTrackingVersion], [ProcessingState], [ProcessingDescription], [LastChangeDetectedAt], ISNULL(CHANGE_TRACKING_CURRENT_VERSION(), 0) [CurrentTargetChangeTrackingVersion] FROM [[dbo].[SC_ChangeTracking]]";
+        private const string ChangeTrackingsCommand = "SELECT [ModelName], [LastChangeTrackingVersion], [TargetChangeTrackingVersion], [ProcessingState], [ProcessingDescription], [LastChangeDetectedAt], ISNULL(CHANGE_TRACKING_CURRENT_VERSION(), 0) [CurrentTargetChangeTrackingVersion] FROM [dbo].[SC_ChangeTracking]";
 
-        private const string ChangeTrackingByModelNameCommand = "SELECT [ModelName], [LastChangeTrackingVersion], [TargetChangeTrackingVersion], [ProcessingState], [ProcessingDescription], [LastChangeDetectedAt] FROM [[dbo].[SC_ChangeTracking]] WHERE [ModelName] = @ModelName";
+        private const string ChangeTrackingByModelNameCommand = "SELECT [ModelName], [LastChangeTrackingVersion], [TargetChangeTrackingVersion], [ProcessingState], [ProcessingDescription], [LastChangeDetectedAt] FROM [dbo].[SC_ChangeTracking] WHERE [ModelName] = @ModelName";
 
-        private const string ChangeTrackingExistsCommand = @"SELECT [ModelName] FROM [[dbo].[SC_ChangeTracking]] WHERE       [ModelName] = @ModelName";
+        private const string ChangeTrackingExistsCommand = @"SELECT [ModelName] FROM [dbo].[SC_ChangeTracking] WHERE       [ModelName] = @ModelName";
 
         private const string InsertChangeTrackingCommand = "INSERT INTO [dbo].[SC_ChangeTracking] (ModelName, LastChangeTrackingVersion, CreatedAt) VALUES (@ModelName, ISNULL(CHANGE_TRACKING_CURRENT_VERSION(), 0), @CreatedAt)";
 
-        private const string UpdateChangeTrackingProcessingStateCommand = "UPDATE [[dbo].[SC_ChangeTracking]] SET [ProcessingState] = @ProcessingState ,[ProcessingDescription] = @ProcessingDescription ,[ModifiedAt] = GETDATE() WHERE [ModelName] = @ModelName";
+        private const string UpdateChangeTrackingProcessingStateCommand = "UPDATE [dbo].[SC_ChangeTracking] SET [ProcessingState] = @ProcessingState ,[ProcessingDescription] = @ProcessingDescription ,[ModifiedAt] = GETDATE() WHERE [ModelName] = @ModelName";
 
-        private const string UpdateTargetChangeTrackingVersionCommand = "UPDATE [[dbo].[SC_ChangeTracking]] SET [TargetChangeTrackingVersion] = @TargetChangeTrackingVersion ,[ModifiedAt] = GETDATE() WHERE [ModelName] = @ModelName";
+        private const string UpdateTargetChangeTrackingVersionCommand = "UPDATE [dbo].[SC_ChangeTracking] SET [TargetChangeTrackingVersion] = @TargetChangeTrackingVersion ,[ModifiedAt] = GETDATE() WHERE [ModelName] = @ModelName";
 
-        private const string UpdateLastChangeTrackingVersionCommand = "UPDATE [[dbo].[SC_ChangeTracking]] SET [LastChangeTrackingVersion] = @LastChangeTrackingVersion ,[ModifiedAt] = GETDATE() WHERE [ModelName] = @ModelName";
+        private const string UpdateLastChangeTrackingVersionCommand = "UPDATE [dbo].[SC_ChangeTracking] SET [LastChangeTrackingVersion] = @LastChangeTrackingVersion ,[ModifiedAt] = GETDATE() WHERE [ModelName] = @ModelName";
 
-        private const string UpdateLastChangeDetectedCommand = "UPDATE [[dbo].[SC_ChangeTracking]] SET [LastChangeDetectedAt] = @LastChangeDetectedAt ,[ModifiedAt] = GETDATE() WHERE [ModelName] = @ModelName";
+        private const string UpdateLastChangeDetectedCommand = "UPDATE [dbo].[SC_ChangeTracking] SET [LastChangeDetectedAt] = @LastChangeDetectedAt ,[ModifiedAt] = GETDATE() WHERE [ModelName] = @ModelName";
 
         private static readonly string ChangeRequestsInsertSingleSelectParameters = @"
             SELECT 
@@ -118,7 +118,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
         internal static SqlCommand GetChangeTrackingCommand(string modelName)
         {
             var command = new SqlCommand(ChangeTrackingByModelNameCommand);
-            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.ConversionHelper.ToString(modelName);
+            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = ConversionHelper.ToString(modelName);
 
             return command;
         }
@@ -126,7 +126,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
         internal static SqlCommand ChangeTrackingExists(string modelName)
         {
             var command = new SqlCommand(ChangeTrackingExistsCommand);
-            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.ConversionHelper.ToString(modelName);
+            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = ConversionHelper.ToString(modelName);
 
             return command;
         }
@@ -134,8 +134,8 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
         internal static SqlCommand InsertChangeTracking(string modelName)
         {
             var command = new SqlCommand(InsertChangeTrackingCommand);
-            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.ConversionHelper.ToString(modelName);
-            command.Parameters.Add("@CreatedAt", System.Data.SqlDbType.DateTime2).Value = Data.Core.Sdk.Helpers.ConversionHelper.ToDateTime(DateTime.Now);
+            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = ConversionHelper.ToString(modelName);
+            command.Parameters.Add("@CreatedAt", System.Data.SqlDbType.DateTime2).Value = ConversionHelper.ToDateTime(DateTime.Now);
 
             return command;
         }
@@ -143,9 +143,9 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
         internal static SqlCommand GetUpdateChangeTrackingProcessingStateCommand(string modelName, ConnectivityProcessingState state, string description)
         {
             var command = new SqlCommand(UpdateChangeTrackingProcessingStateCommand);
-            command.Parameters.Add("@ProcessingState", System.Data.SqlDbType.SmallInt).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToInt16(state);
-            command.Parameters.Add("@ProcessingDescription", System.Data.SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToString(description);
-            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToString(modelName);
+            command.Parameters.Add("@ProcessingState", System.Data.SqlDbType.SmallInt).Value = DBConversionHelper.ToInt16(state);
+            command.Parameters.Add("@ProcessingDescription", System.Data.SqlDbType.VarChar).Value = DBConversionHelper.ToString(description);
+            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = DBConversionHelper.ToString(modelName);
 
             return command;
         }
@@ -153,8 +153,8 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
         internal static SqlCommand GetUpdateTargetChangeTrackingCommand(string modelName, long targetChangeTrackingVersion)
         {
             var command = new SqlCommand(UpdateTargetChangeTrackingVersionCommand);
-            command.Parameters.Add("@TargetChangeTrackingVersion", System.Data.SqlDbType.BigInt).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToInt64(targetChangeTrackingVersion);
-            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToString(modelName);
+            command.Parameters.Add("@TargetChangeTrackingVersion", System.Data.SqlDbType.BigInt).Value = DBConversionHelper.ToInt64(targetChangeTrackingVersion);
+            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = DBConversionHelper.ToString(modelName);
 
             return command;
         }
@@ -162,8 +162,8 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
         internal static SqlCommand GetUpdateLastChangeTrackingCommand(string modelName, long lastChangeTrackingVersion)
         {
             var command = new SqlCommand(UpdateLastChangeTrackingVersionCommand);
-            command.Parameters.Add("@LastChangeTrackingVersion", System.Data.SqlDbType.BigInt).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToInt64(lastChangeTrackingVersion);
-            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToString(modelName);
+            command.Parameters.Add("@LastChangeTrackingVersion", System.Data.SqlDbType.BigInt).Value = DBConversionHelper.ToInt64(lastChangeTrackingVersion);
+            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = DBConversionHelper.ToString(modelName);
 
             return command;
         }
@@ -171,8 +171,8 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
         internal static SqlCommand GetUpdateLastChangeDetectedCommand(string modelName, DateTime lastChangeDetectedAt)
         {
             var command = new SqlCommand(UpdateLastChangeDetectedCommand);
-            command.Parameters.Add("@LastChangeDetectedAt", System.Data.SqlDbType.DateTime2).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToDateTime(lastChangeDetectedAt);
-            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToString(modelName);
+            command.Parameters.Add("@LastChangeDetectedAt", System.Data.SqlDbType.DateTime2).Value = DBConversionHelper.ToDateTime(lastChangeDetectedAt);
+            command.Parameters.Add("@ModelName", System.Data.SqlDbType.VarChar).Value = DBConversionHelper.ToString(modelName);
 
             return command;
         }
@@ -601,10 +601,11 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
 
         private static void AddChangeRequestObjectAsParameters(SqlCommand command, ChangeRequestObject changeRequest, string parameterPrefix = "")
         {
-            command.Parameters.Add("@" + parameterPrefix + "ModelName", SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToString(changeRequest.ModelName);
-            command.Parameters.Add(parameterPrefix + "ProcessingPriority", SqlDbType.Int).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToInt32(changeRequest.ProcessingPriority);
-            command.Parameters.Add(parameterPrefix + "Source", SqlDbType.Int).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToInt32(changeRequest.Source);
-            command.Parameters.Add(parameterPrefix + "ProcessingState", SqlDbType.SmallInt).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToInt16(changeRequest.ProcessingState);
+            command.Parameters.Add("@" + parameterPrefix + "ModelName", SqlDbType.VarChar).Value = DBConversionHelper.ToString(changeRequest.ModelName);
+            command.Parameters.Add("@" + parameterPrefix + "ShopId", SqlDbType.SmallInt).Value = changeRequest.ShopId;
+            command.Parameters.Add(parameterPrefix + "ProcessingPriority", SqlDbType.Int).Value = DBConversionHelper.ToInt32(changeRequest.ProcessingPriority);
+            command.Parameters.Add(parameterPrefix + "Source", SqlDbType.Int).Value = DBConversionHelper.ToInt32(changeRequest.Source);
+            command.Parameters.Add(parameterPrefix + "ProcessingState", SqlDbType.SmallInt).Value = DBConversionHelper.ToInt16(changeRequest.ProcessingState);
 
             if (changeRequest.ErpPrimaryKeyValues != null)
             {
@@ -614,26 +615,26 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
                     var erpKeyPair = changeRequest.ErpPrimaryKeyValues.ElementAtOrDefault(i - 1);
                     command.Parameters.Add("@" + parameterPrefix + "Erp" + i.ToString(), SqlDbType.VarChar).Value = erpKeyPair.Value == null ? Core.Sdk.Helpers.ConversionHelper.ToString(string.Empty) : Core.Sdk.Helpers.ConversionHelper.ToString(erpKeyPair.Value); ;
                 }
-                command.Parameters.Add("@" + parameterPrefix + "ErpKeyColumns", SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToString(string.Join(";", keysArray));
+                command.Parameters.Add("@" + parameterPrefix + "ErpKeyColumns", SqlDbType.VarChar).Value = DBConversionHelper.ToString(string.Join(";", keysArray));
             }
             else
             {
                 for (int i = 1; i <= 10; i++)
                 {
-                    command.Parameters.Add("@" + parameterPrefix + "Erp" + i.ToString(), SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToString(string.Empty);
+                    command.Parameters.Add("@" + parameterPrefix + "Erp" + i.ToString(), SqlDbType.VarChar).Value = DBConversionHelper.ToString(string.Empty);
                 }
-                command.Parameters.Add("@" + parameterPrefix + "ErpKeyColumns", SqlDbType.VarChar).Value = Data.Core.Sdk.Helpers.DBConversionHelper.ToString(string.Empty);
+                command.Parameters.Add("@" + parameterPrefix + "ErpKeyColumns", SqlDbType.VarChar).Value = DBConversionHelper.ToString(string.Empty);
             }
         }
 
         internal static SqlCommand UpdateChangeRequestObject(IConnectivityChangeRequest changeRequest, int processingPriority)
         {
             var command = new SqlCommand(UpdateChangeRequestCommand);
-            command.Parameters.Add("@Guid", System.Data.SqlDbType.UniqueIdentifier).Value = Data.Core.Sdk.Helpers.ConversionHelper.ToGuid(changeRequest.Guid);
-            command.Parameters.Add("@Source", System.Data.SqlDbType.Int).Value = Data.Core.Sdk.Helpers.ConversionHelper.ToInt32(changeRequest.Source);
-            command.Parameters.Add("@Retries", System.Data.SqlDbType.Int).Value = Data.Core.Sdk.Helpers.ConversionHelper.ToInt32(changeRequest.Retries);
-            command.Parameters.Add("@ProcessingState", System.Data.SqlDbType.SmallInt).Value = Data.Core.Sdk.Helpers.ConversionHelper.ToInt16(changeRequest.ProcessingState);
-            command.Parameters.Add("@ProcessingPriority", System.Data.SqlDbType.Int).Value = Data.Core.Sdk.Helpers.ConversionHelper.ToInt32(processingPriority);
+            command.Parameters.Add("@Guid", System.Data.SqlDbType.UniqueIdentifier).Value = ConversionHelper.ToGuid(changeRequest.Guid);
+            command.Parameters.Add("@Source", System.Data.SqlDbType.Int).Value = ConversionHelper.ToInt32(changeRequest.Source);
+            command.Parameters.Add("@Retries", System.Data.SqlDbType.Int).Value = ConversionHelper.ToInt32(changeRequest.Retries);
+            command.Parameters.Add("@ProcessingState", System.Data.SqlDbType.SmallInt).Value = ConversionHelper.ToInt16(changeRequest.ProcessingState);
+            command.Parameters.Add("@ProcessingPriority", System.Data.SqlDbType.Int).Value = ConversionHelper.ToInt32(processingPriority);
             command.Parameters.Add("@NextAttemptAt", System.Data.SqlDbType.DateTime2).Value = changeRequest.NextAttemptAt ?? (object)DBNull.Value;
 
             return command;
@@ -642,7 +643,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
         internal static SqlCommand DeleteChangeRequestObject(Guid guid)
         {
             var command = new SqlCommand(DeleteChangeRequestObjectCommand);
-            command.Parameters.Add("@Guid", System.Data.SqlDbType.UniqueIdentifier).Value = Data.Core.Sdk.Helpers.ConversionHelper.ToGuid(guid);
+            command.Parameters.Add("@Guid", System.Data.SqlDbType.UniqueIdentifier).Value = ConversionHelper.ToGuid(guid);
             return command;
         }
     }

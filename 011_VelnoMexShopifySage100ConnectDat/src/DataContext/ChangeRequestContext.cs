@@ -3,6 +3,7 @@ using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Request;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Context;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Const;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Database;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
@@ -107,7 +108,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
             // Sort the columns to make it consistent and in most queries cached for better performance
             var keys = columns.OrderBy(x => x, StringComparer.OrdinalIgnoreCase).ToArray();
 
-            builder.InsertInto(TableNames.ChangeRequestTable, keys).Values(parameters);
+            builder.InsertInto(TableNames.ChangeTrackingDefinition.TableChangeRequests, keys).Values(parameters);
 
             var inserted = await ExecuteAsync(builder);
 
@@ -128,7 +129,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
                 .Select((column, i) => $"v.[{column}] = cr.[Erp{i + 1}]"));
             var quotedDiscriminatorColumn = discriminatorColumn?.Replace("]", "]]");
 
-            const string tableName = TableNames.ChangeRequestTable;
+            const string tableName = TableNames.ChangeTrackingDefinition.TableChangeRequests;
             var sql = $"SELECT cr.[Guid] AS [Guid], MAX(v.[{quotedDiscriminatorColumn}]) AS [Value] " +
                       $"FROM {tableName} cr WITH (NOLOCK) " +
                       $"INNER JOIN [{effectiveViewName}] v WITH (NOLOCK) ON {joinCondition} " +
@@ -171,7 +172,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
             var guids = changeRequestGuids.ToArray();
             var guidParameters = guids.Select((_, i) => $"@Guid{i}").ToArray();
 
-            var sql = $"UPDATE {TableNames.ChangeRequestTable} " +
+            var sql = $"UPDATE {TableNames.ChangeTrackingDefinition.TableChangeRequests} " +
                       $"SET [ModelName] = @ModelName " +
                       $"WHERE [Guid] IN ({string.Join(", ", guidParameters)})";
 
@@ -244,7 +245,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
                 changeRequest.BulkId = bulkId;
             }
 
-            var bulkBuilder = QueryBuilderFactory.GetBulkBuilder<ChangeRequestObject>(TableNames.ChangeRequestTable, changeRequests.Values.Cast<ChangeRequestObject>().ToList());
+            var bulkBuilder = QueryBuilderFactory.GetBulkBuilder<ChangeRequestObject>(TableNames.ChangeTrackingDefinition.TableChangeRequests, changeRequests.Values.Cast<ChangeRequestObject>().ToList());
 
             bulkBuilder.Update()
                 .SetUpdateValues(x => x.ProcessingState)
@@ -274,7 +275,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
                 changeRequest.BulkOrder = order;
             }
 
-            var bulkBuilder = QueryBuilderFactory.GetBulkBuilder<ChangeRequestObject>(TableNames.ChangeRequestTable, changeRequests.Values.Cast<ChangeRequestObject>().ToList());
+            var bulkBuilder = QueryBuilderFactory.GetBulkBuilder<ChangeRequestObject>(TableNames.ChangeTrackingDefinition.TableChangeRequests, changeRequests.Values.Cast<ChangeRequestObject>().ToList());
 
             bulkBuilder.Update()
                 .SetUpdateValues(x => x.ProcessingState)
@@ -304,7 +305,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
                 changeRequest.BulkOrder = order;
             }
 
-            var bulkBuilder = QueryBuilderFactory.GetBulkBuilder<ChangeRequestObject>(TableNames.ChangeRequestTable, changeRequests.Values.Cast<ChangeRequestObject>().ToList());
+            var bulkBuilder = QueryBuilderFactory.GetBulkBuilder<ChangeRequestObject>(TableNames.ChangeTrackingDefinition.TableChangeRequests, changeRequests.Values.Cast<ChangeRequestObject>().ToList());
 
             bulkBuilder.Update()
                 .SetUpdateValues(x => x.ProcessingState)
@@ -321,7 +322,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
         public async Task<IConnectivityChangeRequest[]> GetPendingAsyncOperationsAsync(ConnectivityProcessingState waitingState)
         {
             var builder = QueryBuilderFactory.GetSqlBuilder<ChangeRequestObject>();
-            builder.Select().From(TableNames.ChangeRequestTable).Where(x => x.ProcessingState, "=", waitingState);
+            builder.Select().From(TableNames.ChangeTrackingDefinition.TableChangeRequests).Where(x => x.ProcessingState, "=", waitingState);
 
             var result = new List<IConnectivityChangeRequest>();
             var dataTable = await GetDataTableAsync(builder);
@@ -343,7 +344,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
         {
             var selectCountOverSqlBuilder = QueryBuilderFactory.GetSqlBuilder<ChangeRequestObject>();
             selectCountOverSqlBuilder.SelectCountOver()
-                .From(TableNames.ChangeRequestTable)
+                .From(TableNames.ChangeTrackingDefinition.TableChangeRequests)
                 .Where(x => x.ProcessingState,  ConnectivityProcessingState.Initiated)
                 .Where(x => x.ShopId, shopId)
                 .GroupBy(x => x.BulkId);

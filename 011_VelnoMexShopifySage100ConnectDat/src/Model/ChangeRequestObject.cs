@@ -12,7 +12,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.Model
 {
     public class ChangeRequestObject : ChangeDetectionOperation, IConnectivityChangeRequest
     {
-        public ChangeRequestObject(DataRow row) : base(new ErpPrimaryKey(FillKey(row)))
+        public ChangeRequestObject(DataRow row) : base(new ErpPrimaryKey(FillKey(row, "Erp")))
         {
             Guid = row.ToGuid("Guid");
             ShopId = row.ToInt16("ShopId");

@@ -26,20 +26,20 @@ internal class AsyncOperationHandler
     public async Task<IBulkOperationStatus> GetAsyncPendingOperationStatusAsync(string bulkId, short shopId)
     {
         var apiClient = _clientFactory.GetFileUploadClient(shopId);
-        return await apiClient.GetBulkStatusByIdAsync(bulkId);
+        return await apiClient.GetBulkStatusByIdAsync(bulkId, CancellationToken.None);
     }
 
     public async Task<ProductBundleOperationDto?> GetProductOperationAsync(string operationId, short shopId)
     {
         var apiClient = _clientFactory.GetProductBundleClient(shopId);
-        var response = await apiClient.GetProductOperationAsync(operationId);
+        var response = await apiClient.GetProductOperationAsync(operationId, CancellationToken.None);
         return response.ProductOperation;
     }
 
     public async Task<ProductUpdateContainerDto> UpdateBundleProductAsync(BundleProductUpdate update, short shopId)
     {
         var apiClient = _clientFactory.GetProductBundleClient(shopId);
-        return await apiClient.UpdateBundleProductAsync(update);
+        return await apiClient.UpdateBundleProductAsync(update, CancellationToken.None);
     }
 
     public async Task<IBulkOperationResponse<TModel>[]?> GetAsyncPendingOperationResponseAsync<TModel>(string downloadUrl) where TModel : class, IBulkOperationModel

@@ -1,6 +1,6 @@
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
-using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Const.TableNames;
+using static VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Const.TableNames;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Database;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.KeyImport.Sdk.Contracts.Data;
@@ -97,10 +97,10 @@ public class KeyImportContext : DataProvider, IKeyImportContext
             GroupsRecorded = groupsRecorded,
             GroupsManaged = isGroupSupported ? await CountManagedProductGroupsAsync(shopId) : 0,
             DuplicateKeysRemoved = duplicatesRemoved,
-            DuplicateKeysUndecided = await CountUndecidedDuplicateKeysAsync(shopId)
+            DuplicateKeysUndecided = await CountUndecidedDuplicateKeysAsync(shopId),
+            Conflicts = await GetConflictCountsAsync(shopId)
         };
 
-        report.Conflicts = await GetConflictCountsAsync(shopId);
         return report;
     }
 

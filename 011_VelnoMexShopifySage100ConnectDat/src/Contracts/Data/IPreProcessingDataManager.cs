@@ -1,0 +1,6 @@
+namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.Contracts.Data;
+
+public interface IPreProcessingDataManager
+{
+    Task ScheduleChangeTrackingAsync(CancellationToken cancellationToken);
+}
