@@ -87,11 +87,11 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
 
             parameters.Add("ShopId", shopId);
             parameters.Add("ProcessingPriority", 50000);
-            parameters.Add("ProcessingState", ConnectivityProcessingState.Waiting);
+            parameters.Add("ProcessingState", ConnectivityProcessingState.New);
             parameters.Add("ModelName", modelName);
             parameters.Add("ErpKeyColumns", string.Join(";", erpPrimaryKeyColumns));
             parameters.Add("Source", ChangeRequestSource.ChildrenProcessing);
-            parameters.Add("OperationType", CrudOperationType.Updated);
+            parameters.Add("OperationType", CrudOperationType.Update);
 
             var columns = erpPrimaryKeyColumns.Select((_, i) => $"Erp{i + 1}").ToList();
             columns.AddRange(new[]
@@ -239,7 +239,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
             foreach (var (order, add) in changeRequests)
             {
                 var changeRequest = add;
-                changeRequest.ProcessingState = ConnectivityProcessingState.Initiated;
+                changeRequest.ProcessingState = ConnectivityProcessingState.BulkWaiting;
                 changeRequest.OperationType = operationType;
                 changeRequest.BulkOrder = order;
                 changeRequest.BulkId = bulkId;
@@ -268,7 +268,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
                     continue;
                 }
 
-                changeRequest.ProcessingState = ConnectivityProcessingState.BatchWaiting;
+                changeRequest.ProcessingState = ConnectivityProcessingState.CustomBatchWating;
                 changeRequest.OperationType = operationType;
                 changeRequest.ShopifyId = shopifyId;
                 changeRequest.BatchUId = batchUId;
@@ -299,7 +299,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
                     continue;
                 }
 
-                changeRequest.ProcessingState = ConnectivityProcessingState.Prepared;
+                changeRequest.ProcessingState = ConnectivityProcessingState.ProductOperationWaiting;
                 changeRequest.OperationType = operationType;
                 changeRequest.BulkId = bulkId;
                 changeRequest.BulkOrder = order;
@@ -345,7 +345,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
             var selectCountOverSqlBuilder = QueryBuilderFactory.GetSqlBuilder<ChangeRequestObject>();
             selectCountOverSqlBuilder.SelectCountOver()
                 .From(TableNames.ChangeTrackingDefinition.TableChangeRequests)
-                .Where(x => x.ProcessingState,  ConnectivityProcessingState.Initiated)
+                .Where(x => x.ProcessingState,  ConnectivityProcessingState.BulkWaiting)
                 .Where(x => x.ShopId, shopId)
                 .GroupBy(x => x.BulkId);
 
@@ -364,7 +364,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
 
             selectBuilder.AppendLine("DECLARE @PendingChanges INT = (SELECT COUNT(0) FROM [" + tempTableName + "]);");
             selectBuilder.AppendLine($"DECLARE @PriorityValue INT = (SELECT CASE WHEN @PendingChanges > {limit} THEN {processingPriority.MassInsertProcessingPriorityValue} ELSE {processingPriority.RealTimeProcessingPriorityValue} END);");
-            selectBuilder.AppendLine($"DECLARE @ChangeRequestSource INT = (SELECT CASE WHEN @PendingChanges > {limit} THEN {(int)ChangeRequestSource.MassInsert} ELSE {(int)ChangeRequestSource.RealTime} END);");
+            selectBuilder.AppendLine($"DECLARE @ChangeRequestSource INT = (SELECT CASE WHEN @PendingChanges > {limit} THEN {(int)ChangeRequestSource.RealtimeLimitExceeded} ELSE {(int)ChangeRequestSource.PendingOperation} END);");
 
             // Add Insert 
             selectBuilder.AppendLine("");
@@ -388,7 +388,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.DataContext
             selectBuilder.AppendLine($"'{string.Join(";", keys).Replace("'", "''")}',");
             selectBuilder.AppendLine($"@PriorityValue,");
             selectBuilder.AppendLine($"@ChangeRequestSource,");
-            selectBuilder.AppendLine($"{(int)ConnectivityProcessingState.Waiting}");
+            selectBuilder.AppendLine($"{(int)ConnectivityProcessingState.New}");
             selectBuilder.AppendLine($"FROM {tempTableName}");
 
             if (keys.Any())
