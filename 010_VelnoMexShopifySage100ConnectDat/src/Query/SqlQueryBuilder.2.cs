@@ -61,9 +61,14 @@ public class SqlQueryBuilder<TModel> : SqlQueryBuilder where TModel : class
   public new SqlQueryBuilder<TModel> Select(string columns, int? top = null) => (SqlQueryBuilder<TModel>)base.Select(columns, top);
 
   /// <summary>
+  /// Defines to select all columns, which Dapper maps to the model's properties.
+  /// </summary>
+  public SqlQueryBuilder<TModel> Select() => Select("*");
+
+  /// <summary>
   /// Defines to select the count.
   /// </summary>
-  public SqlQueryBuilder<TModel> SelectCount() => Select("COUNT(0) AS [Count]");
+  public new SqlQueryBuilder<TModel> SelectCount() => Select("COUNT(0) AS [Count]");
 
   /// <summary>
   /// Defines to select the count over.
