@@ -39,6 +39,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Processing.Service;
             serviceCollection.AddSingleton<IChangeTrackingScheduler, BundleOperationChangesScheduler>();
             serviceCollection.AddSingleton<IChangeTrackingScheduler, ImageChangesScheduler>();
             serviceCollection.AddSingleton<IChangeTrackingScheduler, ImageFileChangesScheduler>();
+            serviceCollection.AddSingleton<IChangeTrackingScheduler, ProductMediaChangesScheduler>();
 
             serviceCollection.AddSingleton<IChangeTrackingScheduler, DatabaseChangeTrackingScheduler>();
             serviceCollection.AddSingleton<IChangeTrackingScheduler, PendingChangesChangeTrackingScheduler>();

@@ -11,7 +11,7 @@ using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Transfer;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Helpers;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Contracts.Processing;
-using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer.TransferResult;
+using static VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer.TransferResult;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Provider;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Transfer;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Modules;
@@ -44,7 +44,7 @@ internal class ChangeRequestResponseHandler : IChangeRequestResponseHandler
         _logger = logger;
     }
 
-    public async Task<bool> ProcessTransferResultAsync(CrudOperationType operationType, string modelName, IConnectivityChangeRequest[] changeRequests, Model.Sdk.Contracts.DataTransfer.ITransferResult transferResult)
+    public async Task<bool> ProcessTransferResultAsync(CrudOperationType operationType, string modelName, IConnectivityChangeRequest[] changeRequests, VelnoMex.Shopify.Sage100Connect.Model.Sdk.Contracts.DataTransfer.ITransferResult transferResult)
     {
         switch (transferResult)
         {
