@@ -8,7 +8,6 @@ using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.Metafield;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Scheduling;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Jobs;
-using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Processing;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Scheduling;
 using IDataProvider = VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Modules.IObjectCreationModule;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Media;

@@ -44,8 +44,8 @@ internal sealed record ImageUploadRequest
             Source: imageFile.FileName,
             Info: new FileUploadInfo
             (
-                FilePath: string.IsNullOrWhiteSpace(filename) ? imageFile.FileName : filename,
-                Alt: imageFile.Alt,
+                FileName: string.IsNullOrWhiteSpace(filename) ? imageFile.FileName : filename,
+                Title: imageFile.Alt,
                 MimeType: imageFile.MimeType
             )
         );

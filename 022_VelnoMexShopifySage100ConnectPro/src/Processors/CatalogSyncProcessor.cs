@@ -150,9 +150,9 @@ internal sealed class CatalogSyncProcessor
             var edges = page.Markets?.Edges;
             if (edges is not null)
                 markets.AddRange(edges.Select(edge => new DiscoveredMarket(
-                    edge.Node.Id, edge.Node.Name, edge.Node.Handle, Currency: null,
+                    edge.Node.Id, edge.Node.Name, edge.Node.Handle, CountryCodes: null,
                     // ACTIVE rule per status value (Shopify's MarketStatus enum), so no market edition is missed.
-                    IsActive: string.Equals(edge.Node.Status, "ACTIVE", StringComparison.OrdinalIgnoreCase))));
+                    Enabled: string.Equals(edge.Node.Status, "ACTIVE", StringComparison.OrdinalIgnoreCase))));
             hasNextPage = page.Markets?.PageInfo?.HasNextPage ?? false;
             cursor = page.Markets?.PageInfo?.EndCursor;
         }
@@ -175,11 +175,11 @@ internal sealed class CatalogSyncProcessor
                     edge.Node.Id,
                     edge.Node.Title,
                     // ACTIVE rule per status value (Shopify's CatalogStatus enum), so no catalog edition is missed.
-                    IsActive: string.Equals(edge.Node.Status, "ACTIVE", StringComparison.OrdinalIgnoreCase),
-                    PublicationId: edge.Node.Publication?.Id,
-                    PriceListId: edge.Node.PriceList?.Id,
-                    Currency: edge.Node.PriceList?.Currency,
-                    MarketId: edge.Node.Markets?.Nodes?.FirstOrDefault()?.Id)));
+                    Enabled: string.Equals(edge.Node.Status, "ACTIVE", StringComparison.OrdinalIgnoreCase),
+                    ShopifyPublicationId: edge.Node.Publication?.Id,
+                    ShopifyPriceListId: edge.Node.PriceList?.Id,
+                    CurrencyCode: edge.Node.PriceList?.Currency,
+                    ShopifyMarketId: edge.Node.Markets?.Nodes?.FirstOrDefault()?.Id)));
             hasNextPage = page.Catalogs?.PageInfo?.HasNextPage ?? false;
             cursor = page.Catalogs?.PageInfo?.EndCursor;
         }

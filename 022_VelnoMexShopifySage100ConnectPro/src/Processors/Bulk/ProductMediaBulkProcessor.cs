@@ -40,7 +40,7 @@ internal class ProductMediaBulkProcessor(IDataTransferModule dataTransferModule,
             .Where(x => !string.IsNullOrWhiteSpace(x)).Select(x => x!)
             .Distinct(StringComparer.Ordinal)
             .ToArray();
-        await _orderStraightener.StraightenAsync(shopId, affectedProductGids, new(),
+        await _orderStraightener.StraightenAsync(shopId, affectedProductGids, new Dictionary<string, string>(),
             CancellationToken.None);
         return true;
     }
@@ -60,7 +60,7 @@ internal class ProductMediaBulkProcessor(IDataTransferModule dataTransferModule,
 
         foreach (var node in media!)
         {
-            var shopifyPrimaryKey = new ShopifyPrimaryKey(changeRequest.ShopId, node.Id, new("ProductId", response.Data.ProductCreateMedia.Product.Id));
+            var shopifyPrimaryKey = new ShopifyPrimaryKey(changeRequest.ShopId, node.Id, [KeyValuePair.Create<string, object>("ProductId", response.Data.ProductCreateMedia.Product.Id)]);
             yield return new ModelKeyMapping
             {
                 OperationType = changeRequest.OperationType,

@@ -18,7 +18,7 @@ internal class ProductMetafieldBulkProcessor : BaseMetafieldBulkProcessor
     }
 
     /// <inheritdoc />
-    protected override string ModelName => nameof(DataTransfer.Models.ProductMetafield);
+    protected override string ModelName => nameof(Model.Sdk.Erp.Metafield.ProductMetafield);
 
     /// <inheritdoc />
     protected override string DefinitionAdminPath =>

@@ -18,7 +18,7 @@ internal class ProductVariantMetafieldBulkProcessor : BaseMetafieldBulkProcessor
     }
 
     /// <inheritdoc />
-    protected override string ModelName => nameof(DataTransfer.Models.ProductVariantMetafield);
+    protected override string ModelName => nameof(Model.Sdk.Erp.Metafield.ProductVariantMetafield);
 
     /// <inheritdoc />
     protected override string DefinitionAdminPath =>

@@ -32,13 +32,13 @@ internal sealed class CatalogPriceCollector
         case CatalogPriceRowState.Transferable:
           AddTransferable(variantPrice);
           break;
-        case CatalogPriceRowState.MissingInShopify:
+        case CatalogPriceRowState.VariantMissingInShop:
           _variantsMissingInShop++;
           break;
-        case CatalogPriceRowState.MissingSageRecord:
+        case CatalogPriceRowState.PriceMissingInSage:
           _variantsWithoutSagePrice++;
           break;
-        case CatalogPriceRowState.NoSagePrice:
+        case CatalogPriceRowState.VariantArticleBaseRow:
           break;
       }
     }

@@ -10,7 +10,6 @@ using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Helpers;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Configuration;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
-using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.ChildrenProvider.Base;
 
 namespace VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.ChildrenProvider;
 

@@ -12,7 +12,6 @@ using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Contracts.Erp;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Metafield;
-using VelnoMex.Shopify.Sage100Connect.Processing.Models.Contracts.Processors.DataProvider;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.Metafield;
 using System.Linq;
 

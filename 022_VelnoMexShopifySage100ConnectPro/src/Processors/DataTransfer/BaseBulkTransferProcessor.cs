@@ -26,7 +26,7 @@ internal abstract class BaseBulkTransferProcessor<TCreateOptions> : BaseTransfer
     {
         if (transferObjects.IsNullOrEmpty())
         {
-            return TransferResult.Success();
+            return TransferResult.Success([]);
         }
 
         //Step 1: Get a set of NewShopifyEntity (options needed to perform the operation)

@@ -40,7 +40,7 @@ internal abstract class BaseMetafieldDeleteProcessor : ITransferProcessor
 
         if (identifiers.Length == 0)
         {
-            return TransferResult.Success();
+            return TransferResult.Success([]);
         }
 
         var metaFieldClient = _clientFactory.GetMetaFieldClient(shopId);
@@ -59,6 +59,6 @@ internal abstract class BaseMetafieldDeleteProcessor : ITransferProcessor
             "Removed {MetafieldCount} of {RequestedCount} requested {ModelName} metafield(s) in shop {ShopId}; the rest were not set on those owners.",
             removed, identifiers.Length, ModelName, shopId);
 
-        return TransferResult.Success();
+        return TransferResult.Success([]);
     }
 }

@@ -66,7 +66,7 @@ internal abstract class BaseMetafieldTransferProcessor : BaseBulkTransferProcess
         return containers
             .Select(container => new MetaFieldsSetBatchOptions
             {
-                MetaFields = MetafieldBatches.SplitAtLimit(container.Values).attached.Select(value => new MetaFieldsSetOptions
+                MetaFields = MetafieldBatches.SplitAtLimit(container.Values).Head.Select(value => new MetaFieldsSetOptions
                 {
                     OwnerId = container.OwnerId,
                     Namespace = value.Namespace,
@@ -115,7 +115,7 @@ internal abstract class BaseMetafieldTransferProcessor : BaseBulkTransferProcess
     {
         foreach (var container in containers.Where(x => x.Values.Count > 25))
         {
-            var surplus = MetafieldBatches.SplitAtLimit(container.Values).remainder.Select(value => new MetaFieldInput(
+            var surplus = MetafieldBatches.SplitAtLimit(container.Values).Tail.Select(value => new MetaFieldInput(
                 value.Namespace,
                 value.Key,
                 value.Type,

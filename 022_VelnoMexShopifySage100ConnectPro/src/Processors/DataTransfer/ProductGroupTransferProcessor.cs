@@ -3,7 +3,7 @@ using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Transfer;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Product;
-using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Base;
+using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk.Base;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.ProductVariations;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.Product;

@@ -7,7 +7,6 @@ using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk.File;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk.Request;
-using VelnoMex.Shopify.Sage100Connect.Processing.Models.Abstractions;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Clients;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Factory;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Parser;

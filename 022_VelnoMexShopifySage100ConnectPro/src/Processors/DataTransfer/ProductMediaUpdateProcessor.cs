@@ -42,7 +42,7 @@ internal class ProductMediaUpdateProcessor(IGraphQLClientFactory clientFactory, 
     /// case-insensitively; the processing state and the transfer objects play no part in the
     /// decision.
     /// </summary>
-    public Task<bool> CanHandleAsync(string modelName, CrudOperationType operationType, ConnectivityProcessingState processingState, SortedList<int, IShopifyTransferObject> transferObject) => Task.FromResult(modelName.Equals(nameof(Model.Sdk.Entities.Shopify.ProductMedia), StringComparison.OrdinalIgnoreCase) && operationType == CrudOperationType.Update);
+    public Task<bool> CanHandleAsync(string modelName, CrudOperationType operationType, ConnectivityProcessingState processingState, SortedList<int, IShopifyTransferObject> transferObject) => Task.FromResult(modelName.Equals(nameof(Model.Sdk.DataTransfer.Models.ProductMedia), StringComparison.OrdinalIgnoreCase) && operationType == CrudOperationType.Update);
 
     public async Task<ITransferResult> ProcessAsync(short shopId, string modelName, CrudOperationType crudOperationType, ConnectivityProcessingState processingState, CrudOperationType operationType, SortedList<int, IShopifyTransferObject> transferObjects)
     {
@@ -74,7 +74,7 @@ internal class ProductMediaUpdateProcessor(IGraphQLClientFactory clientFactory, 
 
         // Runs last, once every medium of the batch is in its final state, and covers every
         // product in the plan, including those whose updates failed.
-        await orderStraightener.StraightenAsync(shopId, TouchedProductIds(plan), newMediaIdsByOldMediaId);
+        await orderStraightener.StraightenAsync(shopId, TouchedProductIds(plan), newMediaIdsByOldMediaId, CancellationToken.None);
 
         if (rebuiltMediaIds.Count > 0)
         {

@@ -12,5 +12,5 @@ namespace VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.DataTrans
 /// </summary>
 internal class ProductMetafieldDeleteProcessor(IGraphQLClientFactory clientFactory, ILogger<ProductMetafieldDeleteProcessor> logger) : BaseMetafieldDeleteProcessor(clientFactory, logger)
 {
-    protected override string ModelName => nameof(Sdk.Entities.Shopify.ProductMetafield);
+    protected override string ModelName => nameof(Model.Sdk.Erp.Metafield.ProductMetafield);
 }

@@ -25,10 +25,10 @@ internal class ProductMetafieldTransferProcessor(
     /// <summary>
     /// The model name under which these metafields are transferred.
     /// </summary>
-    protected override string ModelName => nameof(Sdk.Entities.Shopify.ProductMetafield);
+    protected override string ModelName => nameof(Model.Sdk.Erp.Metafield.ProductMetafield);
     /// <summary>
     /// The owner model and owner type make a product the resource each metafield belongs to.
     /// </summary>
-    protected override string OwnerModelName => nameof(Sdk.Entities.Shopify.Product);
-    protected override string OwnerType => Model.Sdk.Shopify.Metafields.OwnerType.PRODUCT;
+    protected override string OwnerModelName => nameof(Model.Sdk.DataTransfer.Models.Product);
+    protected override string OwnerType => ShopifyClient.Sdk.Const.MetaFieldOwnerTypes.Product;
 }

@@ -52,7 +52,7 @@ internal class ProductMetafieldDefinitionInitializer
                 return;
             }
 
-            MetafieldMapping[] mappings = await _metafieldMappingContext.Value.GetMappingsAsync(OwnerModelName);
+            IReadOnlyList<MetafieldMapping> mappings = await _metafieldMappingContext.Value.GetMappingsAsync(OwnerModelName);
 
             foreach (MetafieldMapping mapping in mappings)
             {

@@ -136,8 +136,8 @@ internal sealed class UnitPriceMeasurementResolver
 
         return new UnitPriceMeasurementInput(
             (double)scaledQuantity,
-            quantityUnit: measuredUnit,
+            QuantityUnit: measuredUnit,
             (int)scaledReference,
-            referenceUnit: measuredUnit);
+            ReferenceUnit: measuredUnit);
     }
 }
