@@ -33,6 +33,7 @@ public static class ServiceCollectionExtensions
         serviceCollection.AddSingleton<Lazy<IDataProvider>>(sp => new Lazy<IDataProvider>(
             sp.GetRequiredService<IDataProvider>));
         serviceCollection.AddModelProcessor<FulfillmentQueueProcessor>();
+        serviceCollection.AddModelProcessor<OrderShipmentQueueProcessor>();
         serviceCollection.AddModelProcessor<OrderCancellationQueueProcessor>();
         serviceCollection.AddModelProcessor<OrderPartialCancellationQueueProcessor>();
         serviceCollection.AddModelProcessor<OrderReturnQueueProcessor>();

@@ -54,7 +54,7 @@ internal class ImageFileTransferProcessor : BaseTransferProcessor
     {
         return Task.FromResult(
             modelName.Equals(nameof(ImageFile), StringComparison.OrdinalIgnoreCase)
-            && processingState == ConnectivityProcessingState.SendingToShopify
+            && processingState == ConnectivityProcessingState.Waiting
             && operationType == CrudOperationType.Create);
     }
 

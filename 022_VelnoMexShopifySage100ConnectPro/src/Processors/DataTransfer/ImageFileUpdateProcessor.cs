@@ -51,7 +51,7 @@ internal class ImageFileUpdateProcessor : BaseTransferProcessor
         SortedList<int, IShopifyTransferObject> transferObject)
     {
         return Task.FromResult(modelName.Equals(nameof(ImageFile), StringComparison.OrdinalIgnoreCase)
-            && processingState == ConnectivityProcessingState.QueueToPost
+            && processingState == ConnectivityProcessingState.Waiting
             && operationType == CrudOperationType.Update);
     }
 

@@ -34,7 +34,7 @@ internal class ProductMediaTransferProcessor(
     {
         if (transferObject.Any(x => !x.Value.ModelName.Equals("ProductMedia", StringComparison.OrdinalIgnoreCase)))
             return Task.FromResult(false);
-        return Task.FromResult(operationType == CrudOperationType.Upsert);
+        return Task.FromResult(operationType == CrudOperationType.Create);
     }
 
     protected override async Task<BulkProductMediaCreateOptions[]> GetUpsertOptionsAsync(CrudOperationType operationType
