@@ -22,7 +22,8 @@ public class JsonLParser(INoUpdateFieldConfiguration noUpdateFieldConfiguration)
     {
         var settings = new JsonSerializerSettings
         {
-            ContractResolver = new JsonLineContractResolver(noUpdateFieldConfiguration, operationType),
+            // a resolver of its own per call (CamelCasePropertyNamesContractResolver would share one cache for all operations)
+            ContractResolver = new JsonLineContractResolver(noUpdateFieldConfiguration, operationType) { NamingStrategy = new CamelCaseNamingStrategy() },
             Formatting = Formatting.None
         };
 
@@ -49,7 +50,7 @@ public class JsonLParser(INoUpdateFieldConfiguration noUpdateFieldConfiguration)
     }
 
     private sealed class JsonLineContractResolver(INoUpdateFieldConfiguration configuration, CrudOperationType operationType)
-        : CamelCasePropertyNamesContractResolver
+        : DefaultContractResolver
     {
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
         {

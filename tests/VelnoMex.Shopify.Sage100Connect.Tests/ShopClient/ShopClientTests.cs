@@ -1,0 +1,149 @@
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Exceptions;
+using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Location;
+using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.PriceList;
+using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Exceptions;
+using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Factory;
+using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Search;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace VelnoMex.Shopify.Sage100Connect.Tests.ShopClient;
+
+public class ShopClientTests
+{
+    private static IGraphQLClientFactory Factory(ShopListener shop) => shop.Services().GetRequiredService<IGraphQLClientFactory>();
+
+    [Fact]
+    public async Task Order_import_page_is_sent_with_token_and_variables_and_read_into_the_order_classes()
+    {
+        using var shop = new ShopListener("""
+            {"data":{"orders":{"edges":[{"cursor":"c1","node":{"id":"gid://shopify/Order/1","name":"#1001","createdAt":"2026-05-01T10:00:00Z",
+              "customerLocale":"de-DE","taxesIncluded":true,"tags":["web"],"paymentGatewayNames":["paypal"],
+              "metafields":{"nodes":[{"namespace":"erp","key":"cost_center","value":"4711","type":"single_line_text_field"}]},
+              "customer":{"id":"gid://shopify/Customer/7","defaultEmailAddress":{"emailAddress":"a@b.de"}},
+              "transactions":[{"id":"t1","kind":"SALE","status":"SUCCESS","gateway":"paypal","amountSet":{"shopMoney":{"amount":"19.90","currencyCode":"EUR"}},"paymentDetails":{"paymentMethodName":"paypal"}}],
+              "lineItems":{"nodes":[{"id":"li1","sku":"A-1","quantity":2,"isGiftCard":false,"taxable":true,
+                "originalUnitPriceSet":{"shopMoney":{"amount":"9.95","currencyCode":"EUR"}},
+                "taxLines":[{"rate":0.19,"title":"MwSt","priceSet":{"shopMoney":{"amount":"3.18","currencyCode":"EUR"}}}],
+                "lineItemGroup":{"id":"g1","title":"Set","quantity":1,"productId":"p9","variantSku":"SET-1"}}]},
+              "currentTotalPriceSet":{"shopMoney":{"amount":"19.90","currencyCode":"EUR"}}}}],
+              "pageInfo":{"hasNextPage":true,"endCursor":"c1"}}}}
+            """);
+        var criteria = new OrderImportCriteria(["paid"], "unfulfilled", true, null, [], null);
+
+        var result = await Factory(shop).GetOrderClient(1).GetImportOrdersAsync(criteria, 50, "c0", CancellationToken.None,
+            new OrderMetafieldSelection(["erp.cost_center"], []));
+
+        var request = shop.Requests.Single();
+        Assert.Equal("/admin/api/graphql.json", request.Path);
+        Assert.Equal("secret-1", request.Token);
+        Assert.Contains("$orderMetafieldKeys: [String!]", request.Json.GetProperty("query").GetString());
+        Assert.DoesNotContain("customerMetafieldKeys", request.Json.GetProperty("query").GetString());
+        Assert.Equal(criteria.ToSearchQuery(), request.Variables.GetProperty("query").GetString());
+        Assert.Equal(50, request.Variables.GetProperty("first").GetInt32());
+        Assert.Equal("c0", request.Variables.GetProperty("after").GetString());
+        Assert.Equal("erp.cost_center", request.Variables.GetProperty("orderMetafieldKeys")[0].GetString());
+
+        var order = result.Orders!.Edges!.Single().Node!;
+        Assert.Equal(("de-DE", "a@b.de", "erp.cost_center", "c1"), (order.Locale, order.Customer!.DefaultEmailAddress!.EmailAddress, order.Metafields!.Nodes![0].QualifiedKey, result.Orders.PageInfo!.EndCursor));
+        var line = order.LineItems!.Nodes!.Single();
+        Assert.Equal((9.95m, 0.19m, 2, "SET-1"), (line.OriginalUnitPriceSet!.ShopMoney!.AmountDecimal, line.TaxLines![0].Rate, line.Quantity, line.LineItemGroup!.VariantSku));
+        Assert.Equal(("paypal", 19.90m), (order.Transactions![0].PaymentDetails!.PaymentMethodName, order.CurrentTotalPriceSet!.ShopMoney!.AmountDecimal));
+    }
+
+    [Fact]
+    public async Task Catalogs_are_read_with_price_list_publication_and_market()
+    {
+        using var shop = new ShopListener("""
+            {"data":{"catalogs":{"edges":[{"node":{"id":"cat1","title":"DE","status":"ACTIVE","priceList":{"id":"pl1","currency":"EUR"},
+              "publication":{"id":"pub1"},"markets":{"nodes":[{"id":"m1","name":"Germany"}]}}}],"pageInfo":{"hasNextPage":false,"endCursor":null}}}}
+            """);
+
+        var page = await Factory(shop).GetCatalogClient(1).GetCatalogsAsync(25, null, CancellationToken.None);
+
+        var node = page.Catalogs!.Edges!.Single().Node!;
+        Assert.Equal(("cat1", "EUR", "pub1", "m1"), (node.Id, node.PriceList!.Currency, node.Publication!.Id, node.Markets!.Nodes![0].Id));
+        Assert.False(shop.Requests.Single().Variables.TryGetProperty("after", out _));
+    }
+
+    [Fact]
+    public async Task Market_update_adds_missing_countries_and_deletes_regions_no_longer_wanted()
+    {
+        using var shop = new ShopListener(
+            """{"data":{"market":{"regions":{"nodes":[{"id":"r-de","code":"DE"},{"id":"r-at","code":"AT"}]}}}}""",
+            """{"data":{"marketUpdate":{"market":{"id":"m1","handle":"dach","status":"ACTIVE"},"userErrors":[]}}}""");
+
+        var result = await Factory(shop).GetMarketWriteClient(1).UpdateMarketAsync("m1", "DACH", "dach", ["DE", "FR"], true, CancellationToken.None);
+
+        Assert.Equal("m1", result.MarketUpdate!.Market!.Id);
+        var conditions = shop.Requests[1].Variables.GetProperty("input").GetProperty("conditions");
+        Assert.Equal("FR", conditions.GetProperty("conditionsToAdd").GetProperty("regionsCondition").GetProperty("regions")[0].GetProperty("countryCode").GetString());
+        Assert.Equal("r-at", conditions.GetProperty("conditionsToDelete").GetProperty("regionsCondition").GetProperty("ids")[0].GetString());
+    }
+
+    [Fact]
+    public async Task Location_is_created_with_its_input_variable()
+    {
+        using var shop = new ShopListener("""{"data":{"locationAdd":{"location":{"id":"gid://shopify/Location/5","name":"Default","isActive":true},"userErrors":[]}}}""");
+        var factory = Factory(shop);
+
+        var created = await factory.GetLocationClient(1).GetOrCreateLocationAsync(
+            new LocationCreateVariables { Name = "Default", Address = new LocationCreateAddressVariables("Weg 1", "Bonn", "53111", "DE") }, CancellationToken.None);
+
+        Assert.Equal("gid://shopify/Location/5", created.Location!.Id);
+        var input = shop.Requests.Single().Variables.GetProperty("input");
+        Assert.Equal(("Default", "Weg 1", "DE"), (input.GetProperty("name").GetString(), input.GetProperty("address").GetProperty("address1").GetString(), input.GetProperty("address").GetProperty("countryCode").GetString()));
+    }
+
+    [Fact]
+    public async Task Metafield_definition_check_and_bundle_operation_are_read()
+    {
+        using var shop = new ShopListener(
+            """{"data":{"metafieldDefinitions":{"nodes":[{"id":"d1"}]}}}""",
+            """{"data":{"productOperation":{"status":"COMPLETE","id":"op1","product":{"id":"p1","variants":{"nodes":[{"id":"v1","sku":"B-1","inventoryItem":{"id":"ii1"}}]}},"userErrors":[]}}}""");
+        var factory = Factory(shop);
+
+        Assert.True(await factory.GetMetaFieldClient(1).HasDefinitionAsync("ORDER", "erp", "number", CancellationToken.None));
+        var operation = (await factory.GetProductBundleClient(1).GetProductOperationAsync("op1")).ProductOperation!;
+
+        Assert.Equal(("COMPLETE", "ii1"), (operation.Status, operation.Product!.Variants!.Nodes![0].InventoryItem!.Id));
+        Assert.Equal("ORDER", shop.Requests[0].Variables.GetProperty("ownerType").GetString());
+    }
+
+    [Fact]
+    public async Task Bulk_mutation_is_started_after_a_staged_upload()
+    {
+        using var shop = new ShopListener(
+            """{"data":{"stagedUploadsCreate":{"stagedTargets":[{"url":"https://up","resourceUrl":"https://up/r","parameters":[{"name":"key","value":"tmp/vars.jsonl"}]}],"userErrors":[]}}}""",
+            """{"data":{"bulkOperationRunMutation":{"bulkOperation":{"id":"gid://shopify/BulkOperation/9","status":"CREATED","createdAt":"2026-05-01T10:00:00Z","fileSize":null,"query":"q","rootObjectCount":"0","url":null,"partialDataUrl":null},"userErrors":[]}}}""");
+        var factory = Factory(shop);
+
+        var staged = await factory.GetFileUploadClient(1).CreateStagedUploadAsync("vars", CancellationToken.None);
+        var bulk = await factory.GetProductClient(1).UpsertProductAsync(staged.StagedTargets![0].UploadParameters![0].Value, CancellationToken.None);
+
+        var upload = shop.Requests[0].Variables.GetProperty("input")[0];
+        Assert.Equal(("BULK_MUTATION_VARIABLES", "POST", "vars"), (upload.GetProperty("resource").GetString(), upload.GetProperty("httpMethod").GetString(), upload.GetProperty("filename").GetString()));
+        Assert.Equal("tmp/vars.jsonl", shop.Requests[1].Variables.GetProperty("uploadPath").GetString());
+        Assert.Contains("productSet(input: $input)", shop.Requests[1].Variables.GetProperty("mutation").GetString());
+        Assert.Equal("gid://shopify/BulkOperation/9", bulk!.BulkOperation!.BulkOperation!.Id);
+    }
+
+    [Fact]
+    public async Task User_errors_throttling_and_http_failures_become_exceptions()
+    {
+        using var shop = new ShopListener(request => request.Body.Contains("priceListFixedPricesDelete")
+            ? (200, """{"data":{"priceListFixedPricesDelete":{"deletedFixedPriceVariantIds":[],"userErrors":[{"field":["variantIds"],"message":"not found","code":"PRICE_NOT_FIXED"}]}}}""")
+            : request.Body.Contains("productDeleteMedia")
+                ? (200, """{"data":{"productDeleteMedia":{"deletedMediaIds":null,"mediaUserErrors":[{"field":["mediaIds"],"message":"gone"}]}}}""")
+                : request.Body.Contains("catalogs")
+                    ? (200, """{"errors":[{"message":"Throttled","extensions":{"code":"THROTTLED"}}]}""")
+                    : (500, "oops"));
+        var factory = Factory(shop);
+
+        var userErrors = await Assert.ThrowsAsync<ShopifyApiException>(() => factory.GetPriceListClient(1).RemoveFixedPricesAsync("pl1", ["v1"], CancellationToken.None));
+        Assert.Equal("PRICE_NOT_FIXED", userErrors.GetPayload<PriceListFixedPricesDeleteDto>()!.UserErrors![0].Code);
+        Assert.Contains("gone", (await Assert.ThrowsAsync<ShopifyApiException>(() => factory.GetProductMediaClient(1).RemoveProductMediaAsync("p1", ["m1"]))).UserErrors);
+        await Assert.ThrowsAsync<ShopifyThrottleException>(() => factory.GetCatalogClient(1).GetCatalogsAsync(10, null, CancellationToken.None));
+        var failed = await Assert.ThrowsAsync<ShopifyApiException>(() => factory.GetOrderClient(1).GetReturnReasonDefinitionsAsync(CancellationToken.None));
+        Assert.IsType<HttpRequestException>(failed.InnerException);
+    }
+}
