@@ -10,6 +10,10 @@ using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Configuration;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Database;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Media;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
+using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.OrderShipment;
+using System.ComponentModel.DataAnnotations.Schema;
+using Dapper;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace VelnoMex.Shopify.Sage100Connect.Data.Context;
@@ -77,6 +81,14 @@ public static class DependencyInjectionExtensions
         // Added, not tried: it replaces the empty configuration that the shop client registers as fallback.
         serviceCollection.AddSingleton<INoUpdateFieldConfiguration, NoUpdateFieldConfiguration>();
         serviceCollection.AddSingleton<IArticleImagePreparation, StandardArticleImagePreparation>();
+
+        // Dapper follows the [Column] names of the row models only through this type map.
+        foreach (var type in new[] { typeof(Market).Assembly, typeof(OrderShipmentQueue).Assembly }
+                     .SelectMany(assembly => assembly.GetTypes())
+                     .Where(type => type.GetProperties().Any(property => property.IsDefined(typeof(ColumnAttribute), true))))
+        {
+            SqlMapper.SetTypeMap(type, new ColumnAttributeTypeMap(type));
+        }
 
         return serviceCollection;
     }
