@@ -50,7 +50,7 @@ public abstract class TransferResult(bool isOk) : ITransferResult
             ModelKeyMappings = modelKeyMappings
         };
 
-    public static SuccessTransferResult Success(IModelKeyMapping[] modelKeyMappings) =>
+    public static SuccessTransferResult Success(params IModelKeyMapping[] modelKeyMappings) =>
         new()
         {
             ModelKeyMappings = modelKeyMappings

@@ -8,5 +8,5 @@ namespace VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.OrderShipment;
 [Table("LBVLogVersanddaten")]
 public class OrderShipmentEntity : BaseOrderShipment
 {
-    
+    public string? FulfillmentId { get; init; }
 }
