@@ -9,6 +9,7 @@
  */
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Metafield;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Clients;
+using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Exceptions;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Metafields;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Validation;
 using GraphQL.Client.Http;
@@ -140,7 +141,15 @@ public class MetaFieldClient
 
         string mutation = GetCreateMetaFieldDefinitionMutation();
 
-        return await SendMutationAsync<MetaFieldDefinitionCreateData>(mutation, variables, cancellationToken);
+        try
+        {
+            return await SendMutationAsync<MetaFieldDefinitionCreateData>(mutation, variables, cancellationToken);
+        }
+        catch (ShopifyApiException e) when (e.GetPayload<MetaFieldDefinitionCreateData>()?.UserErrors is { Length: > 0 })
+        {
+            // A refused definition comes back with its user errors: the callers decide (a refused pin is retried unpinned).
+            return e.GetPayload<MetaFieldDefinitionCreateData>();
+        }
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Location;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.PriceList;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Exceptions;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Factory;
+using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Metafields;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Search;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -95,14 +96,20 @@ public class ShopClientTests
     }
 
     [Fact]
-    public async Task Metafield_definition_check_and_bundle_operation_are_read()
+    public async Task Metafield_definitions_and_bundle_operation_are_read()
     {
         using var shop = new ShopListener(
             """{"data":{"metafieldDefinitions":{"nodes":[{"id":"d1"}]}}}""",
+            """{"data":{"metafieldDefinitionCreate":{"createdDefinition":null,"userErrors":[{"field":["definition"],"message":"pin limit reached"}]}}}""",
             """{"data":{"productOperation":{"status":"COMPLETE","id":"op1","product":{"id":"p1","variants":{"nodes":[{"id":"v1","sku":"B-1","inventoryItem":{"id":"ii1"}}]}},"userErrors":[]}}}""");
         var factory = Factory(shop);
 
         Assert.True(await factory.GetMetaFieldClient(1).HasDefinitionAsync("ORDER", "erp", "number", CancellationToken.None));
+        var refused = await factory.GetMetaFieldClient(1).CreateDefinitionAsync(
+            new MetaFieldDefinitionInput { OwnerType = "ORDER", Namespace = "erp", Key = "number", Type = "single_line_text_field", Name = "ERP", Pin = true, StorefrontAccess = "NONE" }, CancellationToken.None);
+        Assert.Equal("pin limit reached", refused!.UserErrors![0].Message);
+        var definition = shop.Requests[1].Variables.GetProperty("definition");
+        Assert.Equal((true, "NONE", false), (definition.GetProperty("pin").GetBoolean(), definition.GetProperty("access").GetProperty("storefront").GetString(), definition.TryGetProperty("description", out _)));
         var operation = (await factory.GetProductBundleClient(1).GetProductOperationAsync("op1")).ProductOperation!;
 
         Assert.Equal(("COMPLETE", "ii1"), (operation.Status, operation.Product!.Variants!.Nodes![0].InventoryItem!.Id));
