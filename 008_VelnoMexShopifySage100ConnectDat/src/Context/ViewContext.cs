@@ -3,7 +3,6 @@ using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Database;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.View;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Model;
-using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Const;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Database;
