@@ -4,7 +4,7 @@ using System.Configuration;
 
 namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Data.Configuration
 {
-    public class ServiceSettingsSection : ConfigurationSection
+    public class ServiceSettingsSection : System.Configuration.ConfigurationSection
     {
         public const string ConfigSection = "serviceSettings";
 
