@@ -3,7 +3,6 @@ using System.Text.Json;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Contracts;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Data.Configuration;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Logging;
-using VelnoMex.Shopify.Sage100Connect.OrderService.SData.Standard.Sdk.Contracts;
 using VelnoMex.Shopify.Sage100Connect.OrderService.SData.Standard.Sdk.Models;
 using Sage100Connect.OrderService.SData.Sdk.Contracts;
 using System.Web;

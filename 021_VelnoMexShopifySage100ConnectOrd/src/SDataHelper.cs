@@ -613,10 +613,8 @@ public class SDataHelper : ISDataHelper
 
         // Extensions append their needed libraries here
         args.Append($" {string.Join(" ", appServerAssemblyArgs.ExtensionLibPaths)}");
-        // This output path is the same file GetAssemblyInfoAsync reads; it is joined with
-        // backslashes, so it assumes Windows path separators.
-        args.Append($" /out:\"{AppContext.BaseDirectory}\\{appServerAssemblyArgs.AppServerPath}\\{AppNamePrefix}" +
-                    $"{appServerAssemblyArgs.AppName}.dll\"");
+        // This output path is the same file GetAssemblyInfoAsync reads.
+        args.Append($" /out:\"{Path.Combine(AppContext.BaseDirectory, appServerAssemblyArgs.AppServerPath, AppNamePrefix + appServerAssemblyArgs.AppName + ".dll")}\"");
         args.Append($" {string.Join(" ", appServerAssemblyArgs.CombinedPaths)}");
         var arguments = args.ToString();
 
@@ -629,7 +627,17 @@ public class SDataHelper : ISDataHelper
             WorkingDirectory = Path.Combine(AppContext.BaseDirectory, appServerAssemblyArgs.AppPath)
         };
 
-        var process = Process.Start(startInfo);
+        Process process;
+        try
+        {
+            process = Process.Start(startInfo);
+        }
+        catch (System.ComponentModel.Win32Exception)
+        {
+            // ilrepack.exe is a Windows program; elsewhere it cannot be started.
+            process = null;
+        }
+
         if (process == null)
         {
             Core.Sdk.Logging.Logger.Error(nameof(ISDataHelper), nameof(PackAppServerAssemblyAsync),
