@@ -234,7 +234,8 @@ public class PrimaryKeyManager : DataProvider, IPrimaryKeyManager
 
         SqlQueryBuilder sqlBuilder = base.QueryBuilderFactory.GetSqlBuilder();
         sqlBuilder
-            .InsertInto(tableDefinition)
+            .InsertInto(tableDefinition.Name, values.Keys
+                .OrderBy(x => x, StringComparer.OrdinalIgnoreCase).Select(x => $"[{x}]").ToArray())
             .Values(values);
 
         int queryResult = await base.ExecuteAsync(sqlBuilder);
@@ -290,7 +291,7 @@ public class PrimaryKeyManager : DataProvider, IPrimaryKeyManager
         }
 
         // The value read back is treated as the number of deleted rows, and 1 counts as success.
-        int queryResult = await base.GetFirstResultAsync(
+        int queryResult = await base.GetFirstResultAsync<int>(
             sqlBuilder,
             true,
             i => i == 1);
