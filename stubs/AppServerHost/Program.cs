@@ -25,7 +25,7 @@ public static class AppServer
             Version.Parse(app.Configuration["ErpVersion"] ?? "9.0.10"),
             Path.Combine(AppContext.BaseDirectory, "AssemblyCache"),
             typeof(VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.OrderService).Assembly);
-        var connectionString = app.Configuration.GetConnectionString("Erp") ?? "Server=127.0.0.1;Integrated Security=true;TrustServerCertificate=true";
+        var connectionString = app.Configuration.GetConnectionString("Erp") ?? "Server=127.0.0.1;TrustServerCertificate=true";
 
         app.MapPost("/sdata/ol/{application}/{database};{mandant}/$service/{call}", async (HttpRequest request, string database, short mandant, string call) =>
         {

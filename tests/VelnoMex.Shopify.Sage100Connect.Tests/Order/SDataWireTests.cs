@@ -1,0 +1,45 @@
+using AppServerHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.FileProviders;
+using VelnoMex.Shopify.Sage100Connect.Core.Standard.Sdk.Order;
+using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Data;
+using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Data.Configuration;
+using VelnoMex.Shopify.Sage100Connect.OrderService.SData;
+
+namespace VelnoMex.Shopify.Sage100Connect.Tests.Order;
+
+/// <summary>021's SData client against the stand-in application server host and 004's service.</summary>
+public class SDataWireTests
+{
+    [Fact]
+    public async Task CreateOrder_runs_the_order_service_behind_the_host_and_its_result_comes_back()
+    {
+        await using var host = AppServer.Build(["--urls", "https://127.0.0.1:0", "--ConnectionStrings:Erp", "Server=127.0.0.1,1;Connect Timeout=2;TrustServerCertificate=true", "--Logging:LogLevel:Default", "Warning"]);
+        await host.StartAsync();
+        var port = new Uri(host.Urls.First()).Port;
+
+        // The files the client needs before it calls: a build folder for the reported version and ilrepack.
+        var root = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(root, "AppServer", "OrderService", "9.0.10"));
+        File.WriteAllBytes(Path.Combine(root, "AppServer", "OrderService", "9.0.10", "Order.dll"), []);
+        Directory.CreateDirectory(Path.Combine(root, "tools"));
+        File.WriteAllBytes(Path.Combine(root, "tools", "ilrepack.exe"), []);
+
+        var configuration = new OfficeLineConfigurationManager(new ServiceSettingsSection
+        {
+            SDataConnections = [new SDataConnection { ShopId = 1, Mandant = 1, Database = "erp", BaseAddress = $"127.0.0.1:{port}", Unsecure = true }]
+        });
+        var httpClients = new ServiceCollection().AddSDataClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
+        var client = new SDataClientFactory(httpClients, configuration, new SDataHelper(new PhysicalFileProvider(root))).CreateSDataClient(1);
+        var order = new OrderRequest { ShopId = 1, OrderId = "gid://shopify/Order/7", ReferenceNumber = "#1007", Customer = new CustomerRequest { ShopId = 1 } };
+
+        var request = await client.CreateExecuteMethodRequestAsync("OrderService", "OrderServiceExtensions", "test", order.ShopId,
+            "VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.OrderService", nameof(OrderServiceExecuteableMethods.CreateOrder), order);
+        var result = await client.ExecuteMethodAsync<OrderResult>(request);
+
+        // No ERP database answers here: the order service reports that, with the details it collected.
+        Assert.Equal((order.OrderId, false, OrderStatus.BillMode), (result.OrderId, result.Success, result.OrderStatus));
+        Assert.StartsWith("Internal server error", result.Message);
+        Assert.Contains(result.Details, detail => detail.StartsWith("Fehler: OrderProcessor.ProcessOrder: [1/gid://shopify/Order/7]"));
+    }
+}
