@@ -121,7 +121,7 @@ public class ShopClientTests
     {
         using var shop = new ShopListener(
             """{"data":{"stagedUploadsCreate":{"stagedTargets":[{"url":"https://up","resourceUrl":"https://up/r","parameters":[{"name":"key","value":"tmp/vars.jsonl"}]}],"userErrors":[]}}}""",
-            """{"data":{"bulkOperationRunMutation":{"bulkOperation":{"id":"gid://shopify/BulkOperation/9","status":"CREATED","createdAt":"2026-05-01T10:00:00Z","fileSize":null,"query":"q","rootObjectCount":"0","url":null,"partialDataUrl":null},"userErrors":[]}}}""");
+            """{"data":{"bulkOperationRunMutation":{"bulkOperation":{"id":"gid://shopify/BulkOperation/9","status":"CREATED","createdAt":"2026-05-01T10:00:00Z","fileSize":null,"query":"q","rootObjectCount":"0","url":"https://r/1","partialDataUrl":null},"userErrors":[]}}}""");
         var factory = Factory(shop);
 
         var staged = await factory.GetFileUploadClient(1).CreateStagedUploadAsync("vars", CancellationToken.None);
@@ -131,7 +131,7 @@ public class ShopClientTests
         Assert.Equal(("BULK_MUTATION_VARIABLES", "POST", "vars"), (upload.GetProperty("resource").GetString(), upload.GetProperty("httpMethod").GetString(), upload.GetProperty("filename").GetString()));
         Assert.Equal("tmp/vars.jsonl", shop.Requests[1].Variables.GetProperty("uploadPath").GetString());
         Assert.Contains("productSet(input: $input)", shop.Requests[1].Variables.GetProperty("mutation").GetString());
-        Assert.Equal("gid://shopify/BulkOperation/9", bulk!.BulkOperation!.BulkOperation!.Id);
+        Assert.Equal(("gid://shopify/BulkOperation/9", "https://r/1"), (bulk!.BulkOperation!.BulkOperation!.Id, bulk.BulkOperation.BulkOperation.Url.Value));
     }
 
     [Fact]
