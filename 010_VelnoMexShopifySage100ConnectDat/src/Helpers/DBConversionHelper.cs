@@ -9,6 +9,8 @@ public static class DBConversionHelper
 
     public static object ToInt16(object? value) => value is null ? DBNull.Value : ConversionHelper.ToInt16(value);
 
+    public static object ToInt32(object? value) => value is null ? DBNull.Value : ConversionHelper.ToInt32(value);
+
     public static object ToInt64(long? value) => value ?? (object)DBNull.Value;
 
     public static object ToDateTime(DateTime? value) => value ?? (object)DBNull.Value;
