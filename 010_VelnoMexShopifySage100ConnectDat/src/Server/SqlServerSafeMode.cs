@@ -1,13 +1,14 @@
 using Microsoft.Data.SqlClient;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Server;
+using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Database;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Helpers;
 
 namespace VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Server;
 
 /// <summary>
 /// Throttles heavy jobs: reads the SQL Server process's latest CPU usage from the scheduler
-/// monitor and waits when it is above the limit.
+/// monitor and waits once when it is above the limit.
 /// </summary>
 public class SqlServerSafeMode(IDatabaseContext databaseContext) : ISqlServerSafeMode
 {
@@ -25,7 +26,16 @@ public class SqlServerSafeMode(IDatabaseContext databaseContext) : ISqlServerSaf
 
     public async Task WaitIfCpuUsageOverAsync(short maxCpuUsageInPercent, int waitMilliseconds)
     {
-        var cpuUsage = ConversionHelper.ToInt32(await databaseContext.ExecuteScalarAsync(new SqlCommand(CpuUsageCommand))!);
+        int cpuUsage;
+        try
+        {
+            cpuUsage = ConversionHelper.ToInt32(await databaseContext.ExecuteScalarAsync(new SqlCommand(CpuUsageCommand))!);
+        }
+        catch (SqlException exception) when (SqlErrorNumbers.IsPermissionDenied(exception))
+        {
+            // Reading the scheduler monitor needs VIEW SERVER STATE; without it there is nothing to throttle on.
+            return;
+        }
 
         if (cpuUsage > maxCpuUsageInPercent)
         {
