@@ -2,7 +2,7 @@
  * Registers the order import and status sync services into the container, all as singletons, so
  * one instance of each is shared by every consumer and lives as long as the container. The order
  * processor, validator, request factory and payment resolver are registered as concrete types,
- * while the option classes are registered behind their interfaces. The two schedulers are both
+ * while the option classes are registered behind their interfaces. The three schedulers are all
  * added under IChangeTrackingScheduler, and OrderImportJobHandler is added as the
  * IManualJobHandler. Because both import paths resolve services from here, any dependency they
  * share, such as OrderImportGate, is the same object for both.
@@ -56,6 +56,7 @@ public static class ServiceCollectionExtensions
         services.AddSingleton<OrderTotalValidator>();
         services.AddSingleton<OrderProcessor>();
         services.AddSingleton<OrderStatusProcessor>();
+        services.AddSingleton<OrderShipmentProcessor>();
         // Consumers ask for the interfaces, so swapping either options implementation only needs
         // these two lines changed.
         services.AddSingleton<IOrderStatusOptions, OrderStatusOptions>();
@@ -65,12 +66,13 @@ public static class ServiceCollectionExtensions
         // the exclusion.
         services.AddSingleton<OrderImportGate>();
         services.AddSingleton<IManualJobHandler, OrderImportJobHandler>();
-        // Both schedulers share one service type, so resolving
-        // IEnumerable<IChangeTrackingScheduler> yields both, in this order, while resolving a
+        // The schedulers share one service type, so resolving
+        // IEnumerable<IChangeTrackingScheduler> yields all of them, in this order, while resolving a
         // single IChangeTrackingScheduler yields only the last one registered,
-        // OrderStatusScheduler.
+        // OrderShipmentScheduler.
         services.AddSingleton<IChangeTrackingScheduler, OrderScheduler>();
         services.AddSingleton<IChangeTrackingScheduler, OrderStatusScheduler>();
+        services.AddSingleton<IChangeTrackingScheduler, OrderShipmentScheduler>();
         return services;
     }
 }

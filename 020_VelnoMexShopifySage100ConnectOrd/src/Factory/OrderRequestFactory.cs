@@ -5,7 +5,6 @@ using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Helpers;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Order;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Tools;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Const;
-using VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Order;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Payment;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Validation;
 

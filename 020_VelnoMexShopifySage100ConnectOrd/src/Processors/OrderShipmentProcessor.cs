@@ -72,7 +72,8 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Processors
             await client.UpdateTrackingDataAsync(
                 latestFulfillment.Id,
                 orderShipmentQueue.DispatchTypeLabel,
-                orderShipmentQueue.TrackingCode,
+                [orderShipmentQueue.TrackingCode],
+                null,
                 cancellationToken: cancellationToken);
 
             await _orderShipmentQueueContext.DeleteAsync(orderShipmentQueue, cancellationToken);

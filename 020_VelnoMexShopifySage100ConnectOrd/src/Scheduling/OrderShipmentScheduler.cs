@@ -14,14 +14,14 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Scheduling
         private readonly IShopContext _shopContext;
         private readonly OrderShipmentProcessor _orderShipmentProcessor;
 
-        public OrderShipmentScheduler(IShopContext shopContext, ILogger<OrderShipmentScheduler> logger, OrderShipmentProcessor orderShipmentProcessor)
-            : base(logger)
+        public OrderShipmentScheduler(IShopContext shopContext, ILogger<OrderShipmentScheduler> logger, OrderShipmentProcessor orderShipmentProcessor, SchedulerOptions schedulerOptions)
+            : base(logger, schedulerOptions)
         {
             _orderShipmentProcessor = orderShipmentProcessor;
             _shopContext = shopContext;
         }
 
-        protected override TimeSpan WaitDelay => TimeSpan.FromMinutes(20);
+        protected override TimeSpan DefaultWaitDelay => TimeSpan.FromMinutes(20);
 
         protected override async Task InternalProcessAsync(CancellationToken cancellationToken)
         {
