@@ -31,10 +31,10 @@ public sealed class ManualTransferFormViewModel
     /// resolve references.</summary>
     public static IReadOnlyList<string> MetaobjectTransferOrder =>
     [
-        nameof(VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.StaticMetaDataModels.SmlCategory),
-        nameof(VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.StaticMetaDataModels.SmlCharacteristic),
-        nameof(VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.StaticMetaDataModels.SmlValue),
-        nameof(VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.StaticMetaDataModels.SmlProductAssignment)
+        nameof(VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Sml.SmlCategory),
+        nameof(VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Sml.SmlCharacteristic),
+        nameof(VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Sml.SmlValue),
+        nameof(VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Sml.SmlProductAssignment)
     ];
 
     /// <summary>Jobs of the given kind for the shown model/shop.</summary>
