@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Server.HttpSys;
 using Microsoft.Extensions.Options;
@@ -44,7 +45,7 @@ builder.Services.Configure<ConfigAdminAuthorizationOptions>(builder.Configuratio
 builder.Services.Configure<ConfigAdminUiOptions>(builder.Configuration.GetSection(ConfigAdminUiOptions.SectionName));
 builder.Services.AddSingleton(sp => sp.GetRequiredService<IOptions<ConfigAdminUiOptions>>().Value);
 
-builder.Services.AddAuthentication(ConfigAdminCookieDefaults.CookieScheme)
+var authentication = builder.Services.AddAuthentication(ConfigAdminCookieDefaults.CookieScheme)
     .AddCookie(ConfigAdminCookieDefaults.CookieScheme, options =>
     {
         options.Cookie.Name = ConfigAdminCookieDefaults.CookieName;
@@ -52,8 +53,13 @@ builder.Services.AddAuthentication(ConfigAdminCookieDefaults.CookieScheme)
         options.AccessDeniedPath = ConfigAdminCookieDefaults.AccessDeniedPath;
         options.ExpireTimeSpan = TimeSpan.FromMinutes(authorizationOptions.CookieMinutes);
         options.SlidingExpiration = true;
-    })
-    .AddNegotiate();
+    });
+
+// Windows sign-in (/login/windows) runs through the "Negotiate" scheme.
+if (uiOptions.EnableWindowsAuth)
+{
+    authentication.AddNegotiate();
+}
 
 builder.Services.AddAuthorization(options =>
 {
