@@ -4,15 +4,16 @@ using Microsoft.Extensions.FileProviders;
 using VelnoMex.Shopify.Sage100Connect.Core.Standard.Sdk.Order;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Data;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Data.Configuration;
+using VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Client;
 using VelnoMex.Shopify.Sage100Connect.OrderService.SData;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.Order;
 
-/// <summary>021's SData client against the stand-in application server host and 004's service.</summary>
+/// <summary>020's order service client over 021's SData client against the stand-in application server host and 004's service.</summary>
 public class SDataWireTests
 {
     [Fact]
-    public async Task CreateOrder_runs_the_order_service_behind_the_host_and_its_result_comes_back()
+    public async Task CreateOrderAsync_runs_the_order_service_behind_the_host_and_its_result_comes_back()
     {
         await using var host = AppServer.Build(["--urls", "https://127.0.0.1:0", "--ConnectionStrings:Erp", "Server=127.0.0.1,1;Connect Timeout=2;TrustServerCertificate=true", "--Logging:LogLevel:Default", "Warning"]);
         await host.StartAsync();
@@ -30,12 +31,10 @@ public class SDataWireTests
             SDataConnections = [new SDataConnection { ShopId = 1, Mandant = 1, Database = "erp", BaseAddress = $"127.0.0.1:{port}", Unsecure = true }]
         });
         var httpClients = new ServiceCollection().AddSDataClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
-        var client = new SDataClientFactory(httpClients, configuration, new SDataHelper(new PhysicalFileProvider(root))).CreateSDataClient(1);
+        var client = new OrderServiceClient(new SDataClientFactory(httpClients, configuration, new SDataHelper(new PhysicalFileProvider(root))));
         var order = new OrderRequest { ShopId = 1, OrderId = "gid://shopify/Order/7", ReferenceNumber = "#1007", Customer = new CustomerRequest { ShopId = 1 } };
 
-        var request = await client.CreateExecuteMethodRequestAsync("OrderService", "OrderServiceExtensions", "test", order.ShopId,
-            "VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.OrderService", nameof(OrderServiceExecuteableMethods.CreateOrder), order);
-        var result = await client.ExecuteMethodAsync<OrderResult>(request);
+        var result = await client.CreateOrderAsync(order);
 
         // No ERP database answers here: the order service reports that, with the details it collected.
         Assert.Equal((order.OrderId, false, OrderStatus.BillMode), (result.OrderId, result.Success, result.OrderStatus));
