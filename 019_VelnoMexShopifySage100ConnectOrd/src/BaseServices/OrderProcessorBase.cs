@@ -41,20 +41,21 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.BaseServices
         /// </summary>
         public bool SetDiscount(Beleg beleg, OrderRequest order, bool isAmount, decimal value, string label)
         {
-            var amount = isAmount ? value : 0m;
+            decimal Amount(decimal basis) => isAmount ? value : basis * value / 100m;
+
             if (beleg.Rabattbetrag1 == 0m)
             {
-                beleg.Rabattbetrag1 = isAmount ? amount : beleg.Rabattbasis1 * value / 100m;
+                beleg.Rabattbetrag1 = Amount(beleg.Rabattbasis1);
                 beleg.Rabatttext1 = label;
             }
             else if (beleg.Rabattbetrag2 == 0m)
             {
-                beleg.Rabattbetrag2 = isAmount ? amount : beleg.Rabattbasis2 * value / 100m;
+                beleg.Rabattbetrag2 = Amount(beleg.Rabattbasis2);
                 beleg.Rabatttext2 = label;
             }
             else if (beleg.Rabattbetrag3 == 0m)
             {
-                beleg.Rabattbetrag3 = isAmount ? amount : beleg.Rabattbasis3 * value / 100m;
+                beleg.Rabattbetrag3 = Amount(beleg.Rabattbasis3);
                 beleg.Rabatttext3 = label;
             }
             else
