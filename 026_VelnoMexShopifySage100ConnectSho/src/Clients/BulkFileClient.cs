@@ -54,7 +54,7 @@ internal class BulkFileClient : IBulkFileClient
 
                 var builder = new StringBuilder();
                 builder
-                    .AppendLine($"Error while uploading bulk operation variables to '{uploadTarget.Url}'!")
+                    .AppendLine($"Error while uploading bulk operation variables to '{uploadTarget.ResourceUrl}'!")
                     .AppendLine($"Error: '{responseString ?? "n.a."}'")
                     .AppendLine($"JSONL: {jsonL}");
 
