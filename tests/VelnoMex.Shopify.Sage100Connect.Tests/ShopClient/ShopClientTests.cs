@@ -1,6 +1,7 @@
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Exceptions;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Location;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.PriceList;
+using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Clients;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Exceptions;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Factory;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Metafields;
@@ -117,20 +118,28 @@ public class ShopClientTests
     }
 
     [Fact]
-    public async Task Bulk_mutation_is_started_after_a_staged_upload()
+    public async Task Bulk_mutation_variables_are_uploaded_to_the_staged_target_and_the_mutation_started()
     {
-        using var shop = new ShopListener(
-            """{"data":{"stagedUploadsCreate":{"stagedTargets":[{"url":"https://up","resourceUrl":"https://up/r","parameters":[{"name":"key","value":"tmp/vars.jsonl"}]}],"userErrors":[]}}}""",
-            """{"data":{"bulkOperationRunMutation":{"bulkOperation":{"id":"gid://shopify/BulkOperation/9","status":"CREATED","createdAt":"2026-05-01T10:00:00Z","fileSize":null,"query":"q","rootObjectCount":"0","url":"https://r/1","partialDataUrl":null},"userErrors":[]}}}""");
-        var factory = Factory(shop);
+        ShopListener shop = null!;
+        shop = new ShopListener(request => request.Path == "/upload" ? (204, "")
+            : request.Body.Contains("stagedUploadsCreate")
+                ? (200, """{"data":{"stagedUploadsCreate":{"stagedTargets":[{"url":"https://up","resourceUrl":"URL","parameters":[{"name":"key","value":"tmp/vars.jsonl"}]}],"userErrors":[]}}}""".Replace("URL", shop.Url + "upload"))
+                : (200, """{"data":{"bulkOperationRunMutation":{"bulkOperation":{"id":"gid://shopify/BulkOperation/9","status":"CREATED","createdAt":"2026-05-01T10:00:00Z","fileSize":null,"query":"q","rootObjectCount":"0","url":"https://r/1","partialDataUrl":null},"userErrors":[]}}}"""));
+        using var _ = shop;
+        var services = shop.Services();
+        var factory = services.GetRequiredService<IGraphQLClientFactory>();
 
         var staged = await factory.GetFileUploadClient(1).CreateStagedUploadAsync("vars", CancellationToken.None);
-        var bulk = await factory.GetProductClient(1).UpsertProductAsync(staged.StagedTargets![0].UploadParameters![0].Value, CancellationToken.None);
+        Assert.True(await services.GetRequiredService<IBulkFileClient>().UploadBulkVariablesAsync(staged.StagedTargets![0], "{\"input\":{\"title\":\"A\"}}\n"));
+        var bulk = await factory.GetProductClient(1).UpsertProductAsync(staged.StagedTargets[0].UploadParameters![0].Value, CancellationToken.None);
 
         var upload = shop.Requests[0].Variables.GetProperty("input")[0];
         Assert.Equal(("BULK_MUTATION_VARIABLES", "POST", "vars"), (upload.GetProperty("resource").GetString(), upload.GetProperty("httpMethod").GetString(), upload.GetProperty("filename").GetString()));
-        Assert.Equal("tmp/vars.jsonl", shop.Requests[1].Variables.GetProperty("uploadPath").GetString());
-        Assert.Contains("productSet(input: $input)", shop.Requests[1].Variables.GetProperty("mutation").GetString());
+        Assert.Contains("tmp/vars.jsonl", shop.Requests[1].Body);
+        Assert.Contains("name=file", shop.Requests[1].Body);
+        Assert.Contains("{\"input\":{\"title\":\"A\"}}", shop.Requests[1].Body);
+        Assert.Equal("tmp/vars.jsonl", shop.Requests[2].Variables.GetProperty("uploadPath").GetString());
+        Assert.Contains("productSet(input: $input)", shop.Requests[2].Variables.GetProperty("mutation").GetString());
         Assert.Equal(("gid://shopify/BulkOperation/9", "https://r/1"), (bulk!.BulkOperation!.BulkOperation!.Id, bulk.BulkOperation.BulkOperation.Url.Value));
     }
 
