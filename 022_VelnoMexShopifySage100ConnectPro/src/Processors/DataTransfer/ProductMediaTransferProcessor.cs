@@ -7,7 +7,6 @@ using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk.File;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk.Request;
-using VelnoMex.Shopify.Sage100Connect.Processing.Models.Abstractions;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Clients;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Factory;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Parser;
@@ -35,7 +34,7 @@ internal class ProductMediaTransferProcessor(
     {
         if (transferObject.Any(x => !x.Value.ModelName.Equals("ProductMedia", StringComparison.OrdinalIgnoreCase)))
             return Task.FromResult(false);
-        return Task.FromResult(operationType == CrudOperationType.Upsert);
+        return Task.FromResult(operationType == CrudOperationType.Create);
     }
 
     protected override async Task<BulkProductMediaCreateOptions[]> GetUpsertOptionsAsync(CrudOperationType operationType
