@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging.Abstractions;
+using NSubstitute;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.OrderStatus;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Configuration;
@@ -14,24 +15,24 @@ public class OrderStatusProcessorTests
     [Fact]
     public async Task Payment_marks_paid_cancellation_cancels_without_refund_and_a_credit_is_dropped_while_refunds_are_off()
     {
-        var (client, clientCalls) = Fake<IOrderClient>.Create();
-        var (factory, _) = Fake<IGraphQLClientFactory>.Create((method, _) => method == nameof(IGraphQLClientFactory.GetOrderClient) ? client : null);
+        var client = Substitute.For<IOrderClient>();
+        var factory = Substitute.For<IGraphQLClientFactory>();
+        factory.GetOrderClient(1).Returns(client);
         OrderStatusQueue[] entries =
         [
             new() { ShopId = 1, OrderId = "gid://shopify/Order/1", StatusType = OrderStatusType.Payment },
             new() { ShopId = 1, OrderId = "gid://shopify/Order/2", StatusType = OrderStatusType.Cancellation, Reason = "Kundenwunsch" },
             new() { ShopId = 1, OrderId = "gid://shopify/Order/3", StatusType = OrderStatusType.Credit, RefundAmount = 5m }
         ];
-        var (queue, queueCalls) = Fake<IOrderStatusQueueContext>.Create((method, _) => method == nameof(IOrderStatusQueueContext.GetByShopIdAsync) ? entries : null);
-        var (options, _) = Fake<IOrderStatusOptions>.Create((_, _) => false);
-        var (errors, _) = Fake<IProcessingErrorContext>.Create();
+        var queue = Substitute.For<IOrderStatusQueueContext>();
+        queue.GetByShopIdAsync(1).Returns(entries);
+        var options = Substitute.For<IOrderStatusOptions>();
 
-        await new OrderStatusProcessor(NullLogger<OrderStatusProcessor>.Instance, factory, queue, errors, options).RunAsync(1, CancellationToken.None);
+        await new OrderStatusProcessor(NullLogger<OrderStatusProcessor>.Instance, factory, queue, Substitute.For<IProcessingErrorContext>(), options).RunAsync(1, CancellationToken.None);
 
-        Assert.Equal(
-            [(nameof(IOrderClient.MarkOrderAsPaidAsync), "gid://shopify/Order/1"), (nameof(IOrderClient.CancelOrderAsync), "gid://shopify/Order/2")],
-            clientCalls.Calls.Select(call => (call.Method, (string)call.Arguments[0]!)));
-        Assert.Equal([false, "Kundenwunsch"], [clientCalls.Calls[1].Arguments[2], clientCalls.Calls[1].Arguments[5]]);
-        Assert.Equal(entries, queueCalls.Calls.Where(call => call.Method == "DeleteAsync").Select(call => call.Arguments[0]));
+        await client.Received(1).MarkOrderAsPaidAsync("gid://shopify/Order/1", Arg.Any<CancellationToken>());
+        await client.Received(1).CancelOrderAsync("gid://shopify/Order/2", Arg.Any<string>(), false, false, false, "Kundenwunsch", Arg.Any<CancellationToken>());
+        Assert.Equal(2, client.ReceivedCalls().Count());
+        Assert.Equal(entries, queue.ReceivedCalls().Where(call => call.GetMethodInfo().Name == nameof(IOrderStatusQueueContext.DeleteAsync)).Select(call => call.GetArguments()[0]));
     }
 }
