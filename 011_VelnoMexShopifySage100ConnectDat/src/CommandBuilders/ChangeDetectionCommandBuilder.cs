@@ -377,7 +377,7 @@ internal class ChangeDetectionCommandBuilder
     private async Task<SqlCommand> BuildTransferArticlePricesForPriceListCommandAsync(string modelName, string priceListId, string mandant, IEnumerable<IShopObjectApprovalMapping> approvals, string consumerCommand, ICachedDataFactory cachedDataFactory)
     {
         IDataObjectTemplate dataObjectTemplate = await cachedDataFactory.GetDataObjectTemplateAsync(modelName);
-        string viewName = "";
+        string viewName = $"[dbo].[{VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Const.TableNames.SyncTables.GetViewName(modelName)}]";
         IPrimaryKeyDefinition primaryKeyDefinition = await dataObjectTemplate.GetPrimaryKeysAsync();
 
         List<string> keyColumns = primaryKeyDefinition.PrimaryKeyColumnsOfficeLine;

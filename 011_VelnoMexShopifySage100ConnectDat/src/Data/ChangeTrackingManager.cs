@@ -45,7 +45,7 @@ internal class ChangeTrackingManager : IChangeTrackingManager
 
     public async Task UpdateChangeTrackingProcessingStateAsync(ChangeTracking changeTracking, ConnectivityProcessingState changeTrackingProcessingState, string? description = null)
     {
-        await StaticSqlHelper.ExecuteNonQueryAsync(_databaseContext, ChangeTrackingCommandBuilder.GetUpdateChangeTrackingProcessingStateCommand(changeTracking.ModelName, changeTrackingProcessingState, description ?? changeTrackingProcessingState.ToString()), false);
+        await StaticSqlHelper.ExecuteNonQueryAsync(_databaseContext, ChangeTrackingCommandBuilder.GetUpdateChangeTrackingProcessingStateCommand(changeTracking.ModelName, changeTrackingProcessingState, description!), false);
         changeTracking.ProcessingState = changeTrackingProcessingState;
     }
 

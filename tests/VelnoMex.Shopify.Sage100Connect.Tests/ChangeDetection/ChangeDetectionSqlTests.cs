@@ -79,4 +79,16 @@ public class ChangeDetectionSqlTests
         Assert.Equal("artikelnummer;mandant", insert.Parameters["@ErpKeyColumns"].Value);
         Assert.Contains($"70, {(int)ChangeRequestSource.ChangeRequestTransferAll}, {(int)ConnectivityProcessingState.New}\n", insert.CommandText.ReplaceLineEndings("\n"));
     }
+
+    [Fact]
+    public void ParkedChangeRequestsAreReleasedAsNewForTheirParentAndShop()
+    {
+        var park = ChangeRequestCommandBuilder.GetParkWaitersCommand([Guid.Empty], "Product");
+        var release = ChangeRequestCommandBuilder.GetReleaseWaitersCommand(2, "Product");
+
+        Assert.Equal(park.Parameters["@State"].Value, release.Parameters["@WaitingState"].Value);
+        Assert.Equal((short)ConnectivityProcessingState.New, release.Parameters["@NewState"].Value);
+        Assert.Contains("[WaitingForParentModel] = @ParentModel", release.CommandText);
+        Assert.Equal(("Product", (short)2), (release.Parameters["@ParentModel"].Value, release.Parameters["@ShopId"].Value));
+    }
 }
