@@ -7,7 +7,7 @@ using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Scheduling;
 namespace VelnoMex.Shopify.Sage100Connect.KeyImport.Example;
 
 /// <summary>
-/// Example extension: registers the key import with its cyclic scheduler and its manual job.
+/// Example extension: registers the key import with its cyclic scheduler and its manual job, offered on the manual sync page.
 /// </summary>
 public class KeyImportExtensionStartup : IExtensionStartup
 {
@@ -16,5 +16,6 @@ public class KeyImportExtensionStartup : IExtensionStartup
         services.AddKeyImport();
         services.AddSingleton<IChangeTrackingScheduler, KeyImportScheduler>();
         services.AddSingleton<IManualJobHandler, KeyImportJobHandler>();
+        services.AddSingleton<IManualJobPresentation, KeyImportJobPresentation>();
     }
 }
