@@ -1,0 +1,66 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Runtime;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Runtime;
+using VelnoMex.Shopify.Sage100Connect.Hosting;
+using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Scheduling;
+using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Modules;
+using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Scheduler;
+using VelnoMex.Shopify.Sage100Connect.Tests.Order;
+
+namespace VelnoMex.Shopify.Sage100Connect.Tests.Hosting;
+
+public sealed class ConnectorSupervisorTests
+{
+    private readonly List<string> _started = [];
+
+    private (ConnectorSupervisorService Supervisor, IConnectorRuntimeState State) Build(
+        bool setupSucceeds = true, Exception? initFailure = null, params string[] disabled)
+    {
+        var services = new ServiceCollection();
+        services.AddSingleton(Fake<IRunOnInit>.Create((_, _) => initFailure is null ? null : throw initFailure).Instance);
+        services.AddSingleton(Fake<IChangeDetectionModule>.Create((method, _) => method == nameof(IChangeDetectionModule.SetupAsync) ? setupSucceeds : null).Instance);
+        foreach (string name in new[] { "OrderScheduler", "PriceUpdateScheduler" })
+        {
+            services.AddSingleton(Fake<IChangeTrackingScheduler>.Create((method, _) =>
+            {
+                if (method == nameof(IChangeTrackingScheduler.StartAsync))
+                    _started.Add(name);
+                return method == "get_Name" ? name : null;
+            }).Instance);
+        }
+        var options = new SchedulerOptions();
+        options.Disabled.UnionWith(disabled);
+        services.AddSingleton(options);
+
+        var state = new ConnectorRuntimeState();
+        return (new ConnectorSupervisorService(services.BuildServiceProvider(), state, NullLogger<ConnectorSupervisorService>.Instance), state);
+    }
+
+    [Fact]
+    public async Task Pipeline_starts_the_enabled_schedulers_and_counts_restarts()
+    {
+        var (supervisor, state) = Build(disabled: "priceupdatescheduler");
+
+        await supervisor.RestartAsync(CancellationToken.None);
+
+        Assert.Equal(ConnectorRunState.Running, state.State);
+        Assert.Equal(["OrderScheduler"], _started);
+        Assert.Equal(1, state.RestartCount);
+    }
+
+    [Fact]
+    public async Task A_failed_setup_or_init_leaves_the_pipeline_faulted_without_schedulers()
+    {
+        var (refused, refusedState) = Build(setupSucceeds: false);
+        await refused.RestartAsync(CancellationToken.None);
+        Assert.Equal(ConnectorRunState.Faulted, refusedState.State);
+
+        var (throwing, throwingState) = Build(initFailure: new InvalidOperationException("no database"));
+        await throwing.RestartAsync(CancellationToken.None);
+        Assert.Equal(ConnectorRunState.Faulted, throwingState.State);
+        Assert.NotNull(throwingState.FaultMessage);
+
+        Assert.Empty(_started);
+    }
+}
