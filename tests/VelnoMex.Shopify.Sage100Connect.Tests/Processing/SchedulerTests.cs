@@ -5,14 +5,18 @@ using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Configuration;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Request;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Result;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Exceptions;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model.Jobs;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Media;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Server;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Contracts.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bundles;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.General;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Order;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Sdk.Contracts.Media;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Sdk.Contracts.Processing;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Jobs;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Transfer;
@@ -181,12 +185,43 @@ public class SchedulerTests
         await context.Received(1).AddMissingMappingsAsync(Arg.Is<IReadOnlyDictionary<string, string>>(x => x.Keys.Order().SequenceEqual(new[] { "kg", "Stk" })));
     }
 
+    [Fact]
+    public async Task ImagesArePreparedByTheShopsPreparationOnlyWhileItsStorageIsAvailable()
+    {
+        var shops = Substitute.For<IShopContext>();
+        var shop = Substitute.For<IShop>();
+        shop.ShopId = 1;
+        shops.GetShopsAsync().Returns([shop]);
+        var sensor = Substitute.For<IImageFileStateSensor>();
+        var standard = Preparation(priority: 100, claims: true);
+        var special = Preparation(priority: 10, claims: true);
+        var foreign = Preparation(priority: 1, claims: false);
+        var scheduler = new ImageChangesScheduler(shops, sensor, [standard, special, foreign], NullLogger<ImageChangesScheduler>.Instance, _options);
+
+        await scheduler.RunOnceAsync();
+        special.IsStorageAvailableAsync(1).Returns(false);
+        await Assert.ThrowsAsync<ImageStoreUnavailableException>(() => scheduler.RunOnceAsync());
+
+        await special.Received(1).PrepareFilesAsync(1);
+        await standard.DidNotReceiveWithAnyArgs().PrepareFilesAsync(default);
+        await sensor.Received(1).RunAsync(1);
+    }
+
     private static IBulkOperationStatus Status(string status)
     {
         var bulkStatus = Substitute.For<IBulkOperationStatus>();
         bulkStatus.Status.Returns(status);
         bulkStatus.Url.Returns("https://result");
         return bulkStatus;
+    }
+
+    private static IArticleImagePreparation Preparation(short priority, bool claims)
+    {
+        var preparation = Substitute.For<IArticleImagePreparation>();
+        preparation.Priority.Returns(priority);
+        preparation.CanPrepare(1).Returns(claims);
+        preparation.IsStorageAvailableAsync(1).Returns(true);
+        return preparation;
     }
 
     private static IBatchFileStatus File(string fileId, params string[] errors)
