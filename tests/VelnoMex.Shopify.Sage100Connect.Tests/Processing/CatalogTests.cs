@@ -1,10 +1,12 @@
 using Microsoft.Extensions.Logging.Abstractions;
 using NSubstitute;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model.Jobs;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Catalog;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Market;
+using VelnoMex.Shopify.Sage100Connect.Processing.Models.Jobs;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.Catalog;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Scheduling;
@@ -75,6 +77,26 @@ public class CatalogTests
         await client.DidNotReceiveWithAnyArgs().UpdateMarketAsync(default!, default!, default!, default!, default, default);
         await _markets.Received(1).SaveShopifyMarketIdAsync(2, 1, "gid://m/1");
         await _markets.Received(1).SaveMarketPushedHashAsync(2, 1, ManagedFieldHash.ForMarket(created, ["DE"]));
+    }
+
+    [Fact]
+    public async Task AManualCatalogRefreshIsForcedForTheRequestedShopAndFailsWhenItsShopFails()
+    {
+        _clients.GetCatalogClient(1).Returns(_ => throw new InvalidOperationException("no token"));
+        var processingErrors = new Lazy<IProcessingErrorContext>(Substitute.For<IProcessingErrorContext>());
+        var handler = new CatalogJobHandler(_shops,
+            new CatalogProvisioningProcessor(_markets, _catalogs, _clients, new CatalogWriteGate(), NullLogger<CatalogProvisioningProcessor>.Instance),
+            new CatalogSyncProcessor(_markets, _catalogs, _clients, new CatalogWriteGate(), NullLogger<CatalogSyncProcessor>.Instance),
+            new CatalogAssignmentProcessor(_catalogs, Substitute.For<IArticleCatalogContext>(), _clients, new(Substitute.For<IProductGroupContext>()), processingErrors, NullLogger<CatalogAssignmentProcessor>.Instance),
+            NullLogger<CatalogJobHandler>.Instance);
+
+        var result = await handler.ExecuteAsync(new ManualJobRow { JobKind = "CatalogRefresh", ShopId = 1 }, CancellationToken.None);
+        var unknownShop = await handler.ExecuteAsync(new ManualJobRow { JobKind = "CatalogRefresh", ShopId = 5 }, CancellationToken.None);
+
+        Assert.False(result.IsSuccess);
+        Assert.False(unknownShop.IsSuccess);
+        await _catalogs.DidNotReceiveWithAnyArgs().IsCatalogSyncDueAsync(default, default, default);
+        _clients.Received(1).GetCatalogClient(1);
     }
 
     private static IMarket Market(int id, string origin, string handle, string? shopifyId)
