@@ -2,13 +2,19 @@ using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Result;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Transfer;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Configuration;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
+using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Database;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.Model;
+using VelnoMex.Shopify.Sage100Connect.Model.ObjectCreation;
 using VelnoMex.Shopify.Sage100Connect.Model.ObjectCreation.ApprovalManagement;
 using VelnoMex.Shopify.Sage100Connect.Model.ObjectCreation.Contracts.ApprovalManagement;
 using VelnoMex.Shopify.Sage100Connect.Model.ObjectCreation.Validation;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer.Models;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Sdk.Contracts.Processing;
+using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Release;
+using Microsoft.Extensions.DependencyInjection;
+using NSubstitute;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.ChangeDetection;
 
@@ -65,5 +71,19 @@ public class ObjectCreationTests
         Assert.True(validator.Validate(File("img/a.png", "image/png")).IsValid);
         Assert.Equal("No file name present!", Assert.Single(validator.Validate(File("img/", "image/png")).Errors).ErrorMessage);
         Assert.Equal("No mime type present!", Assert.Single(validator.Validate(File("a.png", "")).Errors).ErrorMessage);
+    }
+
+    [Fact]
+    public void FlagModeApprovesByFlagColumnsAndCatalogAssignmentModeByCatalogsForArticles()
+    {
+        static IApprovalSource Resolve(ArticleReleaseMode mode) => new ServiceCollection().AddLogging()
+            .AddSingleton(new ArticleReleaseOptions { Mode = mode })
+            .AddSingleton(Substitute.For<IShopObjectApprovalMappingContext>()).AddSingleton(Substitute.For<IArticleCatalogContext>())
+            .AddSingleton(Substitute.For<IConfigurationDataProvider>()).AddSingleton(Substitute.For<Data.Core.Sdk.Contracts.Context.IDatabaseContext>())
+            .AddSingleton(Substitute.For<ITableDefinitionManager>()).AddSingleton(Substitute.For<Data.Core.Sdk.Contracts.Context.IQueryBuilderFactory>())
+            .AddObjectCreationServices().BuildServiceProvider().GetRequiredService<IApprovalSource>();
+
+        Assert.IsType<FlagApprovalSource>(Resolve(ArticleReleaseMode.Flag));
+        Assert.IsType<CompositeApprovalSource>(Resolve(ArticleReleaseMode.CatalogAssignment));
     }
 }
