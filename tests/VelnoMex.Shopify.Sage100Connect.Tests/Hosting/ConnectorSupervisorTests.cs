@@ -1,12 +1,13 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
+using NSubstitute;
+using NSubstitute.ExceptionExtensions;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Runtime;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Runtime;
 using VelnoMex.Shopify.Sage100Connect.Hosting;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Scheduling;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Modules;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Scheduler;
-using VelnoMex.Shopify.Sage100Connect.Tests.Order;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.Hosting;
 
@@ -18,16 +19,19 @@ public sealed class ConnectorSupervisorTests
         bool setupSucceeds = true, Exception? initFailure = null, params string[] disabled)
     {
         var services = new ServiceCollection();
-        services.AddSingleton(Fake<IRunOnInit>.Create((_, _) => initFailure is null ? null : throw initFailure).Instance);
-        services.AddSingleton(Fake<IChangeDetectionModule>.Create((method, _) => method == nameof(IChangeDetectionModule.SetupAsync) ? setupSucceeds : null).Instance);
+        var init = Substitute.For<IRunOnInit>();
+        if (initFailure is not null)
+            init.InitAsync(default).ThrowsAsyncForAnyArgs(initFailure);
+        services.AddSingleton(init);
+        var module = Substitute.For<IChangeDetectionModule>();
+        module.SetupAsync(default).ReturnsForAnyArgs(setupSucceeds);
+        services.AddSingleton(module);
         foreach (string name in new[] { "OrderScheduler", "PriceUpdateScheduler" })
         {
-            services.AddSingleton(Fake<IChangeTrackingScheduler>.Create((method, _) =>
-            {
-                if (method == nameof(IChangeTrackingScheduler.StartAsync))
-                    _started.Add(name);
-                return method == "get_Name" ? name : null;
-            }).Instance);
+            var scheduler = Substitute.For<IChangeTrackingScheduler>();
+            scheduler.Name.Returns(name);
+            scheduler.StartAsync(default).ReturnsForAnyArgs(_ => { _started.Add(name); return Task.CompletedTask; });
+            services.AddSingleton(scheduler);
         }
         var options = new SchedulerOptions();
         options.Disabled.UnionWith(disabled);

@@ -2,8 +2,8 @@ using System.Net;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
+using NSubstitute;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.Security;
-using VelnoMex.Shopify.Sage100Connect.Tests.Order;
 using VelnoMex.Shopify.Sage100Connect.Web.Security;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.Web;
@@ -72,10 +72,9 @@ public sealed class AdminHostTests : IClassFixture<WebApplicationFactory<Program
     private async Task<HttpClient> SignInAsync(WebUserRole role)
     {
         var user = new WebUser { UserName = "tester", Role = role, LoginType = WebUserLoginType.Local, IsEnabled = true };
-        IWebUserAuthenticator authenticator = Fake<IWebUserAuthenticator>.Create((method, _) =>
-            method == nameof(IWebUserAuthenticator.AuthenticateLocalAsync)
-                ? new WebUserAuthenticationResult(WebUserAuthenticationOutcome.Success, user)
-                : null).Instance;
+        IWebUserAuthenticator authenticator = Substitute.For<IWebUserAuthenticator>();
+        authenticator.AuthenticateLocalAsync(default!, default!, default)
+            .ReturnsForAnyArgs(new WebUserAuthenticationResult(WebUserAuthenticationOutcome.Success, user));
 
         HttpClient client = _factory
             .WithWebHostBuilder(builder => builder.ConfigureTestServices(services => services.AddSingleton(authenticator)))

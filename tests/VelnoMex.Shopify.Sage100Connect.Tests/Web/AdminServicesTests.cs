@@ -3,10 +3,10 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
+using NSubstitute;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.Security;
 using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Scheduler;
-using VelnoMex.Shopify.Sage100Connect.Tests.Order;
 using VelnoMex.Shopify.Sage100Connect.Web.Configuration;
 using VelnoMex.Shopify.Sage100Connect.Web.Security;
 
@@ -22,7 +22,9 @@ public sealed class AdminServicesTests
         const string original = """{ "databaseConnection": { "server": "127.0.0.1" }, "Schedulers": { "Intervals": { "OrderScheduler": "00:10:00" }, "Disabled": [ "ImageChangesScheduler" ] } }""";
         File.WriteAllText(path, original);
         var live = new SchedulerOptions();
-        var store = new SchedulerIntervalStore(Fake<IHostEnvironment>.Create((member, _) => member == "get_ContentRootPath" ? folder : null).Instance, NullLogger<SchedulerIntervalStore>.Instance, live);
+        var environment = Substitute.For<IHostEnvironment>();
+        environment.ContentRootPath.Returns(folder);
+        var store = new SchedulerIntervalStore(environment, NullLogger<SchedulerIntervalStore>.Instance, live);
 
         SchedulerIntervalWriteResult result = store.Write(new SchedulerIntervalSet
         {
@@ -53,29 +55,28 @@ public sealed class AdminServicesTests
             PasswordHash = hasher.HashPassword(null!, "richtig-1")
         };
         WebUser current = user;
-        var (context, fake) = Fake<IWebUserContext>.Create((method, _) => method == nameof(IWebUserContext.FindByUserNameAsync) ? current : null);
-        var calls = fake.Calls;
-        var settings = new ConfigAdminAuthorizationOptions { LockoutThreshold = 3, LockoutMinutes = 10 };
-        var options = Fake<IOptionsMonitor<ConfigAdminAuthorizationOptions>>.Create((member, _) => member == "get_CurrentValue" ? settings : null).Instance;
+        var context = Substitute.For<IWebUserContext>();
+        context.FindByUserNameAsync("anna", Arg.Any<CancellationToken>()).Returns(_ => current);
+        var options = Substitute.For<IOptionsMonitor<ConfigAdminAuthorizationOptions>>();
+        options.CurrentValue.Returns(new ConfigAdminAuthorizationOptions { LockoutThreshold = 3, LockoutMinutes = 10 });
         var authenticator = new WebUserAuthenticator(new Lazy<IWebUserContext>(() => context), hasher, options, new Clock(now));
 
         WebUserAuthenticationResult wrong = await authenticator.AuthenticateLocalAsync("anna", "falsch", CancellationToken.None);
         Assert.Equal(WebUserAuthenticationOutcome.InvalidCredentials, wrong.Outcome);
-        var failure = calls.Single(call => call.Method == nameof(IWebUserContext.RecordLoginFailureAsync));
-        Assert.Equal(3, failure.Arguments[1]);
-        Assert.Equal(now.UtcDateTime.AddMinutes(10), failure.Arguments[2]);
+        await context.Received(1).RecordLoginFailureAsync(user.WebUserUId, 3, now.UtcDateTime.AddMinutes(10), Arg.Any<CancellationToken>());
 
         Assert.Equal(WebUserAuthenticationOutcome.Success, (await authenticator.AuthenticateLocalAsync("anna", "richtig-1", CancellationToken.None)).Outcome);
-        Assert.Contains(calls, call => call.Method == nameof(IWebUserContext.RecordLoginSuccessAsync));
+        await context.Received(1).RecordLoginSuccessAsync(user.WebUserUId, Arg.Any<CancellationToken>());
 
-        calls.Clear();
+        context.ClearReceivedCalls();
         current = new WebUser
         {
             WebUserUId = user.WebUserUId, UserName = "anna", LoginType = WebUserLoginType.Local, IsEnabled = true,
             PasswordHash = user.PasswordHash, LockedUntil = now.UtcDateTime.AddMinutes(1)
         };
         Assert.Equal(WebUserAuthenticationOutcome.Locked, (await authenticator.AuthenticateLocalAsync("anna", "richtig-1", CancellationToken.None)).Outcome);
-        Assert.DoesNotContain(calls, call => call.Method == nameof(IWebUserContext.RecordLoginSuccessAsync));
+        await context.DidNotReceiveWithAnyArgs().RecordLoginSuccessAsync(default, default);
+        await context.DidNotReceiveWithAnyArgs().RecordLoginFailureAsync(default, default, default, default);
     }
 
     private sealed class Clock(DateTimeOffset now) : TimeProvider
