@@ -108,7 +108,7 @@ public sealed class AccountController : Controller
 
         _logger.LogInformation("Windows login for '{User}'.", resolved.Principal.Identity?.Name);
 
-        var role = resolved.Principal.IsInRole(nameof(WebUserRole.Customer)) ? WebUserRole.Customer : WebUserRole.Administrator;
+        var role = resolved.Principal.IsInRole(nameof(WebUserRole.Customer)) ? WebUserRole.Customer : WebUserRole.Admin;
         return RedirectToLocal(returnUrl, role);
     }
 
@@ -157,7 +157,7 @@ public sealed class AccountController : Controller
         {
             UserName = model.UserName,
             LoginType = WebUserLoginType.Local,
-            Role = WebUserRole.Administrator,
+            Role = WebUserRole.Admin,
             PasswordHash = _authenticator.Value.HashPassword(model.Password),
             DisplayName = string.IsNullOrWhiteSpace(model.DisplayName) ? model.UserName : model.DisplayName,
             IsEnabled = true

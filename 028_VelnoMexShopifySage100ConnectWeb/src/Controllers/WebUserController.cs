@@ -67,7 +67,7 @@ public sealed class WebUserController : Controller
         WebUserEditViewModel model,
         CancellationToken cancellationToken)
     {
-        if (model.LoginType == WebUserLoginType.LocalPassword && string.IsNullOrWhiteSpace(model.Password))
+        if (model.LoginType == WebUserLoginType.Local && string.IsNullOrWhiteSpace(model.Password))
             ModelState.AddModelError(nameof(model.Password), "Für ein lokales Konto ist ein Passwort erforderlich.");
 
         if (!ModelState.IsValid)
@@ -78,7 +78,7 @@ public sealed class WebUserController : Controller
             UserName = model.UserName.Trim(),
             LoginType = model.LoginType,
             Role = model.Role,
-            PasswordHash = model.LoginType == WebUserLoginType.LocalPassword
+            PasswordHash = model.LoginType == WebUserLoginType.Local
                 ? _authenticator.Value.HashPassword(model.Password!)
                 : null,
             DisplayName = string.IsNullOrWhiteSpace(model.DisplayName) ? model.UserName.Trim() : model.DisplayName,
@@ -147,7 +147,7 @@ public sealed class WebUserController : Controller
             return View("Edit", model);
         }
 
-        var passwordHash = existing.LoginType == WebUserLoginType.LocalPassword
+        var passwordHash = existing.LoginType == WebUserLoginType.Local
               && !string.IsNullOrWhiteSpace(model.Password)
        ? _authenticator.Value.HashPassword(model.Password)
        : existing.PasswordHash;

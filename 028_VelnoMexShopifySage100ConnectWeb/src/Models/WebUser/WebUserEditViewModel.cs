@@ -23,7 +23,7 @@ public sealed class WebUserEditViewModel
     public WebUserLoginType LoginType { get; set; } = WebUserLoginType.Local;
 
     [Display(Name = "Rolle")]
-    public WebUserRole Role { get; set; } = WebUserRole.Editor;
+    public WebUserRole Role { get; set; } = WebUserRole.Admin;
 
     [Display(Name = "Aktiv")]
     public bool IsEnabled { get; set; } = true;
