@@ -1,6 +1,5 @@
 using System.Data;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.ChangeDetection;
-using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Database;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
@@ -9,6 +8,7 @@ using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilders;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Database;
 using Microsoft.Extensions.Logging.Abstractions;
+using NSubstitute;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.ChangeDetection;
 
@@ -64,7 +64,8 @@ public class ChangeDetectionSqlTests
         foreach (var column in new[] { "PrimaryKeyOfficeLine", "KeyCacheSize", "KeyCacheTimeout", "SearchCacheSize", "SearchCacheTimeoutSeconds" })
             keys.Columns.Add(column);
         keys.Rows.Add("Mandant;Artikelnummer", "1", "1", "1", "1");
-        var primaryKeys = Fake<IPrimaryKeyManager>.Of((_, _) => Task.FromResult<IPrimaryKeyDefinition>(new PrimaryKeyDefinition("Article", keys)));
+        var primaryKeys = Substitute.For<IPrimaryKeyManager>();
+        primaryKeys.GetPrimaryKeyDefinitionAsync("Article").Returns(new PrimaryKeyDefinition("Article", keys));
         var builder = new ChangeDetectionCommandBuilder(null!, primaryKeys, NullLogger<ChangeDetectionCommandBuilder>.Instance, null!);
 
         var preview = await builder.GetTransferAllCountAsync("Article", 3, Array.Empty<IShopObjectApprovalMapping>());

@@ -7,6 +7,7 @@ using VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection;
 using VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.Domain;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Database;
 using Microsoft.Extensions.Logging.Abstractions;
+using NSubstitute;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.ChangeDetection;
 
@@ -15,18 +16,6 @@ public class ChangeTrackingStateTests
     private static ChangeTracking Tracking(string model, ConnectivityProcessingState state) =>
         new() { ModelName = model, ProcessingDescription = "", ProcessingState = state, LastChangeTrackingVersion = 4, TargetChangeTrackingVersion = 9 };
 
-    private static IChangeTrackingManager Manager(List<ChangeTracking> trackings, List<string> calls) =>
-        Fake<IChangeTrackingManager>.Of((name, args) =>
-        {
-            calls.Add(args.Length > 1 ? $"{name} {args[1]}" : name);
-            return name switch
-            {
-                nameof(IChangeTrackingManager.GetChangeTrackingsAsync) => Task.FromResult(trackings),
-                nameof(IChangeTrackingManager.GetChangeTrackingAsync) => Task.FromResult<ChangeTracking?>(trackings[0]),
-                _ => Task.CompletedTask
-            };
-        });
-
     private static Task<string?> PickAsync(params ChangeTracking[] trackings)
     {
         var configuration = new ConfigurationData
@@ -34,7 +23,9 @@ public class ChangeTrackingStateTests
             SynchronizedModels = new[] { ("Price", ConnectivityModelPriority.Low), ("Stock", ConnectivityModelPriority.Middle), ("Article", ConnectivityModelPriority.High) }
                 .Select(x => new SynchronizedModel { ClassName = x.Item1, ModelPriority = x.Item2, ProcessingPriority = new() }).ToList()
         };
-        var module = new ChangeTrackingModule(null!, null!, null!, new Lazy<IConfigurationData>(() => configuration), Manager(trackings.ToList(), []), null!, null!);
+        var manager = Substitute.For<IChangeTrackingManager>();
+        manager.GetChangeTrackingsAsync().Returns(trackings.ToList());
+        var module = new ChangeTrackingModule(null!, null!, null!, new Lazy<IConfigurationData>(() => configuration), manager, null!, null!);
         return module.GetPendingModelNameAsync(CancellationToken.None);
     }
 
@@ -51,14 +42,20 @@ public class ChangeTrackingStateTests
     [Fact]
     public async Task FinishingAModelMovesItsLastVersionToTheTarget()
     {
-        var calls = new List<string>();
-        var domain = new ChangeTrackingDomain(null!, null!, NullLogger<ChangeTrackingDomain>.Instance, null!, null!, null!, null!,
-            Manager([Tracking("Article", ConnectivityProcessingState.InProgress)], calls), null!);
+        var tracking = Tracking("Article", ConnectivityProcessingState.InProgress);
+        var manager = Substitute.For<IChangeTrackingManager>();
+        manager.GetChangeTrackingAsync("Article").Returns(tracking);
+        var domain = new ChangeTrackingDomain(null!, null!, NullLogger<ChangeTrackingDomain>.Instance, null!, null!, null!, null!, manager, null!);
 
         await domain.SetChangeTrackingStateAsync("Article", ConnectivityProcessingState.InProgress, "running");
+        await manager.DidNotReceiveWithAnyArgs().UpdateLastChangeTrackingVersionAsync(default!, default);
         await domain.SetChangeTrackingStateAsync("Article", ConnectivityProcessingState.Finished, "done");
 
-        Assert.Equal(["GetChangeTrackingAsync", "UpdateChangeTrackingProcessingStateAsync InProgress",
-            "GetChangeTrackingAsync", "UpdateLastChangeTrackingVersionAsync 9", "UpdateChangeTrackingProcessingStateAsync Finished"], calls);
+        Received.InOrder(() =>
+        {
+            manager.UpdateChangeTrackingProcessingStateAsync(tracking, ConnectivityProcessingState.InProgress, "running");
+            manager.UpdateLastChangeTrackingVersionAsync(tracking, 9);
+            manager.UpdateChangeTrackingProcessingStateAsync(tracking, ConnectivityProcessingState.Finished, "done");
+        });
     }
 }

@@ -3,35 +3,35 @@ using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Transfer;
 using VelnoMex.Shopify.Sage100Connect.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.DataTransfer.Sdk.Contracts.TransferProcessors;
-using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Contracts.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer;
 using Microsoft.Extensions.Logging.Abstractions;
+using NSubstitute;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.ChangeDetection;
 
 public class DataTransferModuleTests
 {
-    private static ITransferProcessor Processor(string model, List<string> processed) =>
-        Fake<ITransferProcessor>.Of((name, args) =>
-        {
-            if (name == nameof(ITransferProcessor.CanHandleAsync))
-                return Task.FromResult(Equals(args[0], model));
-            processed.Add(model + " " + args[0]);
-            return Task.FromResult<ITransferResult>(TransferResult.Success([]));
-        });
+    private static ITransferProcessor Processor(string model)
+    {
+        var processor = Substitute.For<ITransferProcessor>();
+        processor.CanHandleAsync(default!, default, default, default!).ReturnsForAnyArgs(call => call.ArgAt<string>(0) == model);
+        processor.ProcessAsync(default, default!, default, default, default, default!).ReturnsForAnyArgs(TransferResult.Success([]));
+        return processor;
+    }
 
     [Fact]
     public async Task ObjectsGoToTheFirstProcessorThatTakesThemOrFailAsConfigurationError()
     {
-        var processed = new List<string>();
-        var module = new DataTransferModule(NullLogger<DataTransferModule>.Instance, null!,
-            [Processor("Price", processed), Processor("Article", processed), Processor("Article", processed)]);
+        ITransferProcessor[] processors = [Processor("Price"), Processor("Article"), Processor("Article")];
+        var module = new DataTransferModule(NullLogger<DataTransferModule>.Instance, null!, processors);
+        var objects = new SortedList<int, IShopifyTransferObject>();
 
-        var handled = await module.TransferConnectivityObjectsAsync(1, "Article", CrudOperationType.Update, ConnectivityProcessingState.New, new SortedList<int, IShopifyTransferObject>());
-        var unknown = await module.TransferConnectivityObjectsAsync(1, "Stock", CrudOperationType.Update, ConnectivityProcessingState.New, new SortedList<int, IShopifyTransferObject>());
+        var handled = await module.TransferConnectivityObjectsAsync(1, "Article", CrudOperationType.Update, ConnectivityProcessingState.New, objects);
+        var unknown = await module.TransferConnectivityObjectsAsync(1, "Stock", CrudOperationType.Update, ConnectivityProcessingState.New, objects);
 
         Assert.True(handled.IsOk);
-        Assert.Equal(["Article 1"], processed);
+        await processors[1].Received(1).ProcessAsync(1, "Article", CrudOperationType.Update, ConnectivityProcessingState.New, CrudOperationType.Update, objects);
+        await processors[2].DidNotReceiveWithAnyArgs().ProcessAsync(default, default!, default, default, default, default!);
         Assert.Equal(ProcessingErrorType.Configuration, Assert.IsType<TransferResult.ErrorTransferResult>(unknown).ErrorType);
     }
 }

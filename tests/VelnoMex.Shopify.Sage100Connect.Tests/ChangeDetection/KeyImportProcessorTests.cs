@@ -3,45 +3,46 @@ using VelnoMex.Shopify.Sage100Connect.KeyImport.Sdk.Models;
 using VelnoMex.Shopify.Sage100Connect.KeyImport.Sdk.Processors;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Bulk;
 using Microsoft.Extensions.Logging.Abstractions;
+using NSubstitute;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.ChangeDetection;
 
 public class KeyImportProcessorTests
 {
-    private static async Task<BulkQueryOutcome> RunBulkAsync(object?[] args, BulkQueryOutcome outcome)
-    {
-        if (outcome.IsCompleted)
-            await ((Func<IAsyncEnumerable<ShopVariantLine>, CancellationToken, Task>)args[2]!)(new[] { "1", "2" }.Select(id => new ShopVariantLine { Id = id }).ToAsyncEnumerable(), CancellationToken.None);
-        return outcome;
-    }
+    private readonly IKeyImportContext _keyImportContext = Substitute.For<IKeyImportContext>();
 
-    private static async Task<int> StageAsync(object?[] args) => await ((IAsyncEnumerable<ShopVariantLine>)args[1]!).CountAsync();
-
-    private static Task<KeyImportReport?> RunAsync(BulkQueryOutcome outcome, List<string> applied)
+    private Task<KeyImportReport?> RunAsync(BulkQueryOutcome outcome)
     {
-        var processor = new KeyImportProcessor(
-            new(() => Fake<IBulkQueryRunner>.Of((_, args) => RunBulkAsync(args, outcome))),
-            new(() => Fake<IKeyImportStageContext>.Of((_, args) => StageAsync(args))),
-            new(() => Fake<IKeyImportContext>.Of((_, args) =>
-            {
-                applied.Add($"{args[0]}:{args[1]}:{args[2] != null}");
-                return Task.FromResult(new KeyImportReport { StagedCount = (int)args[1]! });
-            })),
-            NullLogger<KeyImportProcessor>.Instance);
-        return processor.RunAsync(4, CancellationToken.None);
+        var runner = Substitute.For<IBulkQueryRunner>();
+        runner.RunAsync<ShopVariantLine>(default, default!, default!, default).ReturnsForAnyArgs(async call =>
+        {
+            var lines = new[] { "1", "2" }.Select(id => new ShopVariantLine { Id = id }).ToAsyncEnumerable();
+            if (outcome.IsCompleted)
+                await call.ArgAt<Func<IAsyncEnumerable<ShopVariantLine>, CancellationToken, Task>>(2)(lines, CancellationToken.None);
+            return outcome;
+        });
+        var stage = Substitute.For<IKeyImportStageContext>();
+        stage.ReplaceAsync(default, default!, default).ReturnsForAnyArgs(call => call.ArgAt<IAsyncEnumerable<ShopVariantLine>>(1).CountAsync().AsTask());
+        _keyImportContext.ApplyAsync(default, default, default, default).ReturnsForAnyArgs(call => new KeyImportReport { StagedCount = call.ArgAt<int>(1) });
+
+        return new KeyImportProcessor(new(() => runner), new(() => stage), new(() => _keyImportContext), NullLogger<KeyImportProcessor>.Instance)
+            .RunAsync(4, CancellationToken.None);
     }
 
     [Fact]
     public async Task StagedBulkLinesAreAppliedOnlyWhenTheBulkQueryCompleted()
     {
-        var applied = new List<string>();
-
-        var fresh = await RunAsync(new BulkQueryOutcome { Kind = BulkQueryOutcomeKind.Completed }, applied);
-        await RunAsync(new BulkQueryOutcome { Kind = BulkQueryOutcomeKind.Completed, WasAdopted = true }, applied);
-        var skipped = await RunAsync(new BulkQueryOutcome { Kind = BulkQueryOutcomeKind.SkippedForeignOperation }, applied);
+        var fresh = await RunAsync(new BulkQueryOutcome { Kind = BulkQueryOutcomeKind.Completed });
+        await RunAsync(new BulkQueryOutcome { Kind = BulkQueryOutcomeKind.Completed, WasAdopted = true });
+        var skipped = await RunAsync(new BulkQueryOutcome { Kind = BulkQueryOutcomeKind.SkippedForeignOperation });
 
         Assert.Equal(2, fresh!.StagedCount);
         Assert.Null(skipped);
-        Assert.Equal(["4:2:True", "4:2:False"], applied);
+        Received.InOrder(() =>
+        {
+            _keyImportContext.ApplyAsync(4, 2, Arg.Is<DateTime?>(x => x != null), Arg.Any<CancellationToken>());
+            _keyImportContext.ApplyAsync(4, 2, null, Arg.Any<CancellationToken>());
+        });
+        Assert.Equal(2, _keyImportContext.ReceivedCalls().Count());
     }
 }

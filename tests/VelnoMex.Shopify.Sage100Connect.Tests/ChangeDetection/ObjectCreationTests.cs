@@ -26,21 +26,32 @@ public class ObjectCreationTests
         public Task ApproveLikeAsync(string rootModelName, short shopId, ErpPrimaryKey target, ErpPrimaryKey template) => Task.CompletedTask;
     }
 
-    private static IShopifyTransferObject Object(short shopId) => Fake<IShopifyTransferObject>.Of((name, _) => name == "get_ShopId" ? shopId : null);
+    private static IShopifyTransferObject Object(short shopId)
+    {
+        var transferObject = Substitute.For<IShopifyTransferObject>();
+        transferObject.ShopId.Returns(shopId);
+        return transferObject;
+    }
 
-    private static IModelDataProvider Provider(short priority, bool canProvide, Func<short, ModelProvisionResult> provide, List<string> calls) =>
-        Fake<IModelDataProvider>.Of((name, args) =>
+    private static IModelDataProvider Provider(short priority, bool canProvide, Func<short, ModelProvisionResult> provide, List<string> calls)
+    {
+        var provider = Substitute.For<IModelDataProvider>();
+        provider.Priority.Returns(priority);
+        provider.CanProvideAsync(default!, default!).ReturnsForAnyArgs(canProvide);
+        provider.ProvideModelsAsync(default!, default!, default).ReturnsForAnyArgs(call =>
         {
-            if (name == "get_Priority") return priority;
-            if (name == nameof(IModelDataProvider.CanProvideAsync)) return Task.FromResult(canProvide);
-            calls.Add($"{priority}:{args[2]}");
-            return Task.FromResult(provide((short)args[2]!));
+            calls.Add($"{priority}:{call.ArgAt<short>(2)}");
+            return provide(call.ArgAt<short>(2));
         });
+        return provider;
+    }
 
     private static Task<ModelProvisionResult> ProvideAsync(short[] approvedShops, List<string> calls, Func<short, ModelProvisionResult> provide)
     {
         var model = new SynchronizedModel { ClassName = "Article", RootClassName = "Article", ProcessingPriority = new(), ModelPriority = default };
-        var configuration = Fake<IConfigurationDataProvider>.Of((name, _) => name == nameof(IConfigurationDataProvider.GetExternalRelatedRootModel) ? null : model);
+        var configuration = Substitute.For<IConfigurationDataProvider>();
+        configuration.GetModel("Article").Returns(model);
+        configuration.GetRootModel("Article").Returns(model);
         var manager = new ModelDataManager(new Approval(approvedShops),
             [Provider(5, true, _ => ModelProvisionResult.Ready([]), calls), Provider(1, true, provide, calls), Provider(0, false, _ => ModelProvisionResult.Empty(), calls)],
             configuration);
