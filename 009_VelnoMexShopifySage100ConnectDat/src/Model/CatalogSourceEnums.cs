@@ -16,9 +16,4 @@ public enum CatalogPriceRowState
     VariantMissingInShop,
     PriceMissingInSage,
     VariantArticleBaseRow,
-
-    // Names under which the catalog price collector reads the states of the price query.
-    MissingInShopify = VariantMissingInShop,
-    MissingSageRecord = PriceMissingInSage,
-    NoSagePrice = VariantArticleBaseRow,
 }

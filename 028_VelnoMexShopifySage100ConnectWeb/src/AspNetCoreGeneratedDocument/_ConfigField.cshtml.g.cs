@@ -113,7 +113,7 @@ WriteAttributeValue("", 836, Model.DisplayValue ?? Model.Value, 836, 36, false);
 #nullable restore
 #line 22 "/src/VelnoMex.Shopify.Sage100Connect.Web/Views/Shared/_ConfigField.cshtml"
     }
-    else if (column.Kind == ConfigColumnKind.Bool)
+    else if (column.Kind == ConfigColumnKind.Boolean)
     {
 
 #line default

@@ -156,7 +156,7 @@ public sealed class ConfigTableController : Controller
 
         // The companion is written right behind its row - but only once the row
         // itself is safe.
-        if (result.Outcome == ConfigWriteOutcome.Ok && companionRow?.Values != null)
+        if (result.Outcome == ConfigWriteOutcome.Success && companionRow?.Values != null)
         {
             result = await WriteCompanionAsync(
                 descriptor, schema, ownValues, companionRow.Value.Values, cancellationToken);
@@ -183,7 +183,7 @@ public sealed class ConfigTableController : Controller
     {
         var companionSchema = ResolveCompanionSchema(descriptor.Companion!);
         var companionResult = await _configTableContext.Value.InsertAsync(companionSchema, companionValues, cancellationToken);
-        if (companionResult.Outcome == ConfigWriteOutcome.Ok)
+        if (companionResult.Outcome == ConfigWriteOutcome.Success)
         {
             return companionResult;
         }
@@ -194,7 +194,7 @@ public sealed class ConfigTableController : Controller
             companionResult.RawError);
 
         var rollBack = await _configTableContext.Value.DeleteAsync(schema, ownValues, cancellationToken);
-        if (rollBack.Outcome != ConfigWriteOutcome.Ok)
+        if (rollBack.Outcome != ConfigWriteOutcome.Success)
         {
             _logger.LogError(
                 "The row in '{Table}' could not be taken back after its companion failed: {Error}",
@@ -235,7 +235,7 @@ public sealed class ConfigTableController : Controller
         foreach (var row in matching)
         {
             var result = await _configTableContext.Value.DeleteAsync(companionSchema, row.Values, cancellationToken);
-            if (result.Outcome == ConfigWriteOutcome.Ok)
+            if (result.Outcome == ConfigWriteOutcome.Success)
             {
                 removed++;
             }
@@ -415,7 +415,7 @@ public sealed class ConfigTableController : Controller
         var expected = ReconstructExpected(descriptor, rowToken.Values);
         var result = await _configTableContext.Value.DeleteAsync(schema, expected, cancellationToken);
 
-        if (result.Outcome == ConfigWriteOutcome.Ok)
+        if (result.Outcome == ConfigWriteOutcome.Success)
         {
             var cleaned = await DeleteCompanionsAsync(descriptor, expected, cancellationToken);
             TempData["StatusMessage"] = cleaned > 0
@@ -837,7 +837,7 @@ public sealed class ConfigTableController : Controller
         bool isCreate,
         string rowToken = "")
     {
-        if (result.Outcome == ConfigWriteOutcome.Ok)
+        if (result.Outcome == ConfigWriteOutcome.Success)
         {
             TempData["StatusMessage"] = $"Der Datensatz wurde {successVerb}.";
             return RedirectToAction(nameof(Index), new { key = descriptor.Key });
@@ -845,7 +845,7 @@ public sealed class ConfigTableController : Controller
 
         // Failed writes are shown to the person at the keyboard on the form;
         // only a plain write failure is logged as well.
-        if (result.Outcome == ConfigWriteOutcome.WriteFailed)
+        if (result.Outcome == ConfigWriteOutcome.SqlError)
         {
             _logger.LogWarning(
                 "Write to '{Table}' failed: {Error}",

@@ -234,14 +234,14 @@ public sealed class ManualSyncController : Controller
         switch (result.Outcome)
         {
             case ManualSyncOutcome.Scheduled:
-                TempData["StatusMessage"] = kind == ManualRunKind.Recover
+                TempData["StatusMessage"] = kind == ManualRunKind.ResetTrackingWindow
                     ? $"Das Change-Tracking-Fenster von »{modelName}« wurde zurückgesetzt. "
                         + "Die Erkennung läuft wieder; Änderungen aus dem verlorenen Fenster müssen nachgeholt werden."
                     : $"»{modelName}« wurde eingeplant und wird beim nächsten Durchlauf des Connectors verarbeitet.";
 
                 break;
 
-            case ManualSyncOutcome.AlreadyOpen:
+            case ManualSyncOutcome.AlreadyRunning:
                 TempData["ErrorMessage"] =
                     $"»{modelName}« wird gerade verarbeitet. Bitte kurz abwarten.";
                 break;
@@ -251,7 +251,7 @@ public sealed class ManualSyncController : Controller
                     $"Für »{modelName}« gibt es keinen Change-Tracking-Eintrag — es ist kein synchronisiertes Root-Modell.";
                 break;
 
-            case ManualSyncOutcome.NotInScope:
+            case ManualSyncOutcome.NotApplicable:
                 TempData["ErrorMessage"] =
                     $"»{modelName}« ist in einem Zustand, für den diese Aktion nicht vorgesehen ist. Bitte die Seite neu laden.";
                 break;
@@ -429,10 +429,10 @@ public sealed class ManualSyncController : Controller
             case ManualSyncOutcome.RecordNotFound:
                 return "Dieser Datensatz wird von der Auswertung des Modells für den gewählten Shop nicht geliefert. Bitte Schlüsselwerte und Shop prüfen.";
 
-            case ManualSyncOutcome.RecordAlreadyQueued:
+            case ManualSyncOutcome.AlreadyQueued:
                 return "Dieser Datensatz steht bereits in der Warteschlange.";
 
-            case ManualSyncOutcome.DetectorMissing:
+            case ManualSyncOutcome.ViewMissing:
                 return "Die Auswertung für dieses Modell existiert in dieser Datenbank nicht.";
 
             case ManualSyncOutcome.UnknownModel:
@@ -494,11 +494,11 @@ public sealed class ManualSyncController : Controller
                     $"{result.AffectedRows} {caption} wurden eingereiht und werden vom Connector übertragen.";
                 break;
 
-            case ManualSyncOutcome.NothingPending:
+            case ManualSyncOutcome.NothingToDo:
                 TempData["StatusMessage"] = $"Es gab keine offenen {caption}.";
                 break;
 
-            case ManualSyncOutcome.DetectorMissing:
+            case ManualSyncOutcome.ViewMissing:
                 TempData["ErrorMessage"] =
                     $"Die Auswertung für {caption} ist in dieser Datenbank nicht vorhanden — die zugehörige Extension ist nicht installiert.";
                 break;
@@ -513,11 +513,11 @@ public sealed class ManualSyncController : Controller
     private static string OrderStatusKindCaption(OrderStatusKind kind)
         => kind switch
         {
-            OrderStatusKind.Delivery => "Lieferungen",
-            OrderStatusKind.OrderCancellation => "Stornierungen",
+            OrderStatusKind.Fulfillment => "Lieferungen",
+            OrderStatusKind.Cancellation => "Stornierungen",
             OrderStatusKind.PartialCancellation => "Teilstornierungen",
             OrderStatusKind.Return => "Rücksendungen",
-            OrderStatusKind.Refund => "Gutschriften",
+            OrderStatusKind.Credit => "Gutschriften",
             OrderStatusKind.Payment => "Zahlungen",
             _ => "Statusmeldungen",
         };

@@ -83,7 +83,7 @@ public sealed class SettingsController : Controller
             TempData["StatusMessage"] = "Die Einstellung wurde gespeichert.";
         else
         {
-            if (outcome.Outcome == ConfigWriteOutcome.DatabaseError)
+            if (outcome.Outcome == ConfigWriteOutcome.SqlError)
             {
                 _logger.LogWarning(
                  "Saving setting {ShopId}/{Id} failed: {Error}",

@@ -91,7 +91,7 @@ public static class ConfigValueConverter
             ConfigColumnKind.Integer => long.Parse(text, CultureInfo.InvariantCulture),
             ConfigColumnKind.Decimal => decimal.Parse(text, NumberStyles.Number, CultureInfo.InvariantCulture),
             ConfigColumnKind.Money => decimal.Parse(text, NumberStyles.Number, CultureInfo.InvariantCulture),
-            ConfigColumnKind.Flag => ParseBool(text),
+            ConfigColumnKind.Boolean => ParseBool(text),
             ConfigColumnKind.DateTime => DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind),
             ConfigColumnKind.Guid => Guid.Parse(text),
             _ => text

@@ -12,7 +12,7 @@ public static class SqlErrorTranslator
     {
         return result.Outcome switch
         {
-            ConfigWriteOutcome.Stale => "Der Datensatz wurde zwischenzeitlich geändert oder gelöscht. Bitte laden Sie die Seite neu.",
+            ConfigWriteOutcome.NotFound => "Der Datensatz wurde zwischenzeitlich geändert oder gelöscht. Bitte laden Sie die Seite neu.",
             ConfigWriteOutcome.Ambiguous => "Es wurden mehrere identische Datensätze gefunden — die Änderung wurde nicht gespeichert. Bitte bereinigen Sie die Duplikate.",
             ConfigWriteOutcome.SqlError => DescribeSqlError(result.SqlErrorNumber),
             _ => "Die Aktion konnte nicht ausgeführt werden."

@@ -9,18 +9,6 @@ public enum ConfigColumnKind
     Boolean,
     DateTime,
     Guid,
-
-    // Further names under which the admin UI's descriptors, form and converter use these kinds.
-    Int = Integer,
-    IntKey = Integer,
-    IntegerKey = Integer,
-    Number = Integer,
-    StringKey = Text,
-    Double = Decimal,
-    Bool = Boolean,
-    BoolYn = Boolean,
-    Checkbox = Boolean,
-    Flag = Boolean,
 }
 
 /// <summary>PK-basierter Edit vs. voller Spaltensatz als Tupel.</summary>
@@ -28,12 +16,6 @@ public enum ConfigRowIdentityMode
 {
     PrimaryKey,
     FullTuple,
-
-    // The admin UI's descriptors name the identity by the columns flagged as identity part.
-    DeclaredIdentityColumns = PrimaryKey,
-    BusinessKey = PrimaryKey,
-    SurrogateId = PrimaryKey,
-    Columns = PrimaryKey,
 }
 
 public enum ConfigWriteOutcome
@@ -42,10 +24,4 @@ public enum ConfigWriteOutcome
     NotFound,
     Ambiguous,
     SqlError,
-
-    // Names under which the admin UI reads these outcomes.
-    Ok = Success,
-    Stale = NotFound,
-    WriteFailed = SqlError,
-    DatabaseError = SqlError,
 }

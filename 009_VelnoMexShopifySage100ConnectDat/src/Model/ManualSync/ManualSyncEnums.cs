@@ -5,9 +5,6 @@ public enum ManualRunKind
     CheckAndTransfer,
     Unlock,
     ResetTrackingWindow,
-
-    // Name under which the admin UI posts the window reset.
-    Recover = ResetTrackingWindow,
 }
 
 public enum ManualSyncOutcome
@@ -21,11 +18,4 @@ public enum ManualSyncOutcome
     NothingToDo,
     RecordNotFound,
     AlreadyQueued,
-
-    // Names under which the admin UI reads these outcomes.
-    AlreadyOpen = AlreadyRunning,
-    NotInScope = NotApplicable,
-    RecordAlreadyQueued = AlreadyQueued,
-    DetectorMissing = ViewMissing,
-    NothingPending = NothingToDo,
 }

@@ -8,9 +8,4 @@ public enum OrderStatusKind
     PartialCancellation,
     Return,
     Credit,
-
-    // Names under which the admin UI captions the kinds.
-    Delivery = Fulfillment,
-    OrderCancellation = Cancellation,
-    Refund = Credit,
 }

@@ -83,7 +83,7 @@ public sealed class ConfigTableDescriptorRegistry : IConfigTableDescriptorRegist
             throw new InvalidOperationException(
                 $"Deskriptor '{descriptor.Key}' hat keine Spalten.");
 
-        if (descriptor.IdentityMode == ConfigRowIdentityMode.DeclaredIdentityColumns
+        if (descriptor.IdentityMode == ConfigRowIdentityMode.PrimaryKey
             && descriptor.Columns.All(column => !column.IsIdentityPart))
             throw new InvalidOperationException(
                 $"Deskriptor '{descriptor.Key}' hat keine Schlüsselspalte.");

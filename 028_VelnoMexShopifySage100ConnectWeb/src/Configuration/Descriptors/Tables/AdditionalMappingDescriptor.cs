@@ -28,7 +28,7 @@ public static class AdditionalMappingDescriptor
             {
                 ColumnName = "Mandant",
                 Caption = "Mandant",
-                Kind = ConfigColumnKind.IntKey,
+                Kind = ConfigColumnKind.Integer,
                 IsIdentityPart = true,
                 LookupKey = "Mandant",
             },
@@ -36,7 +36,7 @@ public static class AdditionalMappingDescriptor
             {
                 ColumnName = "ShopId",
                 Caption = "Shop",
-                Kind = ConfigColumnKind.IntKey,
+                Kind = ConfigColumnKind.Integer,
                 IsIdentityPart = true,
             },
             new ConfigColumnDescriptor

@@ -12,7 +12,7 @@ public static class CarrierMappingDescriptor
             Caption = "Frachtführer-Zuordnung",
             NavigationGroup = "Rückmeldungen (ERP → Shopify)",
             CustomerAccessible = true,
-            IdentityMode = Data.Context.Sdk.Model.Config.ConfigRowIdentityMode.DeclaredIdentityColumns,
+            IdentityMode = Data.Context.Sdk.Model.Config.ConfigRowIdentityMode.PrimaryKey,
             Capabilities = ConfigTableCapabilities.Update | ConfigTableCapabilities.Delete,
             SortColumns = new[] { "Mandant", "Frachtfuehrer" },
             AutoCreatedNotice = "Die Kürzel stammen aus dem Versandprotokoll (LBVLogVersanddaten) und "
@@ -36,7 +36,7 @@ public static class CarrierMappingDescriptor
                 {
                     ColumnName = "Mandant",
                     Caption = "Mandant",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.IntegerKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Integer,
                     IsIdentityPart = true,
                     LookupKey = "Mandant",
                 },
@@ -44,7 +44,7 @@ public static class CarrierMappingDescriptor
                 {
                     ColumnName = "Frachtfuehrer",
                     Caption = "Frachtführer (Versandprotokoll)",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.StringKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Text,
                     IsIdentityPart = true,
                     MaxLength = 50,
                 },
@@ -52,7 +52,7 @@ public static class CarrierMappingDescriptor
                 {
                     ColumnName = "Carrier",
                     Caption = "Shopify-Carrier",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.StringKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Text,
                     IsEditable = true,
                     IsNullable = true,
                     MaxLength = 50,

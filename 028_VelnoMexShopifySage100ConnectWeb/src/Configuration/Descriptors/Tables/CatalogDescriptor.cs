@@ -24,7 +24,7 @@ public static class CatalogDescriptor
                 {
                     ColumnName = "Mandant",
                     Caption = "Mandant",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.IntegerKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Integer,
                     IsIdentityPart = true,
                     LookupKey = "Mandant",
                     Hint = "Die Firma in Sage, zu der der Katalog gehört. Im Normalfall gibt es nur eine "
@@ -34,7 +34,7 @@ public static class CatalogDescriptor
                 {
                     ColumnName = "ShopId",
                     Caption = "Shop",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.IntegerKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Integer,
                     IsIdentityPart = true,
                     LookupKey = "Shop",
                     Hint = "Der Shopify-Shop, für den der Katalog gilt. Im Normalfall gibt es nur eine "
@@ -44,7 +44,7 @@ public static class CatalogDescriptor
                 {
                     ColumnName = "CatalogKey",
                     Caption = "Kurzname",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.StringKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Text,
                     IsIdentityPart = true,
                     MaxLength = 100,
                     Hint = "Frei wählbarer, kurzer Name zum Wiedererkennen, z. B. ch-standard. Er wird nur "
@@ -55,7 +55,7 @@ public static class CatalogDescriptor
                 {
                     ColumnName = "MarketId",
                     Caption = "Markt",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.IntegerKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Integer,
                     IsEditable = true,
                     IsNullable = true,
                     LookupKey = "Market",
@@ -70,7 +70,7 @@ public static class CatalogDescriptor
                 {
                     ColumnName = "Title",
                     Caption = "Titel",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.StringKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Text,
                     IsEditable = true,
                     IsNullable = true,
                     MaxLength = 255,
@@ -81,7 +81,7 @@ public static class CatalogDescriptor
                 {
                     ColumnName = "CurrencyCode",
                     Caption = "Währung",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.StringKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Text,
                     IsEditable = true,
                     IsNullable = true,
                     MaxLength = 3,
@@ -94,7 +94,7 @@ public static class CatalogDescriptor
                 {
                     ColumnName = "Enabled",
                     Caption = "Aktiv",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.BoolYn,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Boolean,
                     IsEditable = true,
                     Hint = "Nur aktive Kataloge werden an Shopify übertragen. Zum vorübergehenden "
                         + "Stilllegen den Haken entfernen, statt den Katalog zu löschen.",
@@ -103,7 +103,7 @@ public static class CatalogDescriptor
                 {
                     ColumnName = "Origin",
                     Caption = "Herkunft",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.StringKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Text,
                     Hint = "Zeigt an, ob der Katalog hier angelegt wurde (\"Local\") oder aus Shopify "
                         + "übernommen wurde (\"Shopify\"). Wird automatisch gesetzt.",
                 },
@@ -111,7 +111,7 @@ public static class CatalogDescriptor
                 {
                     ColumnName = "ShopifyCatalogId",
                     Caption = "Shopify-ID",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.StringKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Text,
                     Hint = "Interne Kennung aus Shopify. Wird automatisch eingetragen, sobald der Katalog "
                         + "übertragen wurde – bei einem neuen Katalog ist das Feld noch leer.",
                 },

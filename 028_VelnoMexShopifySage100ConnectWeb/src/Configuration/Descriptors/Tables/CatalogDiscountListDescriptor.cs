@@ -23,7 +23,7 @@ public static class CatalogDiscountListDescriptor
                 {
                     ColumnName = "CatalogId",
                     Caption = "Katalog",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.IntegerKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Integer,
                     IsIdentityPart = true,
                     LookupKey = "Catalog",
                     LookupSourceTableKey = "catalogs",
@@ -34,7 +34,7 @@ public static class CatalogDiscountListDescriptor
                 {
                     ColumnName = "ListeID",
                     Caption = "Rabattliste",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.IntegerKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Integer,
                     IsEditable = true,
                     LookupKey = "DiscountList",
                     Hint = "Die Rabattliste aus Sage, deren Rabattsatz von den Katalogpreisen abgezogen "

@@ -23,7 +23,7 @@ public static class CatalogPriceListDescriptor
                 {
                     ColumnName = "CatalogId",
                     Caption = "Katalog",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.IntegerKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Integer,
                     IsIdentityPart = true,
                     LookupKey = "Catalog",
                     LookupSourceTableKey = "catalogs",
@@ -34,7 +34,7 @@ public static class CatalogPriceListDescriptor
                 {
                     ColumnName = "ListeID",
                     Caption = "Preisliste",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.IntegerKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Integer,
                     IsEditable = true,
                     LookupKey = "PriceList",
                     Hint = "Die Preisliste aus Sage, deren Preise für diesen Katalog nach Shopify "

@@ -26,7 +26,7 @@ public static class CountryOfOriginMappingDescriptor
                 {
                     ColumnName = "SourceValue",
                     Caption = "Wert im ERP-Feld",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.StringKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Text,
                     IsIdentityPart = true,
                     MaxLength = 50,
                 },
@@ -34,7 +34,7 @@ public static class CountryOfOriginMappingDescriptor
                 {
                     ColumnName = "CountryCode",
                     Caption = "ISO-Ländercode",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.StringKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Text,
                     IsEditable = true,
                     MaxLength = 2,
                 },

@@ -21,14 +21,14 @@ public static class CountryTaxationMappingDescriptor
                 {
                     ColumnName = "ShopId",
                     Caption = "Shop",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.IntegerKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Integer,
                     IsIdentityPart = true,
                 },
                 new()
                 {
                     ColumnName = "CountryCode",
                     Caption = "Land",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.StringKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Text,
                     IsIdentityPart = true,
                     MaxLength = 2,
                     LookupKey = "Country",
@@ -37,7 +37,7 @@ public static class CountryTaxationMappingDescriptor
                 {
                     ColumnName = "Mandant",
                     Caption = "Mandant",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.IntegerKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Integer,
                     IsEditable = true,
                     LookupKey = "Mandant",
                 },
@@ -45,7 +45,7 @@ public static class CountryTaxationMappingDescriptor
                 {
                     ColumnName = "Besteuerungsart",
                     Caption = "Besteuerungsart (ERP)",
-                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.IntegerKey,
+                    Kind = Data.Context.Sdk.Model.Config.ConfigColumnKind.Integer,
                     IsEditable = true,
                     LookupKey = "TaxationType",
                 },

@@ -21,17 +21,17 @@ public static class CustomerGroupMappingDescriptor
 
         Columns =
         [
-            new() { ColumnName = "Mandant", Caption = "Mandant", Kind = ConfigColumnKind.Number, IsIdentityPart = true, LookupKey = "Mandant" },
-            new() { ColumnName = "ShopId", Caption = "Shop", Kind = ConfigColumnKind.Number, IsIdentityPart = true },
-            new() { ColumnName = "CustomerGroupId", Caption = "Shopify-Kundengruppe", Kind = ConfigColumnKind.Number, IsIdentityPart = true, Hint = "0 = Standard" },
+            new() { ColumnName = "Mandant", Caption = "Mandant", Kind = ConfigColumnKind.Integer, IsIdentityPart = true, LookupKey = "Mandant" },
+            new() { ColumnName = "ShopId", Caption = "Shop", Kind = ConfigColumnKind.Integer, IsIdentityPart = true },
+            new() { ColumnName = "CustomerGroupId", Caption = "Shopify-Kundengruppe", Kind = ConfigColumnKind.Integer, IsIdentityPart = true, Hint = "0 = Standard" },
             new() { ColumnName = "CustomerTemplate", Caption = "Kontovorlage", Kind = ConfigColumnKind.Text, IsEditable = true, IsNullable = true, MaxLength = 30, Hint = "Sage-Kontonummernmaske, z. B. 2******" },
-            new() { ColumnName = "AccountType", Caption = "Kontoart", Kind = ConfigColumnKind.Number, IsEditable = true, IsNullable = true, LookupKey = "AccountType" },
-            new() { ColumnName = "SummaryAccount", Caption = "Sammelkonto", Kind = ConfigColumnKind.Checkbox, IsEditable = true, IsNullable = true },
+            new() { ColumnName = "AccountType", Caption = "Kontoart", Kind = ConfigColumnKind.Integer, IsEditable = true, IsNullable = true, LookupKey = "AccountType" },
+            new() { ColumnName = "SummaryAccount", Caption = "Sammelkonto", Kind = ConfigColumnKind.Boolean, IsEditable = true, IsNullable = true },
             new() { ColumnName = "PaymentCondition", Caption = "Zahlungskondition", Kind = ConfigColumnKind.Text, IsEditable = true, IsNullable = true, MaxLength = 10, LookupKey = "PaymentTerm" },
             new() { ColumnName = "CustomerGroup", Caption = "Kundengruppe (ERP)", Kind = ConfigColumnKind.Text, IsEditable = true, IsNullable = true, MaxLength = 10, LookupKey = "CustomerGroup" },
-            new() { ColumnName = "PartialShipment", Caption = "Teillieferung", Kind = ConfigColumnKind.Checkbox, IsEditable = true, IsNullable = true },
-            new() { ColumnName = "PriceList", Caption = "Preisliste", Kind = ConfigColumnKind.Number, IsEditable = true, IsNullable = true, LookupKey = "PriceList" },
-            new() { ColumnName = "FeeFlag", Caption = "Bruttopreise", Kind = ConfigColumnKind.Checkbox, IsEditable = true, IsNullable = true },
+            new() { ColumnName = "PartialShipment", Caption = "Teillieferung", Kind = ConfigColumnKind.Boolean, IsEditable = true, IsNullable = true },
+            new() { ColumnName = "PriceList", Caption = "Preisliste", Kind = ConfigColumnKind.Integer, IsEditable = true, IsNullable = true, LookupKey = "PriceList" },
+            new() { ColumnName = "FeeFlag", Caption = "Bruttopreise", Kind = ConfigColumnKind.Boolean, IsEditable = true, IsNullable = true },
             new() { ColumnName = "CurrencyCode", Caption = "Währung", Kind = ConfigColumnKind.Text, IsEditable = true, IsNullable = true, MaxLength = 30, LookupKey = "Currency" },
         ],
     };

@@ -21,7 +21,7 @@ public static class DispatchTypeMappingDescriptor
         NavigationGroup = "Bestellungen (Shop → ERP)",
         CustomerAccessible = true,
 
-        IdentityMode = ConfigRowIdentityMode.BusinessKey,
+        IdentityMode = ConfigRowIdentityMode.PrimaryKey,
         Capabilities = ConfigTableCapabilities.Update | ConfigTableCapabilities.Delete,
 
         SortColumns = ["Mandant", "DispatchLabel"],
@@ -31,7 +31,7 @@ public static class DispatchTypeMappingDescriptor
 
         Columns =
         [
-            new() { ColumnName = "Mandant", Caption = "Mandant", Kind = ConfigColumnKind.Number, IsIdentityPart = true, LookupKey = "Mandant" },
+            new() { ColumnName = "Mandant", Caption = "Mandant", Kind = ConfigColumnKind.Integer, IsIdentityPart = true, LookupKey = "Mandant" },
             new() { ColumnName = "DispatchLabel", Caption = "Shopify-Versandart", Kind = ConfigColumnKind.Text, IsIdentityPart = true, IsNullable = true, MaxLength = 50 },
             new() { ColumnName = "Versand", Caption = "Versandart (ERP)", Kind = ConfigColumnKind.Text, IsEditable = true, IsNullable = true, MaxLength = 50, LookupKey = "DispatchType", NullOptionCaption = "(nicht zugeordnet)" },
             new() { ColumnName = "Lieferbedingung", Caption = "Lieferbedingung (ERP)", Kind = ConfigColumnKind.Text, IsEditable = true, IsNullable = true, MaxLength = 50, LookupKey = "DeliveryTerm", NullOptionCaption = "(nicht zugeordnet)" },

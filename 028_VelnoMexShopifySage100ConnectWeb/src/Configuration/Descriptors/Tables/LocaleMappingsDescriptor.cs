@@ -24,10 +24,10 @@ public static class LocaleMappingsDescriptor
 
         Columns =
         [
-            new() { ColumnName = "ShopId", Caption = "Shop", Kind = ConfigColumnKind.Number, IsIdentityPart = true },
+            new() { ColumnName = "ShopId", Caption = "Shop", Kind = ConfigColumnKind.Integer, IsIdentityPart = true },
             new() { ColumnName = "Locale", Caption = "Shopify-Locale", Kind = ConfigColumnKind.Text, IsIdentityPart = true, MaxLength = 5, Hint = "z. B. de-DE" },
             new() { ColumnName = "Sprache", Caption = "Sprache (ERP)", Kind = ConfigColumnKind.Text, IsIdentityPart = true, MaxLength = 2, LookupKey = "Language" },
-            new() { ColumnName = "Mandant", Caption = "Mandant", Kind = ConfigColumnKind.Number, IsIdentityPart = true, LookupKey = "Mandant" },
+            new() { ColumnName = "Mandant", Caption = "Mandant", Kind = ConfigColumnKind.Integer, IsIdentityPart = true, LookupKey = "Mandant" },
         ],
     };
 }

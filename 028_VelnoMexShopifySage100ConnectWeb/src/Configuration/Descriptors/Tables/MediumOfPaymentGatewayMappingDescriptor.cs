@@ -22,7 +22,7 @@ public static class MediumOfPaymentGatewayMappingDescriptor
 
         Columns =
         [
-            new() { ColumnName = "ShopId", Caption = "Shop", Kind = ConfigColumnKind.Number, IsIdentityPart = true, LookupKey = "Shop" },
+            new() { ColumnName = "ShopId", Caption = "Shop", Kind = ConfigColumnKind.Integer, IsIdentityPart = true, LookupKey = "Shop" },
             new() { ColumnName = "Gateway", Caption = "Gateway", Kind = ConfigColumnKind.Text, IsIdentityPart = true, MaxLength = 100, Hint = "Gateway-Name genau wie von Shopify gemeldet, z. B. gift_card" },
         ],
     };

@@ -27,11 +27,11 @@ public static class ObjectOperationsDescriptor
         [
             new() { ColumnName = "Description", Caption = "Operation", Kind = ConfigColumnKind.Text, IsIdentityPart = true },
             new() { ColumnName = "ModelName", Caption = "Modell", Kind = ConfigColumnKind.Text, IsIdentityPart = true },
-            new() { ColumnName = "Priority", Caption = "Priorität", Kind = ConfigColumnKind.Number, IsEditable = true, IsNullable = true },
-            new() { ColumnName = "MaximumWaitTime", Caption = "Max. Wartezeit (s)", Kind = ConfigColumnKind.Number, IsEditable = true, IsNullable = true },
-            new() { ColumnName = "RetryTime", Caption = "Wiederholzeit (s)", Kind = ConfigColumnKind.Number, IsEditable = true, IsNullable = true },
-            new() { ColumnName = "IsObsolete", Caption = "Obsolet", Kind = ConfigColumnKind.Checkbox, IsEditable = true },
-            new() { ColumnName = "IsTriggered", Caption = "Ausgelöst", Kind = ConfigColumnKind.Checkbox, IsEditable = true },
+            new() { ColumnName = "Priority", Caption = "Priorität", Kind = ConfigColumnKind.Integer, IsEditable = true, IsNullable = true },
+            new() { ColumnName = "MaximumWaitTime", Caption = "Max. Wartezeit (s)", Kind = ConfigColumnKind.Integer, IsEditable = true, IsNullable = true },
+            new() { ColumnName = "RetryTime", Caption = "Wiederholzeit (s)", Kind = ConfigColumnKind.Integer, IsEditable = true, IsNullable = true },
+            new() { ColumnName = "IsObsolete", Caption = "Obsolet", Kind = ConfigColumnKind.Boolean, IsEditable = true },
+            new() { ColumnName = "IsTriggered", Caption = "Ausgelöst", Kind = ConfigColumnKind.Boolean, IsEditable = true },
             new() { ColumnName = "Rowversion", Caption = "Version", Kind = ConfigColumnKind.Text, IsConcurrencyToken = true },
         ],
     };

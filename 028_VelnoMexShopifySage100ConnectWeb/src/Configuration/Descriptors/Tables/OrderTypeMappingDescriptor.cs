@@ -13,7 +13,7 @@ public static class OrderTypeMappingDescriptor
         TableName = "[dbo].[SC_Config_OrderTypeMapping]",
         Caption = "Belegarten-Zuordnung",
         NavigationGroup = "Bestellungen (Shop → ERP)",
-        IdentityMode = ConfigRowIdentityMode.SurrogateId,
+        IdentityMode = ConfigRowIdentityMode.PrimaryKey,
         SortColumns = ["Mandant", "ShopId"],
         HelpText =
             "Belegart (ERP): KHKVKBelegarten (Kennzeichen). " +

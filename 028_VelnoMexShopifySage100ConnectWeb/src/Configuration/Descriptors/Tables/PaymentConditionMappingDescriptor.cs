@@ -14,7 +14,7 @@ public static class PaymentConditionMappingDescriptor
         Caption = "Zahlungskonditionen-Zuordnung",
         NavigationGroup = "Bestellungen (Shop → ERP)",
         CustomerAccessible = true,
-        IdentityMode = ConfigRowIdentityMode.SurrogateId,
+        IdentityMode = ConfigRowIdentityMode.PrimaryKey,
         SortColumns = ["Mandant", "PaymentCondition"],
         AutoCreatedNotice =
             "Neue Zeilen entstehen beim Bestellimport automatisch, sobald eine unbekannte " +

@@ -14,7 +14,7 @@ public static class ShopifyCarrierDescriptor
         Caption = "Shopify-Frachtführer",
         NavigationGroup = "Struktur",
         CustomerAccessible = false,
-        IdentityMode = ConfigRowIdentityMode.Columns,
+        IdentityMode = ConfigRowIdentityMode.PrimaryKey,
         Capabilities = ConfigTableCapabilities.All,
         SortColumns = ["Region", "Name"],
         HelpText =

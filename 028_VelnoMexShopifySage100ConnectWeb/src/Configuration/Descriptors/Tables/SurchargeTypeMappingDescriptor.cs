@@ -25,7 +25,7 @@ public static class SurchargeTypeMappingDescriptor
                 {
                     ColumnName = "Mandant",
                     Caption = "Mandant",
-                    Kind = ConfigColumnKind.Int,
+                    Kind = ConfigColumnKind.Integer,
                     IsIdentityPart = true,
                     LookupKey = "Mandant"
                 },
@@ -33,14 +33,14 @@ public static class SurchargeTypeMappingDescriptor
                 {
                     ColumnName = "SurchargeId",
                     Caption = "Shopify-Zuschlag",
-                    Kind = ConfigColumnKind.Int,
+                    Kind = ConfigColumnKind.Integer,
                     IsIdentityPart = true
                 },
                 new()
                 {
                     ColumnName = "ZuschlagID",
                     Caption = "Zuschlagsart (ERP)",
-                    Kind = ConfigColumnKind.Int,
+                    Kind = ConfigColumnKind.Integer,
                     IsEditable = true,
                     IsNullable = true,
                     LookupKey = "Surcharge"

@@ -25,7 +25,7 @@ public static class TaxClassMappingDescriptor
                 {
                     ColumnName = "Mandant",
                     Caption = "Mandant",
-                    Kind = ConfigColumnKind.Int,
+                    Kind = ConfigColumnKind.Integer,
                     IsIdentityPart = true,
                     LookupKey = "Mandant"
                 },
@@ -33,14 +33,14 @@ public static class TaxClassMappingDescriptor
                 {
                     ColumnName = "TaxClassId",
                     Caption = "Shopify-Steuerklasse",
-                    Kind = ConfigColumnKind.Int,
+                    Kind = ConfigColumnKind.Integer,
                     IsIdentityPart = true
                 },
                 new()
                 {
                     ColumnName = "Steuerklasse",
                     Caption = "Steuerklasse (ERP)",
-                    Kind = ConfigColumnKind.Int,
+                    Kind = ConfigColumnKind.Integer,
                     IsEditable = true,
                     IsNullable = true,
                     LookupKey = "TaxClass"

@@ -25,7 +25,7 @@ public static class TaxationMappingDescriptor
                 {
                     ColumnName = "TaxRate",
                     Caption = "Steuersatz",
-                    Kind = ConfigColumnKind.Double,
+                    Kind = ConfigColumnKind.Decimal,
                     IsIdentityPart = true,
                     Hint = "Dezimalzahl, z. B. 0,19"
                 },
@@ -42,7 +42,7 @@ public static class TaxationMappingDescriptor
                 {
                     ColumnName = "Mandant",
                     Caption = "Mandant",
-                    Kind = ConfigColumnKind.Int,
+                    Kind = ConfigColumnKind.Integer,
                     IsIdentityPart = true,
                     LookupKey = "Mandant"
                 },
@@ -50,7 +50,7 @@ public static class TaxationMappingDescriptor
                 {
                     ColumnName = "Steuerklasse",
                     Caption = "Steuerklasse (ERP)",
-                    Kind = ConfigColumnKind.Int,
+                    Kind = ConfigColumnKind.Integer,
                     IsEditable = true,
                     IsNullable = true,
                     LookupKey = "TaxClass"

@@ -25,7 +25,7 @@ public static class VoucherTypeMappingsDescriptor
                 {
                     ColumnName = "Mandant",
                     Caption = "Mandant",
-                    Kind = ConfigColumnKind.Int,
+                    Kind = ConfigColumnKind.Integer,
                     IsIdentityPart = true,
                     LookupKey = "Mandant"
                 },
@@ -33,7 +33,7 @@ public static class VoucherTypeMappingsDescriptor
                 {
                     ColumnName = "Steuerklasse",
                     Caption = "Steuerklasse (ERP)",
-                    Kind = ConfigColumnKind.Int,
+                    Kind = ConfigColumnKind.Integer,
                     IsIdentityPart = true,
                     LookupKey = "TaxClass"
                 },
@@ -41,7 +41,7 @@ public static class VoucherTypeMappingsDescriptor
                 {
                     ColumnName = "ZuschlagId",
                     Caption = "Zuschlagsart (ERP)",
-                    Kind = ConfigColumnKind.Int,
+                    Kind = ConfigColumnKind.Integer,
                     IsEditable = true,
                     IsNullable = true,
                     LookupKey = "Surcharge"
