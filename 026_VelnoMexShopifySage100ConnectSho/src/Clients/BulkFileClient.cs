@@ -20,8 +20,8 @@ internal class BulkFileClient : IBulkFileClient
     public async Task<bool> UploadBulkVariablesAsync(IStagedUploadTarget uploadTarget, string jsonL)
     {
         //https://shopify.dev/docs/api/admin-graphql/2021-01/mutations/stagedUploadsCreate#example-upload-file-with-mutation-response
-        if (!Uri.TryCreate(uploadTarget.ResourceUrl, UriKind.Absolute, out var url))
-            throw new UriFormatException($"Unable to parse '{uploadTarget.ResourceUrl}' as URI!");
+        if (!Uri.TryCreate(uploadTarget.Url, UriKind.Absolute, out var url))
+            throw new UriFormatException($"Unable to parse '{uploadTarget.Url}' as URI!");
 
         using var jsonStream = new MemoryStream();
         await using var streamWriter = new StreamWriter(jsonStream);
@@ -54,7 +54,7 @@ internal class BulkFileClient : IBulkFileClient
 
                 var builder = new StringBuilder();
                 builder
-                    .AppendLine($"Error while uploading bulk operation variables to '{uploadTarget.ResourceUrl}'!")
+                    .AppendLine($"Error while uploading bulk operation variables to '{uploadTarget.Url}'!")
                     .AppendLine($"Error: '{responseString ?? "n.a."}'")
                     .AppendLine($"JSONL: {jsonL}");
 

@@ -157,7 +157,7 @@ public class MarketWriteClient : BaseClient, IMarketWriteClient
                     {
                         regionsCondition = new
                         {
-                            ids = toDelete
+                            regionIds = toDelete
                         }
                     }
                 }
@@ -176,7 +176,7 @@ public class MarketWriteClient : BaseClient, IMarketWriteClient
                 {
                     regionsCondition = new
                     {
-                        ids = toDelete
+                        regionIds = toDelete
                     }
                 }
             }

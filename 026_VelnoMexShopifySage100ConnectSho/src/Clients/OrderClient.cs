@@ -475,7 +475,7 @@ public class OrderClient : BaseClient, IOrderClient
                 fulfillmentLineItemId = x.FulfillmentLineItemId,
                 quantity = x.Quantity,
                 returnReasonDefinitionId = returnReasonDefinitionId,
-                customerNote = note ?? string.Empty
+                returnReasonNote = note ?? string.Empty
             }).ToArray()
         };
 

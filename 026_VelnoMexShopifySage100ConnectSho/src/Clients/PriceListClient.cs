@@ -86,10 +86,13 @@ namespace VelnoMex.Shopify.Sage100Connect.ShopifyClient.Clients
                     name = name,
                     currency = currency,
                     catalogId = catalogId,
-                    adjustment = new
+                    parent = new
                     {
-                        type = "PERCENTAGE_INCREASE",
-                        value = 0.0
+                        adjustment = new
+                        {
+                            type = "PERCENTAGE_INCREASE",
+                            value = 0.0
+                        }
                     }
                 }
             };

@@ -68,18 +68,26 @@ public class ShopClientTests
     }
 
     [Fact]
-    public async Task Market_update_adds_missing_countries_and_deletes_regions_no_longer_wanted()
+    public async Task Market_update_price_list_and_return_inputs_take_the_shop_schema_fields()
     {
         using var shop = new ShopListener(
             """{"data":{"market":{"regions":{"nodes":[{"id":"r-de","code":"DE"},{"id":"r-at","code":"AT"}]}}}}""",
-            """{"data":{"marketUpdate":{"market":{"id":"m1","handle":"dach","status":"ACTIVE"},"userErrors":[]}}}""");
+            """{"data":{"marketUpdate":{"market":{"id":"m1","handle":"dach","status":"ACTIVE"},"userErrors":[]}}}""",
+            """{"data":{"priceListCreate":{"priceList":{"id":"pl9"},"userErrors":[]}}}""",
+            """{"data":{"returnCreate":{"return":{"id":"ret1","status":"OPEN"},"userErrors":[]}}}""");
+        var factory = Factory(shop);
 
-        var result = await Factory(shop).GetMarketWriteClient(1).UpdateMarketAsync("m1", "DACH", "dach", ["DE", "FR"], true, CancellationToken.None);
+        var result = await factory.GetMarketWriteClient(1).UpdateMarketAsync("m1", "DACH", "dach", ["DE", "FR"], true, CancellationToken.None);
+        await factory.GetPriceListClient(1).CreateAsync("DACH", "EUR", "c1", CancellationToken.None);
+        await factory.GetOrderClient(1).CreateReturnAsync("o1", [new("fl1", 2)], "rr1", "SC-RETURN", CancellationToken.None);
 
         Assert.Equal("m1", result.MarketUpdate!.Market!.Id);
         var conditions = shop.Requests[1].Variables.GetProperty("input").GetProperty("conditions");
         Assert.Equal("FR", conditions.GetProperty("conditionsToAdd").GetProperty("regionsCondition").GetProperty("regions")[0].GetProperty("countryCode").GetString());
-        Assert.Equal("r-at", conditions.GetProperty("conditionsToDelete").GetProperty("regionsCondition").GetProperty("ids")[0].GetString());
+        Assert.Equal("r-at", conditions.GetProperty("conditionsToDelete").GetProperty("regionsCondition").GetProperty("regionIds")[0].GetString());
+        var priceList = shop.Requests[2].Variables.GetProperty("input");
+        Assert.Equal(("c1", "PERCENTAGE_INCREASE"), (priceList.GetProperty("catalogId").GetString(), priceList.GetProperty("parent").GetProperty("adjustment").GetProperty("type").GetString()));
+        Assert.Equal("SC-RETURN", shop.Requests[3].Variables.GetProperty("returnLineItems")[0].GetProperty("returnReasonNote").GetString());
     }
 
     [Fact]
@@ -123,7 +131,7 @@ public class ShopClientTests
         ShopListener shop = null!;
         shop = new ShopListener(request => request.Path == "/upload" ? (204, "")
             : request.Body.Contains("stagedUploadsCreate")
-                ? (200, """{"data":{"stagedUploadsCreate":{"stagedTargets":[{"url":"https://up","resourceUrl":"URL","parameters":[{"name":"key","value":"tmp/vars.jsonl"}]}],"userErrors":[]}}}""".Replace("URL", shop.Url + "upload"))
+                ? (200, """{"data":{"stagedUploadsCreate":{"stagedTargets":[{"url":"URL","resourceUrl":"","parameters":[{"name":"key","value":"tmp/vars.jsonl"}]}],"userErrors":[]}}}""".Replace("URL", shop.Url + "upload"))
                 : (200, """{"data":{"bulkOperationRunMutation":{"bulkOperation":{"id":"gid://shopify/BulkOperation/9","status":"CREATED","createdAt":"2026-05-01T10:00:00Z","fileSize":null,"query":"q","rootObjectCount":"0","url":"https://r/1","partialDataUrl":null},"userErrors":[]}}}"""));
         using var _ = shop;
         var services = shop.Services();
