@@ -48,7 +48,7 @@ namespace VelnoMex.Shopify.Sage100Connect.ConsoleHost
 
                 .ConfigureServices((context, serviceCollection) =>
                 {
-                    serviceCollection.AddLogging(l => l.AddConsole());
+                    serviceCollection.AddLogging(l => l.AddConsole().AddGalrenor());
                     serviceCollection.AddCoreServices();
                     serviceCollection.AddConfiguration();
                     serviceCollection.AddModelProvider();

@@ -74,7 +74,7 @@
     }
 
     // Multi-value settings are stored comma separated.
-    document.querySelectorAll('form[data-csv]').forEach(function (form) {
+    document.querySelectorAll('form[data-csv="True"]').forEach(function (form) {
         form.addEventListener('submit', function () {
             var values = Array.prototype.filter.call(form.querySelectorAll('[data-csv-item]'), function (box) { return box.checked; })
                 .map(function (box) { return box.value; });
