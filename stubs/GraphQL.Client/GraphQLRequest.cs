@@ -36,9 +36,6 @@ public class GraphQLError
     [JsonPropertyName("locations")]
     public GraphQLLocation[]? Locations { get; set; }
 
-    [JsonPropertyName("path")]
-    public object[]? Path { get; set; }
-
     [JsonPropertyName("extensions")]
     public Dictionary<string, object>? Extensions { get; set; }
 }

@@ -144,14 +144,8 @@ namespace Sagede.OfficeLine.Engine
     {
         private readonly Dictionary<string, UserDefinedField> _fields = new Dictionary<string, UserDefinedField>(StringComparer.OrdinalIgnoreCase);
 
-        /// <summary>Declares a field, as the ERP's table definition does.</summary>
-        public UserDefinedField Add(string name, UserDefinedFieldType type = UserDefinedFieldType.Text, int size = 0, bool isReadOnly = false)
-        {
-            return _fields[name] = new UserDefinedField { Name = name, Type = type, Size = size, IsReadOnly = isReadOnly };
-        }
-
         public bool Contains(string name) => _fields.ContainsKey(name);
 
-        public UserDefinedField this[string name] => _fields.TryGetValue(name, out var field) ? field : Add(name);
+        public UserDefinedField this[string name] => _fields.TryGetValue(name, out var field) ? field : _fields[name] = new UserDefinedField { Name = name };
     }
 }

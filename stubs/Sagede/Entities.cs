@@ -24,9 +24,7 @@ namespace Sagede.OfficeLine.Data.Entities.Main
     {
         public UserDefinedFieldValueCollection UserDefinedFields { get; } = new UserDefinedFieldValueCollection();
 
-        public int SaveCount { get; private set; }
-
-        public void Save() => SaveCount++;
+        public void Save() { }
     }
 
     public class KontokorrentItem : EntityItem

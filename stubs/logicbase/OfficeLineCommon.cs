@@ -15,8 +15,24 @@ namespace logicbase.Common
 
 namespace logicbase.Common.Log
 {
-    /// <summary>One entry written to the ERP event log.</summary>
-    public record EventLogEntry(string Kind, string Source, string Reference, string Description);
+    /// <summary>The ERP event log; here the entries go to the standard error output.</summary>
+    public class EventLog
+    {
+        public void LogEvent(string source, string reference, string description) => Write("Info", source, reference, description);
+
+        public void LogHint(string source, string reference, string description) => Write("Hint", source, reference, description);
+
+        public void LogError(string source, string reference, string description) => Write("Error", source, reference, description);
+
+        public void LogError(string source, string reference, string description, Exception exception) => Write("Error", source, reference, description + " " + exception);
+
+        public void LogDebug(string source, string reference, string description) => Write("Debug", source, reference, description);
+
+        private static void Write(string kind, string source, string reference, string description)
+        {
+            Console.Error.WriteLine($"{kind}: {source}/{reference}: {description}");
+        }
+    }
 }
 
 namespace logicbase.OfficeLine.Common
@@ -50,28 +66,6 @@ namespace logicbase.OfficeLine.Common
 
         public void Dispose()
         {
-        }
-    }
-
-    /// <summary>The ERP event log; here the entries go to the standard error output and to <see cref="Written"/>.</summary>
-    public class EventLog
-    {
-        public static event Action<EventLogEntry> Written;
-
-        public void LogEvent(string source, string reference, string description) => Write("Info", source, reference, description);
-
-        public void LogHint(string source, string reference, string description) => Write("Hint", source, reference, description);
-
-        public void LogError(string source, string reference, string description) => Write("Error", source, reference, description);
-
-        public void LogError(string source, string reference, string description, Exception exception) => Write("Error", source, reference, description + " " + exception);
-
-        public void LogDebug(string source, string reference, string description) => Write("Debug", source, reference, description);
-
-        private static void Write(string kind, string source, string reference, string description)
-        {
-            Console.Error.WriteLine($"{kind}: {source}/{reference}: {description}");
-            Written?.Invoke(new EventLogEntry(kind, source, reference, description));
         }
     }
 

@@ -15,7 +15,7 @@ public class OrderShipmentContext(IDatabaseContext databaseContext, IPrimaryKeyM
 
 		builder
 			.Select([
-				$"Bel.USER_ShopifyFulfillmentId AS FulfillmentId",
+				$"Bel.USER_ShopifyFulfillmentId AS {nameof(OrderShipmentEntity.FulfillmentId)}",
 				$"Bel.USER_ShopifyOrderId AS {nameof(OrderShipmentEntity.OrderId)}",
 				$"Bel.USER_ShopifyShopId AS {nameof(OrderShipmentEntity.ShopId)}",
 				$"""

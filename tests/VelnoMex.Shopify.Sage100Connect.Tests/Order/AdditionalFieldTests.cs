@@ -17,9 +17,9 @@ public class AdditionalFieldTests
     public void Writer_converts_shortens_and_reports_each_row_and_stops_on_a_failing_row()
     {
         var fields = new UserDefinedFieldCollection();
-        fields.Add("USER_Nummer", UserDefinedFieldType.Text, 6);
-        fields.Add("USER_Bezahlt", UserDefinedFieldType.YesNo);
-        fields.Add("USER_Menge", UserDefinedFieldType.Number);
+        fields["USER_Nummer"].Size = 6;
+        fields["USER_Bezahlt"].Type = UserDefinedFieldType.YesNo;
+        fields["USER_Menge"].Type = UserDefinedFieldType.Number;
         var order = new OrderRequest { OrderNumber = "#100200300", OrderMetafields = new Dictionary<string, string> { ["custom.paid"] = "true", ["custom.qty"] = "many" } };
         var errors = new List<string>();
         var writer = new AdditionalFieldWriter(errors.Add, _ => { }, _ => { });

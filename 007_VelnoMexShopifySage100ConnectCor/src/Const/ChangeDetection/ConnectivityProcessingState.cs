@@ -20,8 +20,6 @@ namespace VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.ChangeDetection
         Waiting = 10,
         ShopifyPolling = 11,
         Completed = 12,
-        SendingToShopify = 20,
-        QueueToPost = 21,
         CHANGES_PREPARING = 30,
 
         // State used to trigger delay after certain time in minutes

@@ -10,7 +10,7 @@ public class ProductMetafieldContainer
     public required int Mandant { get; init; }
     public required short ShopId { get; init; }
     public required string ProductId { get; init; }
-    public required IReadOnlyList<MetafieldValue> Values { get; init; }
-    public required IReadOnlyList<MetafieldAddress> RemovedKeys { get; init; }
+    public required IReadOnlyList<ProductMetafieldValue> Values { get; init; }
+    public required IReadOnlyList<ProductMetafieldKey> RemovedKeys { get; init; }
     public required IReadOnlyList<string> RejectionReasons { get; init; }
 }

@@ -13,7 +13,7 @@ internal class ProductModelDataProvider : BaseModelDataProvider<Product>
 {
     protected override CrudOperationType[] SupportedOperationTypes =>
     [
-        CrudOperationType.Create,
+        CrudOperationType.Insert,
         CrudOperationType.Update
     ];
 

@@ -28,7 +28,7 @@ public static class AdditionalMappingDescriptor
             {
                 ColumnName = "Mandant",
                 Caption = "Mandant",
-                Kind = ConfigColumnKind.Integer,
+                Kind = ConfigColumnKind.IntKey,
                 IsIdentityPart = true,
                 LookupKey = "Mandant",
             },
@@ -36,7 +36,7 @@ public static class AdditionalMappingDescriptor
             {
                 ColumnName = "ShopId",
                 Caption = "Shop",
-                Kind = ConfigColumnKind.Integer,
+                Kind = ConfigColumnKind.IntKey,
                 IsIdentityPart = true,
             },
             new ConfigColumnDescriptor
