@@ -5,6 +5,7 @@ using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model.Jobs;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.CommandBuilders;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.Config;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.ManualSync;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Contracts.Query;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.DataContext;
@@ -83,6 +84,26 @@ public class CommandBuilderTests
             Sql(ManualJobCommandBuilder.BuildOpenJobExists("TransferAll")));
         Assert.Contains($"SET [ProcessingState] = {(int)ConnectivityProcessingState.Error}\n",
             Sql(ManualJobCommandBuilder.BuildComplete(Guid.NewGuid(), ManualJobExecutionResult.Failure("x"))));
+    }
+
+    [Fact]
+    public void ManualSync_RecordRequestQueuesTheKeyOnceAndAModelRunSparesOneInProgress()
+    {
+        string[] key = ["artikelnummer", "mandant"];
+        var values = new Dictionary<string, string> { ["mandant"] = "1", ["artikelnummer"] = "A1" };
+
+        var insert = ManualSyncCommandBuilder.BuildRecordInsert("Product", key, values, 2, 5);
+        var written = int.Parse(Regex.Match(Sql(insert), @"@processingPriority,\n    \d+, (\d+), \d+, @erp1, @erp2, '', ").Groups[1].Value);
+        Assert.Equal(("artikelnummer;mandant", "A1", "1"), (Param(insert, "erpKeyColumns"), Param(insert, "erp1"), Param(insert, "erp2")));
+
+        // The guard against a second copy looks for the state the insert writes, with the same key values.
+        var pending = ManualSyncCommandBuilder.BuildPendingRequestExists("Product", key, values, 2);
+        Assert.Matches($@"\[ProcessingState\] IN \(([\d, ]*, )?{written}(, [\d, ]*)?\)\n  AND \[Erp1\] = @erp1\n  AND \[Erp2\] = @erp2\n", Sql(pending));
+        Assert.Equal(("A1", "1", (short)2), (Param(pending, "erp1"), Param(pending, "erp2"), Param(pending, "shopId")));
+
+        var run = ManualSyncCommandBuilder.BuildModelRun("Product", ManualRunKind.CheckAndTransfer, "by me");
+        Assert.EndsWith($" WHERE [ModelName] = @modelName\n   AND [ProcessingState] <> {(int)ConnectivityProcessingState.InProgress}\n", Sql(run));
+        Assert.Equal("Product", Param(run, "modelName"));
     }
 
     [Fact]
