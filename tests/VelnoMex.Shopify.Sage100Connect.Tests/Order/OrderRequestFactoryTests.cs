@@ -1,5 +1,19 @@
 using System.Text.Json;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
+using NSubstitute;
+using Sage100Connect.OrderService.SData.Sdk.Contracts;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model.Jobs;
+using VelnoMex.Shopify.Sage100Connect.Core.Standard.Sdk.Order;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Model;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
+using VelnoMex.Shopify.Sage100Connect.OrderService.Processing;
+using VelnoMex.Shopify.Sage100Connect.OrderService.SData.Standard.Sdk.Models;
+using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Jobs;
+using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Clients;
+using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Factory;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Order;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Factory;
 using VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Payment;
@@ -7,7 +21,7 @@ using VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Validation;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.Order;
 
-/// <summary>020's mapping of a shop order into the order request, with the order-total validator it runs.</summary>
+/// <summary>020's mapping of a shop order into the order request, with the order-total validator it runs, and the import that posts it.</summary>
 public class OrderRequestFactoryTests
 {
     // Taxes included: 2 x 59.50 less a 19.00 code discount, plus 5.95 shipping, 105.95 paid through PayPal.
@@ -59,5 +73,38 @@ public class OrderRequestFactoryTests
         var order = Read(ShopOrder.Replace("\"105.95\" } },\n  \"customer\"", "\"110.95\" } },\n  \"customer\""));
 
         Assert.Throws<OrderTotalMismatchException>(() => NewFactory().CreateOrderRequest(1, order, OrderTranslationResolver.Empty));
+    }
+
+    [Fact]
+    public async Task Manual_import_posts_the_shop_order_and_records_its_refusal_as_an_import_error()
+    {
+        var orders = Substitute.For<IOrderClient>();
+        orders.GetOrderCountAsync(default!, default).ReturnsForAnyArgs(new OrderCountDto { OrdersCount = new() { Count = 1 } });
+        orders.GetImportOrdersAsync(default!, default, default, default).ReturnsForAnyArgs(new OrderExportDto { Orders = new() { Edges = [new() { Node = Read(ShopOrder) }], PageInfo = new() } });
+        var shopClients = Substitute.For<IGraphQLClientFactory>();
+        shopClients.GetOrderClient(1).Returns(orders);
+        var sdata = Substitute.For<ISDataClient>();
+        var post = new ExecuteMethodRequest();
+        sdata.CreateExecuteMethodRequestAsync<OrderRequest>(default!, default!, default!, default, default!, default!, default!).ReturnsForAnyArgs(post);
+        sdata.ExecuteMethodAsync<OrderResult>(post).Returns(new OrderResult { Message = "Kunde gesperrt" });
+        var sdataClients = Substitute.For<ISDataClientFactory>();
+        sdataClients.CreateSDataClient(1).Returns(sdata);
+        var shop = Substitute.For<IShop>();
+        shop.ShopId = 1;
+        var shops = Substitute.For<IShopContext>();
+        shops.GetShopsAsync().Returns([shop]);
+        var errors = Substitute.For<IOrderImportErrorContext>();
+        var services = new ServiceCollection().AddLogging().AddCoreServices().AddOrderServiceProcessing()
+            .AddSingleton(shopClients).AddSingleton(sdataClients).AddSingleton(shops).AddSingleton(errors)
+            .AddSingleton(Substitute.For<IConfigSettingsContext>()).AddSingleton(Substitute.For<IOrderTranslationContext>())
+            .AddSingleton(Substitute.For<IMediumOfPaymentGatewayContext>()).AddSingleton(Substitute.For<IProcessingErrorContext>());
+
+        var result = await services.BuildServiceProvider().GetRequiredService<IManualJobHandler>().ExecuteAsync(new ManualJobRow { JobKind = "OrderImport" }, CancellationToken.None);
+
+        Assert.True(result.IsSuccess);
+        await sdata.Received(1).CreateExecuteMethodRequestAsync("OrderService", Arg.Any<string>(), Arg.Any<string>(), 1, Arg.Any<string>(), "CreateOrder",
+            Arg.Is<OrderRequest>(x => x.OrderId == "gid://shopify/Order/9" && x.Positions.Single().VariantId == "gid://shopify/ProductVariant/3"));
+        await errors.Received(1).RecordAsync(Arg.Is<OrderImportError>(x => x.ShopId == 1 && x.ShopifyOrderId == "gid://shopify/Order/9" && x.FailedStep == "Kunde gesperrt"));
+        await orders.DidNotReceiveWithAnyArgs().AddOrderTagsAsync(default!, default!, default);
     }
 }
