@@ -1,16 +1,24 @@
 using Microsoft.Extensions.Logging.Abstractions;
+using Newtonsoft.Json.Linq;
 using NSubstitute;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.ChangeDetection;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Transfer;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Configuration;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer.Models;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Catalog;
+using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Product;
+using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk;
+using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk.File;
+using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk.Response;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.PriceList;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Clients;
 using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Factory;
+using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Parser;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.Processing;
 
@@ -55,6 +63,49 @@ public class TransferProcessorTests
         await priceLists.Received(1).AddFixedPricesAsync("pl1", Arg.Is<IReadOnlyCollection<PriceListFixedPriceInput>>(x => x.Single() == new PriceListFixedPriceInput("v1", 10m, null, "EUR")), Arg.Any<CancellationToken>());
         Assert.Equal(ProcessingErrorType.ShopifyError, ((TransferResult.ErrorTransferResult)result).ErrorType);
     }
+
+    [Fact]
+    public async Task ProductGroupIsUpsertedAsOneProductWithItsUsedAxesAsOptionsAndEachMemberAsVariant()
+    {
+        var files = Substitute.For<IFileUploadClient>();
+        _clients.GetFileUploadClient(1).Returns(files);
+        var target = new StagedUploadTarget("u", "r", [new StagedUploadParameter("key", "tmp/vars")]);
+        files.CreateStagedUploadAsync(default!, default).ReturnsForAnyArgs(new StagedUploadDto { StagedTargets = [target] });
+        var upload = Substitute.For<IBulkFileClient>();
+        string jsonL = "";
+        upload.UploadBulkVariablesAsync(target, Arg.Do<string>(x => jsonL = x)).Returns(true);
+        var products = Substitute.For<IProductClient>();
+        _clients.GetProductClient(1).Returns(products);
+        products.UpsertProductAsync("tmp/vars", default).Returns(new BulkOperationContainerDto
+        {
+            BulkOperation = new() { BulkOperation = new() { Id = "bulk-7", CreatedAt = default, FileSize = "", Query = "", RootObjectCount = "", Status = "", Url = null! } }
+        });
+        var group = new ProductGroupContainer
+        {
+            Artikelnummer = "G1", GroupUId = Guid.NewGuid(), Mandant = 1, ShopId = 1, Title = "Shirt", OptionNames = ["Farbe", null, "Größe"], Defects = [],
+            Members = [Member("A1", "Rot", 1), Member("A2", "Blau", 2)]
+        };
+        var objects = new SortedList<int, IShopifyTransferObject>
+        {
+            [0] = new ShopifyTransferObject { ModelName = "ProductGroup", OperationType = CrudOperationType.Create, ShopId = 1, ErpPrimaryKey = new ErpPrimaryKey { ["Artikelnummer"] = "G1" }, Model = group }
+        };
+        var processor = new ProductGroupTransferProcessor(new JsonLParser(Substitute.For<INoUpdateFieldConfiguration>()), upload, _clients,
+            new(Substitute.For<ICountryOfOriginMappingContext>()), new(Substitute.For<IUnitPriceMeasurementMappingContext>()), NullLogger<ProductGroupTransferProcessor>.Instance);
+
+        var result = await processor.ProcessAsync(1, "ProductGroup", CrudOperationType.Create, ConnectivityProcessingState.Waiting, CrudOperationType.Create, objects);
+
+        Assert.Equal("bulk-7", ((TransferResult.BulkProcessingTransferResult)result).Id);
+        var input = JObject.Parse(jsonL)["input"]!;
+        Assert.Equal(["Farbe:Rot,Blau", "Größe:S"], input["productOptions"]!.Select(o => $"{o["name"]}:{string.Join(",", o["values"]!.Select(v => v["name"]))}"));
+        Assert.Equal(["A1:Farbe=Rot,Größe=S", "A2:Farbe=Blau,Größe=S"],
+            input["variants"]!.Select(v => $"{v["sku"]}:{string.Join(",", v["optionValues"]!.Select(o => $"{o["optionName"]}={o["name"]}"))}"));
+    }
+
+    private static ProductGroupMember Member(string article, string color, int sortOrder) => new()
+    {
+        GroupRow = new ProductGroup { Artikelnummer = "G1", MemberArtikelnummer = article, MemberSortOrder = sortOrder, Option1Value = color, Option2Value = "unused", Option3Value = "S" },
+        Variant = new Model.Sdk.Erp.Product.ProductVariant { ProductId = "p", Status = "ACTIVE", LocationId = "gid://shopify/Location/1", Sku = article, Price = 10m }
+    };
 
     private static IShopifyTransferObject Medium(string? mediaId) => new ShopifyTransferObject
     {
