@@ -1,0 +1,35 @@
+using log4net.Appender;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+using VelnoMex.Shopify.Sage100Connect.Hosting;
+using VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Logging;
+
+namespace VelnoMex.Shopify.Sage100Connect.Tests.Hosting;
+
+/// <summary>014's logging, set up as the admin host sets it up.</summary>
+public sealed class ConnectorLoggingTests
+{
+    [Fact]
+    public void A_record_written_through_ILogger_reaches_the_log4net_root()
+    {
+        var builder = Host.CreateApplicationBuilder();
+        builder.Logging.AddConnectorLogging();
+        builder.Services.AddConnectorLoggingOptions();
+        // Not disposed: the order service's static Logger keeps this factory for the rest of the process, as in the host.
+        var host = builder.Build().InitializeConnectorLogging();
+        var memory = new MemoryAppender();
+        LoggerConfiguration.Configure(hierarchy => hierarchy.Root.AddAppender(memory));
+        try
+        {
+            host.Services.GetRequiredService<ILogger<ConnectorLoggingTests>>().LogInformation("Order {Id} imported", 9);
+
+            var record = Assert.Single(memory.GetEvents(), e => e.MessageObject is LogMessage { Message: "Order 9 imported" });
+            Assert.Equal((log4net.Core.Level.Info, typeof(ConnectorLoggingTests).FullName), (record.Level, record.LoggerName));
+        }
+        finally
+        {
+            LoggerConfiguration.Configure(hierarchy => hierarchy.Root.RemoveAppender(memory));
+        }
+    }
+}
