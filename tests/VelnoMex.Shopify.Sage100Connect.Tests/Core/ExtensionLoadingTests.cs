@@ -1,8 +1,19 @@
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.Extensions.DependencyInjection;
+using NSubstitute;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model.Jobs;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Model;
 using VelnoMex.Shopify.Sage100Connect.Extensibility;
 using VelnoMex.Shopify.Sage100Connect.Extensibility.Sdk;
+using VelnoMex.Shopify.Sage100Connect.KeyImport.Sdk.Contracts.Data;
+using VelnoMex.Shopify.Sage100Connect.KeyImport.Sdk.Models;
+using VelnoMex.Shopify.Sage100Connect.Processing.Sdk.Contracts.Jobs;
+using VelnoMex.Shopify.Sage100Connect.Processing.Service;
+using VelnoMex.Shopify.Sage100Connect.Processing.Service.Jobs;
+using VelnoMex.Shopify.Sage100Connect.ShopifyClient.Sdk.Bulk;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.Core;
 
@@ -69,5 +80,35 @@ public class ExtensionLoadingTests
         var manager = (IExtensionManager)services.Single(d => d.ServiceType == typeof(IExtensionManager)).ImplementationInstance!;
         Assert.Empty(manager.Extensions);
         Assert.Contains(manager.Diagnostics, line => line.StartsWith("Extension directory not found"));
+    }
+
+    [Fact]
+    public async Task TheExampleExtensionOffersTheKeyImportJobAndTheRunnerHandsItToItsHandler()
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sc-extensions-" + Guid.NewGuid().ToString("N"), "KeyImport")).FullName;
+        // The example's own build output (a build-order reference of this project), under the same configuration.
+        var output = AppContext.BaseDirectory.Replace(Path.Combine("tests", "VelnoMex.Shopify.Sage100Connect.Tests"), Path.Combine("examples", "KeyImportExtension"));
+        foreach (var file in new[] { "VelnoMex.Shopify.Sage100Connect.KeyImport.Example.dll", "extension.json" })
+            File.Copy(Path.Combine(output, file), Path.Combine(folder, file));
+        var shop = Substitute.For<IShop>();
+        shop.ShopId = 1;
+        var shops = Substitute.For<IShopContext>();
+        shops.GetShopsAsync().Returns([shop]);
+        var bulk = Substitute.For<IBulkQueryRunner>();
+        bulk.RunAsync<ShopVariantLine>(default, default!, default!, default).ReturnsForAnyArgs(new BulkQueryOutcome { Kind = BulkQueryOutcomeKind.Completed });
+        var keys = Substitute.For<IKeyImportContext>();
+        keys.ApplyAsync(default, default, default, default).ReturnsForAnyArgs(new KeyImportReport { VariantsMapped = 3 });
+        var queue = Substitute.For<IManualJobQueueContext>();
+        var job = new ManualJobRow { JobUId = Guid.NewGuid(), JobKind = "KeyImport" };
+        queue.ClaimNextAsync(default).Returns(job);
+        var services = new ServiceCollection().AddLogging().AddCoreServices().AddProcessingServices()
+            .AddSingleton(shops).AddSingleton(bulk).AddSingleton(keys).AddSingleton(Substitute.For<IKeyImportStageContext>()).AddSingleton(queue);
+
+        services.LoadExtensions(options => options.ExtensionsPath = Path.GetDirectoryName(folder));
+        var provider = services.BuildServiceProvider();
+        await provider.GetRequiredService<ManualJobRunner>().ProcessNextAsync(CancellationToken.None);
+
+        Assert.Contains(provider.GetServices<IManualJobPresentation>(), x => x.JobKind == "KeyImport");
+        await queue.Received(1).CompleteAsync(job.JobUId, Arg.Is<ManualJobExecutionResult>(x => x.IsSuccess && x.AffectedRows == 3), Arg.Any<CancellationToken>());
     }
 }
