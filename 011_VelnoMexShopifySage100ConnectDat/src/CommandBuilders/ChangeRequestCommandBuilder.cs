@@ -554,7 +554,8 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
         {
             if (tableName.StartsWith("SC_",StringComparison.InvariantCultureIgnoreCase))
             {
-                return false; // Interne SC_Tabellen benötigen bspw. keinen Check der SYS-Columns
+                // Interne SC_Tabellen benötigen bspw. keinen Check der SYS-Columns
+                return false;
             }
 
             if (deleteOpertions)
