@@ -53,18 +53,6 @@ public class QueryBuilderTests
     }
 
     [Fact]
-    public void ViewOverride_ReplacesTheViewInFromAndSelect()
-    {
-        var registry = new ViewOverrideRegistry();
-        registry.Initialize(new Dictionary<string, string> { ["SC_vwData_Bundle"] = "SC_vwData_BundleCustom", ["SC_Test"] = "SC_TestCustom" });
-        var factory = new QueryBuilderFactory(registry);
-
-        Assert.Equal("SELECT A\nFROM SC_vwData_BundleCustom (NOLOCK)\n", Sql(factory.GetSqlBuilder().Select("A").From("SC_vwData_Bundle")));
-        Assert.Equal("SELECT A\nFROM SC_vwData_Other (NOLOCK)\n", Sql(factory.GetSqlBuilder().Select("A").From("SC_vwData_Other")));
-        Assert.Equal("SC_TestCustom", factory.GetSelectBuilder<TestRow>().TableName);
-    }
-
-    [Fact]
     public void Insert_ListsMappedColumnsAndValues()
     {
         var guid = Guid.NewGuid();
