@@ -1,4 +1,3 @@
-using FluentValidation;
 using NSubstitute;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.ChangeDetection;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer;
@@ -12,6 +11,7 @@ using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer.Models;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Catalog;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Product;
+using VelnoMex.Shopify.Sage100Connect.Model.ObjectCreation.Validation;
 using VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.DataProvider;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.Processing;
@@ -35,9 +35,7 @@ public class DataProviderTests
     {
         var file = new ImageFile { Id = "gid://file/1", Alt = "", FileName = "img/", MimeType = "image/png" };
         _data.GetDataAsync<ImageFile>(1, "SC_vwData_X", Key).Returns(file);
-        var validator = new InlineValidator<ImageFile>();
-        validator.RuleFor(x => x.FileName).Must(x => !x.EndsWith('/')).WithMessage("No file name present!");
-        var provider = new ImageFileDataProvider(_views, validator, _data, _keys);
+        var provider = new ImageFileDataProvider(_views, new ImageFileValidator(), _data, _keys);
 
         var result = await provider.ProvideModelsAsync(new ModifiedChangeDetectionOperation(Key), Model("ImageFile"), 1);
         var validation = await provider.IsTransferObjectValidAsync("ImageFile", CrudOperationType.Create, result.Objects.Single());

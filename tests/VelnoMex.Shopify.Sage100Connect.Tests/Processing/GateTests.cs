@@ -4,7 +4,6 @@ using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.ChangeDetection;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Configuration;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
-using VelnoMex.Shopify.Sage100Connect.Processing.Models.Sdk.Product;
 using VelnoMex.Shopify.Sage100Connect.Processing.Service.Validation;
 using static VelnoMex.Shopify.Sage100Connect.Tests.Processing.Fakes;
 
@@ -42,15 +41,5 @@ public class GateTests
 
         Assert.True(await validator.ValidateAsync(Request("product")));
         Assert.False(await validator.ValidateAsync(Request("Unknown")));
-    }
-
-    [Fact]
-    public void UnitDiscoveryProposesUnconfiguredValuesOnceWithTheirShopifyUnit()
-    {
-        var proposals = UnitPriceMeasurementMappingDiscovery.Propose(["kg", " KG", "", "Stk", "ml"], ["ML"]);
-
-        Assert.Equal(["kg", "Stk"], proposals.Keys);
-        Assert.Equal("KG", proposals["kg"]);
-        Assert.Equal("", proposals["Stk"]);
     }
 }

@@ -174,7 +174,7 @@ public class SchedulerTests
     }
 
     [Fact]
-    public async Task UnitPriceMeasurementMappingAddsOnlyTheUnconfiguredErpUnits()
+    public async Task UnitPriceMeasurementMappingAddsOnlyTheUnconfiguredErpUnitsWithTheirShopifyUnit()
     {
         var context = Substitute.For<IUnitPriceMeasurementMappingContext>();
         context.GetErpSourceValuesAsync().Returns(["kg", " Stk ", "l"]);
@@ -182,7 +182,7 @@ public class SchedulerTests
 
         await new UnitPriceMeasurementMappingScheduler(new Lazy<IUnitPriceMeasurementMappingContext>(context), NullLogger<UnitPriceMeasurementMappingScheduler>.Instance, _options).RunOnceAsync();
 
-        await context.Received(1).AddMissingMappingsAsync(Arg.Is<IReadOnlyDictionary<string, string>>(x => x.Keys.Order().SequenceEqual(new[] { "kg", "Stk" })));
+        await context.Received(1).AddMissingMappingsAsync(Arg.Is<IReadOnlyDictionary<string, string>>(x => x.Count == 2 && x["kg"] == "KG" && x["Stk"] == ""));
     }
 
     [Fact]
