@@ -69,7 +69,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model
             KeyCacheSize = dataRow.ToInt32("KeyCacheSize");
             KeyCacheTimeoutSeconds = dataRow.ToInt32("KeyCacheTimeout");
             SearchCacheSize = dataRow.ToInt32("SearchCacheSize");
-            SearchCacheTimeoutSeconds = dataRow.ToInt32("SearchCacheTimeoutSeconds");
+            SearchCacheTimeoutSeconds = dataRow.ToInt32("SearchCacheTimeout");
         }
 
         public PrimaryKeyCheckResult ValidatePrimaryKeyOfficeLine(IDatabaseColumnDictionary pkValues)

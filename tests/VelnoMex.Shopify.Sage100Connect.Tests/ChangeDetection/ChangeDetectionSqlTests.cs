@@ -61,7 +61,7 @@ public class ChangeDetectionSqlTests
     public async Task TransferAllCountsOrInsertsTheShopsViewRows()
     {
         var keys = new DataTable();
-        foreach (var column in new[] { "PrimaryKeyOfficeLine", "KeyCacheSize", "KeyCacheTimeout", "SearchCacheSize", "SearchCacheTimeoutSeconds" })
+        foreach (var column in new[] { "PrimaryKeyOfficeLine", "KeyCacheSize", "KeyCacheTimeout", "SearchCacheSize", "SearchCacheTimeout" })
             keys.Columns.Add(column);
         keys.Rows.Add("Mandant;Artikelnummer", "1", "1", "1", "1");
         var primaryKeys = Substitute.For<IPrimaryKeyManager>();
