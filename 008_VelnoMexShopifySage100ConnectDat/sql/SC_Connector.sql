@@ -60,7 +60,9 @@ CROSS JOIN (VALUES
     (105, N'Bestellimport', N'ERP-Nummern als Metafields zur' + NCHAR(252) + N'ckschreiben', N'True', 4),
     (106, N'Bestellimport', N'Auszuschlie' + NCHAR(223) + N'ende Tags', NULL, 2),
     (107, N'Bestellimport', N'Freigabe-Tag', NULL, 2),
-    (108, N'Bestellimport', N'Nur Freigabe-Tag pr' + NCHAR(252) + N'fen', N'False', 4)
+    (108, N'Bestellimport', N'Nur Freigabe-Tag pr' + NCHAR(252) + N'fen', N'False', 4),
+    (109, N'Bestellstatus', N'Storno: R' + NCHAR(252) + N'ckerstattung in Shopify', N'True', 4),
+    (110, N'Bestellstatus', N'Storno: Kundenbenachrichtigung', N'False', 4)
 ) AS v ([Id], [Group], [Name], [Value], [Type])
 WHERE NOT EXISTS (
     SELECT 1 FROM [dbo].[SC_Config_Settings] x
@@ -247,10 +249,9 @@ CREATE TABLE [dbo].[SC_Config_CustomerGroupMapping] (
 IF OBJECT_ID(N'[dbo].[SC_Config_DispatchTypeMapping]', N'U') IS NULL
 CREATE TABLE [dbo].[SC_Config_DispatchTypeMapping] (
     [Mandant] smallint NOT NULL,
-    [DispatchLabel] nvarchar(50) NULL,
+    [DispatchLabel] nvarchar(255) NULL,
     [Versand] varchar(50) NULL,
-    [Lieferbedingung] varchar(50) NULL,
-    UNIQUE ([Mandant], [DispatchLabel])
+    [Lieferbedingung] varchar(50) NULL
 );
 
 IF OBJECT_ID(N'[dbo].[SC_Config_LocaleMappings]', N'U') IS NULL
@@ -507,6 +508,7 @@ CREATE TABLE [dbo].[SC_ArticleDiscountUpdateQueue] (
     [CreatedAt] datetime2 NOT NULL DEFAULT GETDATE()
 );
 
+-- Filled and read only by the ERP database's procedure SC_updateArticleImageUpdateQueue; columns as the other update queues.
 IF OBJECT_ID(N'[dbo].[SC_ArticleImageUpdateQueue]', N'U') IS NULL
 CREATE TABLE [dbo].[SC_ArticleImageUpdateQueue] (
     [Mandant] int NOT NULL,
@@ -523,6 +525,8 @@ CREATE TABLE [dbo].[SC_PreCalc_ArticleImages] (
     [Quelle] nvarchar(260) NOT NULL,
     [SortOrder] int NULL,
     [UnassignedAt] datetime2 NULL,
+    [ShopId] smallint NULL,
+    [ShopifyId] varchar(255) NULL,
     PRIMARY KEY ([Mandant], [Artikelnummer], [AuspraegungId], [Quelle])
 );
 
@@ -597,8 +601,8 @@ IF OBJECT_ID(N'[dbo].[SC_Queue_OrderShipmentUpdates]', N'U') IS NULL
 CREATE TABLE [dbo].[SC_Queue_OrderShipmentUpdates] (
     [OrderShipmentUId] uniqueidentifier NOT NULL,
     [ShopId] smallint NOT NULL,
-    [OrderId] varchar(255) NOT NULL,
-    [OrderPositionId] varchar(255) NOT NULL,
+    [OrderId] varchar(255) NULL,
+    [OrderPositionId] varchar(255) NULL,
     [Quantity] int NOT NULL,
     [TrackingCode] nvarchar(255) NULL,
     [ShipmentTime] datetime2 NOT NULL,
@@ -690,7 +694,7 @@ CREATE TABLE [dbo].[SC_PrimaryKeys_ProductMedia] (
     [Mandant] smallint NOT NULL,
     [Artikelnummer] varchar(255) NOT NULL,
     [AuspraegungId] int NOT NULL,
-    [Quelle] varchar(255) NOT NULL,
+    [Quelle] nvarchar(260) NOT NULL,
     [ShopId] smallint NOT NULL,
     [ShopifyId] varchar(255) NOT NULL,
     [ProductId] varchar(255) NOT NULL,
