@@ -29,6 +29,11 @@ public class SqlQueryBuilder<TModel> : SqlQueryBuilder where TModel : class
   /// </summary>
   private bool _updateSetIsSet;
 
+  /// <summary>The rows of InsertParameters; Dapper runs the insert once for each of them.</summary>
+  private TModel[]? _insertModels;
+
+  public override object GetParameters() => (object?)_insertModels ?? Parameters;
+
   /// <summary>Initializes a new instance of the <see cref="SqlQueryBuilder{TModel}" /> class.</summary>
   /// <param name="viewOverrideRegistry">
   /// The view override registry.
@@ -195,7 +200,7 @@ public class SqlQueryBuilder<TModel> : SqlQueryBuilder where TModel : class
       return this;
     }
 
-    Parameters.AddDynamicParams(models);
+    _insertModels = models;
 
     return this;
   }

@@ -2,6 +2,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using Dapper;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Attributes;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Context;
+using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Query;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.View;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.DataCore;
@@ -71,6 +72,7 @@ public class QueryBuilderTests
 
         Assert.Equal("INSERT INTO [SC_Test] ([Guid], [ShopId], [Bez])\nVALUES (@Guid, @ShopId, @Name)\n", Sql(builder));
         Assert.Same(rows, builder.GetQueryParameter());
+        Assert.Same(rows, new SqlQueryBuilder<TestRow>().InsertParameters("[SC_Test]", rows).GetQueryParameter());
     }
 
     [Fact]
