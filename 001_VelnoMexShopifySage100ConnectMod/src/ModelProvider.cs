@@ -84,10 +84,21 @@ internal class ModelProvider : IModelAnalyzer
 
     private List<string> GetChildrenRecursive(string modelName)
     {
+        return GetChildrenRecursive(modelName, new HashSet<string>(StringComparer.OrdinalIgnoreCase));
+    }
+
+    private List<string> GetChildrenRecursive(string modelName, HashSet<string> visited)
+    {
+        if (!visited.Add(modelName))
+        {
+            return [];
+        }
+
         var children = GetDirectChildren(modelName);
 
         if (children.IsNullOrEmpty())
         {
+            visited.Remove(modelName);
             return [];
         }
 
@@ -95,9 +106,10 @@ internal class ModelProvider : IModelAnalyzer
 
         foreach (var child in children)
         {
-            result.AddRange(GetChildrenRecursive(child));
+            result.AddRange(GetChildrenRecursive(child, visited));
         }
 
+        visited.Remove(modelName);
         return result;
     }
 
