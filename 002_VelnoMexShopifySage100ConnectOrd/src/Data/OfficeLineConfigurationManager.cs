@@ -140,7 +140,7 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Data
                     Logger.Error(nameof(OfficeLineConfigurationManager), nameof(GetService), "Service with identifier \"" + identifier + "\" not found");
                 }
             }
-            else
+            else if (!_additionalServices.TryGetValue(identifier, out service))
             {
                 Logger.Error(nameof(OfficeLineConfigurationManager), nameof(GetService), "Services not configured");
             }
@@ -204,7 +204,7 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Data
 
             if (_serviceSettingsSection?.DatabaseConnections != null)
             {
-                databaseConnectionConfiguration = _serviceSettingsSection.DatabaseConnections?[Convert.ToInt32(id)];
+                databaseConnectionConfiguration = int.TryParse(id, out var index) ? _serviceSettingsSection.DatabaseConnections?.ElementAtOrDefault(index) : null;
 
                 if (databaseConnectionConfiguration == null)
                 {
