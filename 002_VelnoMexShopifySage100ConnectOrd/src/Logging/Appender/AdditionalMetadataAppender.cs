@@ -87,7 +87,13 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Logging.Appender
             }
             catch (Exception ex)
             {
-                LogLoggingException(ex);
+                try
+                {
+                    LogLoggingException(ex);
+                }
+                catch (Exception)
+                {
+                }
             }
             finally
             {
