@@ -46,10 +46,10 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Logging.Appender
             message = EventLogHelper.AppendMessage(message, loggingModel);
             message = EventLogHelper.AppendExceptionDetails(message, loggingModel);
 
-            // Anything past 32000 characters is cut off.
-            if (message.Length > 32000)
+            // Anything past 31839 characters, the event log entry limit, is cut off.
+            if (message.Length > 31839)
             {
-                message = message[..32000];
+                message = message[..31839];
             }
 
             return message;
