@@ -52,7 +52,8 @@ internal static class EventLogHelper
         result = AppendNewParagraph(result);
         var exceptionKeys = loggingModel.Metadata.Data.Keys
             .Where(key => IsExceptionKey(key))
-            .OrderBy(key => key);
+            .OrderBy(key => GetExceptionNumber(key))
+            .ThenBy(key => key);
 
         short exceptionIndex = 1;
         foreach (var key in exceptionKeys)
@@ -134,5 +135,12 @@ internal static class EventLogHelper
     private static bool IsExceptionKey(string key)
     {
         return ExceptionKeyRegex.IsMatch(key);
+    }
+
+    private static int GetExceptionNumber(string key)
+    {
+        var matchValue = ExceptionKeyRegex.Match(key).Value;
+        var digits = matchValue.Substring(matchValue.IndexOf('~') + 1);
+        return int.TryParse(digits, out var number) ? number : 0;
     }
 }
