@@ -60,9 +60,12 @@ internal class GalrenorLogger : ILogger
         
         var loggingEvent = new LoggingEvent(loggerType, _innerLogger.Repository, _innerLogger.Name, level, logMessage, exception);
 
-        foreach (var (key, value) in logMessage.Metadata)
+        if (logMessage.Metadata != null)
         {
-            loggingEvent.Properties[key] = value;
+            foreach (var (key, value) in logMessage.Metadata)
+            {
+                loggingEvent.Properties[key] = value;
+            }
         }
 
         return loggingEvent;
