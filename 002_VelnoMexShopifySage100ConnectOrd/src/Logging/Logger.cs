@@ -199,7 +199,7 @@ public static class Logger
 
             var loggingEvent = new log4net.Core.LoggingEvent(typeof(LogMessage), Log.Logger.Repository, Log.Logger.Name, LogLevelToLevel(level), logMessage, exception);
 
-            foreach (var meta in metadata)
+            foreach (var meta in metadata ?? LoggingMetadata.Empty)
             {
                 loggingEvent.Properties[meta.Key] = meta.Value;
             }
@@ -211,7 +211,9 @@ public static class Logger
     [Obsolete]
     private static string GetCurrentNamespace()
     {
-        var declaringType = new System.Diagnostics.StackTrace(3).GetFrame(0)?.GetMethod()?.DeclaringType;
+        var declaringType = new System.Diagnostics.StackTrace(1).GetFrames()
+            .Select(f => f.GetMethod()?.DeclaringType)
+            .FirstOrDefault(t => t != null && t != typeof(Logger));
         return declaringType == null ? "Unknown" : declaringType.Namespace;
     }
 
