@@ -50,9 +50,12 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Logging
             var newScope = new Scope(this, state, parent, currentValues);
             foreach ((string key, object value) in properties)
             {
-                // Saves the key's present value, null when it has none, before overwriting it, so
-                // Dispose can restore or remove it.
-                currentValues[key] = LogicalThreadContext.Properties[key];
+                // Saves the key's present value, null when it has none, before the first overwrite
+                // of that key, so Dispose can restore or remove it.
+                if (!currentValues.ContainsKey(key))
+                {
+                    currentValues[key] = LogicalThreadContext.Properties[key];
+                }
                 LogicalThreadContext.Properties[key] = value;
             }
 
