@@ -24,7 +24,7 @@ public static class StringExtensions
 
     public static bool Contains(this string s, string value, StringComparison comparisonType)
     {
-        return !string.IsNullOrWhiteSpace(s) && s.IndexOf(value, 0, StringComparison.CurrentCultureIgnoreCase) >= 0;
+        return !string.IsNullOrWhiteSpace(s) && s.IndexOf(value, 0, comparisonType) >= 0;
     }
 
     public static string Left(this string value, int length)
