@@ -56,6 +56,11 @@ public abstract class PrimaryKey : SortedDictionary<string, object>
         return obj.GetType() == this.GetType() && Equals((PrimaryKey)obj);
     }
 
+    public override int GetHashCode()
+    {
+        return HashCode.Combine(GetType(), StringComparer.OrdinalIgnoreCase.GetHashCode(ResolveKeyString(this)));
+    }
+
     /// <summary>
     /// Compares whether the PrimaryKey contains the exact same key names.
     /// </summary>
