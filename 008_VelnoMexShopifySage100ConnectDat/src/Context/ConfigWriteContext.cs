@@ -63,7 +63,11 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context
             {
                 // Only SqlException is converted, keeping its error number and message. Other
                 // exceptions propagate, and the await using disposes the uncommitted transaction.
-                await transaction.RollbackAsync(cancellationToken);
+                if (transaction.Connection != null)
+                {
+                    await transaction.RollbackAsync(cancellationToken);
+                }
+
                 return ConfigWriteResult.SqlError(ex.Number, ex.Message);
             }
         }
