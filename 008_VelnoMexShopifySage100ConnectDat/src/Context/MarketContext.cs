@@ -179,7 +179,16 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context
             {
                 // Every failure, including cancellation, rolls back the whole discovery and is
                 // rethrown unchanged.
-                await transaction.RollbackAsync(cancellationToken);
+                try
+                {
+                    await transaction.RollbackAsync(CancellationToken.None);
+                }
+                catch
+                {
+                    // A failed rollback is not reported; the open transaction is undone when the
+                    // connection is disposed.
+                }
+
                 throw;
             }
         }
