@@ -44,7 +44,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context
         {
             var command = SingleSourceMappingsQueryBuilder.GetAllSingleSourceMappingsCommand();
             var dbMappings = (await GetResultsAsync<SingleSourceMapping>(command))
-                ?.Where(x => modelNames.Contains(x.ModelName)).ToList<ISingleSourceMapping>() ?? new List<ISingleSourceMapping>();
+                ?.Where(x => modelNames.Contains(x.ModelName, System.StringComparer.OrdinalIgnoreCase)).ToList<ISingleSourceMapping>() ?? new List<ISingleSourceMapping>();
 
             // Code-declared mappings scoped to the modelNames set, same fill-in
             // semantics as the single-name overload.
