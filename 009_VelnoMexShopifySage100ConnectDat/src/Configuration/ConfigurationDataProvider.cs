@@ -304,7 +304,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Configuration
             IDictionary<string, string> modelRelations, IEnumerable<IShopObjectApprovalMapping> shopObjectApprovalMappings)
         {
             var sourceMappingsAsync = new List<SourceMapping>(await GetSourceMappingsAsync(synchronizedModel));
-            foreach (var approvalMapping in shopObjectApprovalMappings.Where(x => x.ModelName == synchronizedModel)
+            foreach (var approvalMapping in shopObjectApprovalMappings.Where(x => string.Equals(x.ModelName, synchronizedModel, StringComparison.OrdinalIgnoreCase))
                          .Where(IsChangeSource)
                          .Where(x => !x.Table.StartsWith("SC_PrimaryKeys_")))
             {
