@@ -229,7 +229,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Helpers
 				text = text.Replace(parameterName, newParameterName);
 				if (result.Parameters.Contains(parameter.ParameterName))
 				{
-					if (result.Parameters[parameter.ParameterName].Value.Equals(parameter.Value))
+					if (object.Equals(result.Parameters[parameter.ParameterName].Value, parameter.Value))
 					{
 						replacements.Add(newParameterName, parameterName);
 					}
@@ -269,7 +269,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Helpers
             foreach (var parameterName in orderedParameterNames)
             {
                 var parameter = command.Parameters[parameterName];
-                result = result.Replace(parameterName, parameter.Value.ToString().ToSqlString());
+                result = result.Replace(parameterName, parameter.Value == null || parameter.Value is DBNull ? "NULL" : parameter.Value.ToString().ToSqlString());
             }
 
             return result;
