@@ -233,7 +233,6 @@ public class DatabaseColumn : IDatabaseColumn, ICloneable
             var hashCode = ColumnId;
             // Combines the fields by multiplying with 397 and XOR-ing; unchecked lets the
             // multiplication wrap on overflow instead of throwing.
-            hashCode = hashCode * 397 ^ (Table != null ? Table.GetHashCode() : 0);
             hashCode = hashCode * 397 ^ (ValueInvariant != null ? ValueInvariant.GetHashCode() : 0);
             return hashCode;
         }
