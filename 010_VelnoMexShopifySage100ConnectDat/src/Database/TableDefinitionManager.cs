@@ -10,7 +10,7 @@ public class TableDefinitionManager(
     IDatabaseContext context
 ) : ITableDefinitionManager
 {
-    private static readonly ConcurrentDictionary<string, ITable> TableCache = new();
+    private readonly ConcurrentDictionary<string, ITable> TableCache = new();
 
     public IDatabaseContext Context { get; private set; } = context;
 
