@@ -536,7 +536,7 @@ public static class ConversionHelper
             case TypeCode.String:
                 if (!short.TryParse(expression as string, out var result))
                 {
-                    return 0;
+                    goto case TypeCode.Empty;
                 }
 
                 return result;
@@ -612,7 +612,7 @@ public static class ConversionHelper
             case TypeCode.String:
                 if (!int.TryParse(expression as string, out var result))
                 {
-                    return 0;
+                    goto case TypeCode.Empty;
                 }
 
                 return result;
@@ -689,7 +689,7 @@ public static class ConversionHelper
             case TypeCode.String:
                 if (!long.TryParse(expression as string, out var result))
                 {
-                    return 0;
+                    goto case TypeCode.Empty;
                 }
 
                 return result;
@@ -1218,7 +1218,7 @@ public static class ConversionHelper
         {
             return result;
         }
-        return "'" + result + "'";
+        return "'" + result.Replace("'", "''") + "'";
     }
 
     private static bool TypeQuotedRequired(DbType dbType)
@@ -1305,7 +1305,7 @@ public static class ConversionHelper
         { DbType.String, typeof(string) },
         { DbType.StringFixedLength, typeof(string) },
         { DbType.Xml, typeof(string) },
-        { DbType.Binary, typeof(byte?[]) },
+        { DbType.Binary, typeof(byte[]) },
         { DbType.Boolean, typeof(bool?) },
         { DbType.Byte, typeof(byte?) },
         { DbType.Currency, typeof(decimal?) },
