@@ -220,7 +220,7 @@ public static class StaticSqlHelper
     {
         var result = await ExecuteScalarAsync(databaseContext, command, withLocking);
 
-        return result switch { null => default!, TValue value => value, _ => defaultValue };
+        return result switch { null => defaultValue, TValue value => value, _ => defaultValue };
     }
 
     public static async Task<DataTable> GetDataTableAsync(this IDatabaseContext databaseContext, string command, bool withLocking = false)
@@ -312,7 +312,7 @@ public static class StaticSqlHelper
         }
 
         return origTyp.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
-            .Any(m => (m.ReturnType == reqTyp && m.Name == "op_Implicit") || m.Name == "op_Explicit");
+            .Any(m => m.ReturnType == reqTyp && (m.Name == "op_Implicit" || m.Name == "op_Explicit"));
     }
 
     public static async Task ExecuteWithLockAsync(IDatabaseContext databaseContext, MsSqlClient.SqlCommand command, Func<Task> action)
