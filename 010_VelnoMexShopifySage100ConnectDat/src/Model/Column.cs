@@ -200,6 +200,12 @@ public class Column : IColumn, IEquatable<IColumn>
     return TableInvariant == other.TableInvariant && NameInvariant == other.NameInvariant;
   }
 
+  /// <inheritdoc/>
+  public override bool Equals(object obj) => Equals(obj as IColumn);
+
+  /// <inheritdoc/>
+  public override int GetHashCode() => HashCode.Combine(TableInvariant, NameInvariant);
+
   /// <summary>
   /// Returns the fully qualified type name of this instance.
   /// </summary>
