@@ -25,7 +25,7 @@ public class SelectQueryBuilder<TModel>(
     public SelectQueryBuilder<TModel> Select(params Expression<Func<TModel, object>>[] properties)
     {
         var tableName = EscapeString(TableName);
-        var columnNames = GetColumnNamesConcatenated(typeof(TModel));
+        var columnNames = string.Join(", ", properties.Select(p => EscapeString(GetModelProperty(typeof(TModel), ExpressionHelpers.GetPropertyInfo(p)!.Name)!.ColumnName)));
         
         QueryBuilder
             .AppendLine($"SELECT {columnNames}")
@@ -56,7 +56,7 @@ public class SelectQueryBuilder<TModel>(
         }
         else
         {
-            QueryBuilder.AppendLine($"{conj} {tableName}.[{EscapeString(columnName)}] {compareOperator} {paramId}");
+            QueryBuilder.AppendLine($"{conj} {tableName}.{EscapeString(columnName)} {compareOperator} {paramId}");
         }
         
         _whereIsSet = true;
