@@ -67,7 +67,7 @@ public static class ChangeTrackingDefinitionCommandBuilder
         changeTrackingSetupDescriptionParam.Value = ConversionHelper.ToString("Pending");
 
         var rootModelNameParam = command.Parameters.Add("@RootModelName", SqlDbType.VarChar);
-        rootModelNameParam.Value = string.IsNullOrEmpty(rootModelName) ? ConversionHelper.ToString(DBNull.Value) : ConversionHelper.ToString(rootModelName);
+        rootModelNameParam.Value = string.IsNullOrEmpty(rootModelName) ? DBNull.Value : (object)ConversionHelper.ToString(rootModelName);
 
         var createdAtParam = command.Parameters.Add("@CreatedAt", SqlDbType.DateTime2);
         createdAtParam.Value = ConversionHelper.ToDateTime(DateTime.Now);
