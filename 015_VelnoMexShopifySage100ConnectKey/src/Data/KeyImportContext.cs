@@ -354,7 +354,7 @@ public class KeyImportContext : DataProvider, IKeyImportContext
              -- Die Reihenfolge, in der die Varianten im Shop stehen, gibt der Abzug
              -- nicht her. Nach Artikelnummer ist wenigstens BESTIMMT - eine zufällige
              -- Reihenfolge würde die Varianten bei jedem Lauf anders sortieren.
-             , ROW_NUMBER() OVER (PARTITION BY g.[GroupUId] ORDER BY candidate.[Artikelnummer])
+             , ROW_NUMBER() OVER (PARTITION BY g.[GroupUId] ORDER BY candidate.[Artikelnummer], candidate.[AuspraegungId])
         FROM {CandidateTable} candidate WITH(NOLOCK)
         INNER JOIN [dbo].[SC_Config_ProductGroup] g
             ON g.[Mandant] = candidate.[Mandant]
