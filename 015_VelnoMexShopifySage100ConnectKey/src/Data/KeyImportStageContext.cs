@@ -1,6 +1,6 @@
 /*
- * Replaces one shop's staged variant rows by first deleting them through the shared data provider.
- * It then opens a separate SQL connection and streams the lines into the stage table with
+ * Replaces one shop's staged variant rows by first deleting them in a transaction on its own SQL
+ * connection. It then streams the lines into the stage table in that same transaction with
  * SqlBulkCopy in batches of up to 5000 rows. One DataTable is reused as the batch buffer. Its
  * columns are mapped only where the stage table has a column of the same name, looked up from
  * sys.columns before any row is written. ReplaceAsync returns how many rows were actually sent.
@@ -28,14 +28,20 @@ public class KeyImportStageContext(IDatabaseContext databaseContext, IQueryBuild
 
     public async Task<int> ReplaceAsync(short shopId, IAsyncEnumerable<ShopVariantLine> lines, CancellationToken cancellationToken)
     {
-        // The delete finishes before any row is written, so this shop's earlier staged rows never
-        // mix with the new ones.
-        await DeleteShopRowsAsync(shopId, cancellationToken);
-
         // IDatabaseContext only exposes a DbConnection, so open a SQL connection for the provider-typed SqlBulkCopy.
         await using var connection = new SqlConnection(DatabaseContext.DatabaseConnection.ConnectionString);
         await connection.OpenAsync(cancellationToken);
-        using var bulkCopy = new SqlBulkCopy(connection) { DestinationTableName = StageTable, BatchSize = BatchSize };
+        using var transaction = connection.BeginTransaction();
+
+        // The delete finishes before any row is written, so this shop's earlier staged rows never
+        // mix with the new ones.
+        await connection.ExecuteAsync(new CommandDefinition(
+            $"DELETE FROM {StageTable} WHERE [ShopId] = @ShopId;",
+            new { ShopId = shopId },
+            transaction,
+            cancellationToken: cancellationToken));
+
+        using var bulkCopy = new SqlBulkCopy(connection, SqlBulkCopyOptions.Default, transaction) { DestinationTableName = StageTable, BatchSize = BatchSize };
 
         var batch = CreateBatchTable();
         // Mapping must be set before the first write; batch columns the stage table lacks stay
@@ -69,18 +75,8 @@ public class KeyImportStageContext(IDatabaseContext databaseContext, IQueryBuild
             written += batch.Rows.Count;
         }
 
+        await transaction.CommitAsync(cancellationToken);
         return written;
-    }
-
-    private async Task DeleteShopRowsAsync(short shopId, CancellationToken cancellationToken)
-    {
-        var query = QueryBuilderFactory.GetSqlBuilder();
-        query.Parameters.Add("ShopId", shopId);
-        query.AppendLine("DELETE FROM [dbo].[SC_KeyImportStage] WHERE [ShopId] = @ShopId;");
-        await ExecuteAsync(query);
-        // Cancellation is checked only after the delete has run, so a cancel requested during it
-        // still deletes before throwing.
-        cancellationToken.ThrowIfCancellationRequested();
     }
 
     private static DataTable CreateBatchTable()
