@@ -56,7 +56,7 @@ public abstract class KeyImportJobHandlerBase(
                 totalMapped += report.TotalMapped;
                 log.Append($"Shop {shop.ShopId}: {report.StagedCount} Varianten gelesen, {report.ProductsMapped} Produkte / {report.VariantsMapped} Varianten / {report.BundlesMapped} Stücklisten / {report.InventoryItemsMapped} Bestandsobjekte zugeordnet, Konflikte: {report.ConflictSummary}. ");
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException && cancellationToken.IsCancellationRequested))
             {
                 logger.LogError(ex, "Unable to run the key import for shop '{ShopId}'!", shop.ShopId);
                 failedShops.Add(shop.ShopId);
