@@ -49,7 +49,7 @@ public abstract class KeyImportSchedulerBase : ChangeTrackingSchedulerBase
             {
                 await _keyImportProcessor.RunAsync(shop.ShopId, cancellationToken);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
                 Logger.LogError(ex, "Unable to run the key import for shop '{ShopId}'!", shop.ShopId);
             }
