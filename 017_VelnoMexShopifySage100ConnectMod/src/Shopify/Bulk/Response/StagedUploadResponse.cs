@@ -3,7 +3,9 @@
  * name/value parameters. These are exposed both as concrete types for JSON and through the
  * contract interfaces.
  */
+using System;
 using System.Linq;
+using System.Text.Json;
 using System.Text.Json.Serialization;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Contracts.Shopify.Bulk.Response;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Base;
@@ -19,7 +21,17 @@ public class StagedUploadParameter(string name, string value) : IStagedUploadPar
 
 public class StagedUploadResponse : BaseMutationDto, IStagedUploadResponse
 {
+    [JsonConverter(typeof(StagedTargetArrayConverter))]
     public required IStagedUploadTarget[] StagedTargets { get; init; }
+
+    private sealed class StagedTargetArrayConverter : JsonConverter<IStagedUploadTarget[]>
+    {
+        public override IStagedUploadTarget[]? Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options) =>
+            JsonSerializer.Deserialize<StagedUploadTarget[]>(ref reader, options)?.ToArray<IStagedUploadTarget>();
+
+        public override void Write(Utf8JsonWriter writer, IStagedUploadTarget[] value, JsonSerializerOptions options) =>
+            JsonSerializer.Serialize(writer, value, options);
+    }
 }
 
 public class StagedUploadTarget : IStagedUploadTarget
