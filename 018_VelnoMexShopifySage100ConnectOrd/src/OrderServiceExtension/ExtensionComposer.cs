@@ -18,6 +18,7 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.OrderServiceExtensio
     public class ExtensionComposer
     {
         private static ExtensionComposer _instance;
+        private static readonly object _instanceLock = new object();
         private readonly CompositionContainer _container;
         /// <summary>
         /// Resolve appends one entry per failed lookup, and nothing here ever clears the list.
@@ -27,7 +28,7 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.OrderServiceExtensio
         public static ExtensionComposer Instance
         {
             // The first access runs the constructor, which builds the catalog and container.
-            get { return _instance ?? (_instance = new ExtensionComposer()); }
+            get { lock (_instanceLock) { return _instance ?? (_instance = new ExtensionComposer()); } }
         }
 
         /// <summary>
@@ -77,7 +78,10 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.OrderServiceExtensio
                 // The type name is that of the result, so a failed GetExportedValues gives
                 // "GetExportedValues<IEnumerable`1> failed: …" rather than naming T.
                 string message = string.Format("{0}<{1}> failed: {2}", operation, typeof(TResult).Name, ex.Message);
-                _diagnostics.Add(message);
+                lock (_diagnostics)
+                {
+                    _diagnostics.Add(message);
+                }
                 LogFailure(operation, message, ex);
                 return fallback;
             }
