@@ -41,8 +41,6 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.Helper
             asp.Geburtsdatum = customer.DateOfBirth;
             asp.EMail = customer.Email;
 
-            asp.Geburtsdatum = null;
-
             asp.UserDefinedFields[UserAnsprechpartnerShopId].Value = customer.ShopId;
             asp.UserDefinedFields[UserAnsprechpartnerCustomerId].Value = customer.CustomerId;
 
