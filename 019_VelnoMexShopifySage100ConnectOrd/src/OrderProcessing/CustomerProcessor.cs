@@ -392,6 +392,10 @@ WHERE
         protected bool SetCustomerTax(CustomerRequest customer, KontokorrentItem kto)
         {
             short shopId = customer.ShopId;
+            if (customer.Address == null)
+            {
+                return false;
+            }
             string countryCode = customer.Address.CountryCode;
             string postalCode = customer.Address.PostalCode;
             string taxationCountryCode = TaxationCountryConverter.ConvertCountryCodeToTaxationCountryCode(countryCode, postalCode);
