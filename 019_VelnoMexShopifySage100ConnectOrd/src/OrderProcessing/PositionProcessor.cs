@@ -71,13 +71,13 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.OrderProcessin
 
                 SetAdditionals(order, belegPosition, position);
 
-                if (OrderHooks.Any(x =>
+                if (OrderHooks.Select(x =>
                     {
                         bool addToBelegPositionen;
                         x.BeforeAddPosition(order, position, beleg, belegPosition, out addToBelegPositionen);
 
                         return addToBelegPositionen;
-                    }))
+                    }).ToList().All(add => add))
                 {
                     beleg.Positionen.Add(belegPosition);
                 }
@@ -103,12 +103,12 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.OrderProcessin
 
         protected void SetPositionDiscount(OrderRequest order, decimal undiscountedUnitPrice, decimal totalAmount, int quantity, BelegPosition belegPosition)
         {
-            if (undiscountedUnitPrice == decimal.Zero)
+            if (undiscountedUnitPrice == decimal.Zero || quantity == 0)
             {
                 return;
             }
 
-            decimal discountPercentage = decimal.Round((decimal.One - (totalAmount / undiscountedUnitPrice)) * 100, 2);
+            decimal discountPercentage = decimal.Round((decimal.One - (totalAmount / (undiscountedUnitPrice * quantity))) * 100, 2);
 
             var currency = Mandant.WaehrungsManager.GetWaehrung(order.CurrencyCode);
 
