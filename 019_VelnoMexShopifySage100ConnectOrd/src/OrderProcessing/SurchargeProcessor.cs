@@ -113,7 +113,7 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.OfficeLine.OrderProcessin
 
             surcharge.Zuschlagsbetrag = beleg.HatBruttopreise ? surchargeBase.GrossAmount : surchargeBase.NetAmount;
             surcharge.ZuschlagsbetragIntern = surchargeBase.NetAmount;
-            surcharge.Steuerbetrag = surchargeBase.NetAmount;
+            surcharge.Steuerbetrag = surchargeBase.GrossAmount - surchargeBase.NetAmount;
 
             SetAdditionals(order, surcharge, surchargeBase);
 
