@@ -45,7 +45,13 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Client
                 List<OrderResult>? response = await _sDataClientFactory.CreateSDataClient(groupedOrderRequest.Key)
                     .ExecuteMethodAsync<List<OrderResult>>(request);
 
-                res.AddRange(response ?? []);
+                res.AddRange(response ?? groupedOrderRequest.Select(orderRequest => new OrderResult()
+                {
+                    OrderId = orderRequest.OrderId,
+                    OrderStatus = OrderStatus.Failed,
+                    Success = false,
+                    Message = "In [OrderServiceClient.CreateOrdersAsync]: The Sage AppServer returned no result for the order creation."
+                }).ToList());
             }
             return res;
         }
