@@ -763,14 +763,14 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Factory
 
         private CustomerRequest CreateCustomerRequest(short shopId, OrderNode orderNode, OrderAddressDto address)
         {
-            var customer = orderNode.Customer!;
+            var customer = orderNode.Customer;
             return new CustomerRequest
             {
                 ShopId = shopId,
-                CustomerId = customer.Id,
+                CustomerId = customer?.Id,
                 CustomerGroupId = 1,
-                Email = customer.DefaultEmailAddress.EmailAddress,
-                Locale = customer.Locale,
+                Email = customer?.DefaultEmailAddress?.EmailAddress,
+                Locale = customer?.Locale,
                 Address = MapAddress(shopId, address)
             };
         }
