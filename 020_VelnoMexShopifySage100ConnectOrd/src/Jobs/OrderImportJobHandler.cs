@@ -61,7 +61,7 @@ internal sealed class OrderImportJobHandler : IManualJobHandler
             {
                 await _orderProcessor.ImportOrdersAsync(shopId, cancellationToken);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException && cancellationToken.IsCancellationRequested))
             {
                 _logger.LogError(ex, "Manual order import failed for shop {ShopId}.", shopId);
                 failed.Add(shopId);
