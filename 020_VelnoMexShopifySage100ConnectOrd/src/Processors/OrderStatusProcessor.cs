@@ -153,6 +153,7 @@ internal class OrderStatusProcessor {
             if (cancelledOrders.Contains(entry.OrderId)) {
                 _logger.LogInformation(
                     $"Order '{entry.OrderId}' is being cancelled; its credit note is left to the cancellation.");
+                await _orderStatusQueueContext.DeleteAsync(entry, cancellationToken);
                 continue;
             }
 
