@@ -96,7 +96,19 @@ internal class OrderDataProvider
 
         var metafieldSelection = await GetMetafieldSelectionAsync(shopId);
 
-        var (allOrders, deferredCount) = await LoadAllPagesAsync(orderClient, criteria, shopId, null, metafieldSelection, cancellationToken);
+        var known = new HashSet<string>(StringComparer.Ordinal);
+
+        var (allOrders, deferredCount) = await LoadAllPagesAsync(
+            orderClient,
+            criteria,
+            shopId,
+            order =>
+            {
+                known.Add(order.Id);
+                return true;
+            },
+            metafieldSelection,
+            cancellationToken);
 
         // With a fulfillment status filter, gift-card-only orders are loaded in a second
         // pass without that filter; the known ids keep both passes free of duplicates.
@@ -104,8 +116,6 @@ internal class OrderDataProvider
         {
             return new OrderImportBatch(allOrders.ToArray(), deferredCount, MetafieldArrivalCheck.Evaluate(metafieldSelection, allOrders));
         }
-
-        var known = new HashSet<string>(allOrders.Select(order => order.Id), StringComparer.Ordinal);
 
         var (giftCardOrders, giftCardDeferredCount) = await LoadAllPagesAsync(
             orderClient,
