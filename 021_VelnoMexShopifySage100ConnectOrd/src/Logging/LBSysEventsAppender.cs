@@ -139,7 +139,7 @@ public class LBSysEventsAppender : IAppender
             return exception.Message;
         }
 
-        return exception.Message + Environment.NewLine + exception.InnerException.Message;
+        return exception.Message + Environment.NewLine + GetRecursiveExceptionMessages(exception.InnerException);
     }
 
     public void Close()
