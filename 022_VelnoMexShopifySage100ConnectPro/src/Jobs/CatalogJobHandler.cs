@@ -68,7 +68,7 @@ internal sealed class CatalogJobHandler : IManualJobHandler
             {
                 await RunAsync(job.JobKind, shop.Mandant, shop.ShopId, cancellationToken);
             }
-            catch (Exception exception)
+            catch (Exception exception) when (exception is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
                 // The other shops are still worth running.
                 _logger.LogError(exception, "Manual {JobKind} failed for shop {ShopId}.", job.JobKind, shop.ShopId);
