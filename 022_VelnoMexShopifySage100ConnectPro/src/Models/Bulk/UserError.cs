@@ -14,7 +14,7 @@ public record UserError
         Message = message;
     }
 
-    public string[] Field { get; }
+    public string[] Field { get; init; }
 
     public string Message { get; }
 
