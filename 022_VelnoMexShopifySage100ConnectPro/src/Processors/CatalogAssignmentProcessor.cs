@@ -110,7 +110,9 @@ internal sealed class CatalogAssignmentProcessor
                     cancellationToken);
                 await _failureJournal.ClearAsync(shopId, catalog);
             }
-            catch (Exception exception) when (exception is not ShopifyThrottleException)
+            catch (Exception exception) when (exception is not ShopifyThrottleException &&
+                                              !(exception is OperationCanceledException &&
+                                                cancellationToken.IsCancellationRequested))
             {
                 _logger.LogError(exception, "Error pushing catalog {CatalogId} for shop {ShopId}.",
                     catalog.CatalogId,
@@ -140,7 +142,9 @@ internal sealed class CatalogAssignmentProcessor
                 await _articleCatalogContext.RemovePushStateAsync(mandant, shopId, reference.CatalogId,
                     reference.Artikelnummer);
             }
-            catch (Exception exception) when (exception is not ShopifyThrottleException)
+            catch (Exception exception) when (exception is not ShopifyThrottleException &&
+                                              !(exception is OperationCanceledException &&
+                                                cancellationToken.IsCancellationRequested))
             {
                 _logger.LogError(exception,
                     "Error withdrawing article {Article} from catalog {CatalogId} (shop {ShopId}).",
