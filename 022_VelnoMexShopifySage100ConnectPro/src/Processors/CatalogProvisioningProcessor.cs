@@ -94,7 +94,8 @@ internal sealed class CatalogProvisioningProcessor
             {
                 await ProvisionMarketAsync(client, mandant, shopId, market, cancellationToken);
             }
-            catch (Exception ex) when (ex is not ShopifyThrottleException)
+            catch (Exception ex) when (ex is not ShopifyThrottleException &&
+                                       !(ex is OperationCanceledException && cancellationToken.IsCancellationRequested))
             {
                 _logger.LogError(ex, "Error provisioning market '{MarketKey}' (shop {ShopId}).", market.MarketKey, shopId);
             }
@@ -213,7 +214,8 @@ internal sealed class CatalogProvisioningProcessor
             {
                 await ProvisionCatalogAsync(clients, mandant, shopId, catalog, marketGidById, cancellationToken);
             }
-            catch (Exception ex) when (ex is not ShopifyThrottleException)
+            catch (Exception ex) when (ex is not ShopifyThrottleException &&
+                                       !(ex is OperationCanceledException && cancellationToken.IsCancellationRequested))
             {
                 _logger.LogError(ex, "Error provisioning catalog '{CatalogKey}' (shop {ShopId}).", catalog.CatalogKey, shopId);
             }
