@@ -59,7 +59,7 @@ internal class ProductDataProvider : BaseModelDataProvider<Model.Sdk.Erp.Product
             shopId,
             erpKeyForBaseProduct);
 
-        if (variationData == null)
+        if (variationData == null || !variationData.Any(x => x.VariationId == 0))
         {
             return ModelProvisionResult.Empty();
         }
