@@ -212,7 +212,7 @@ internal class BundleTransferProcessor : ITransferProcessor
     {
         string productId = component.ElementProductId;
 
-        if (!optionsByProduct.TryGetValue(productId, out ComponentProductDto? product))
+        if (string.IsNullOrWhiteSpace(productId) || !optionsByProduct.TryGetValue(productId, out ComponentProductDto? product))
         {
             throw new InvalidOperationException($"No Shopify product options found for component '{component.ElementArtikelnummer}' ({productId}).");
         }
