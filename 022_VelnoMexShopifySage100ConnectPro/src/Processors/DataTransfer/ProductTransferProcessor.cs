@@ -342,10 +342,12 @@ namespace VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.DataTrans
                     },
                 };
 
-                // A second option value is added only when this variant has a non-blank
+                // A second option value is added only when every variant has a VariationName2,
+                // as in MapBulkProductOptionInput, and this variant has a non-blank
                 // VariationDescription2. A single-option variant therefore carries one option
                 // value.
-                if (!string.IsNullOrWhiteSpace(variant.VariationDescription2))
+                if (!variants.Any(x => string.IsNullOrWhiteSpace(x.VariationName2))
+                    && !string.IsNullOrWhiteSpace(variant.VariationDescription2))
                 {
                     bulkProductVariantOptionsInput.Add(new BulkProductVariantOptionsInput
                     {
