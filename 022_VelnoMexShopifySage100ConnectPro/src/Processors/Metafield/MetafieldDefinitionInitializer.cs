@@ -39,9 +39,12 @@ internal class MetafieldDefinitionInitializer
     {
         string owner = BuildOwnerIdentity(shopId, ownerModelName);
         // One entry per shop and owner model; nothing removes anything.
-        if (_initialisedOwners.Contains(owner))
+        lock (_initialisedOwners)
         {
-            return;
+            if (_initialisedOwners.Contains(owner))
+            {
+                return;
+            }
         }
 
         await _semaphore.WaitAsync(cancellationToken);
@@ -59,7 +62,10 @@ internal class MetafieldDefinitionInitializer
                 await EnsureDefinitionAsync(shopId, ownerType, mapping, cancellationToken);
             }
 
-            _initialisedOwners.Add(owner);
+            lock (_initialisedOwners)
+            {
+                _initialisedOwners.Add(owner);
+            }
         }
         finally
         {
@@ -87,7 +93,7 @@ internal class MetafieldDefinitionInitializer
 
             await CreateDefinitionAsync(client, shopId, ownerType, mapping, cancellationToken);
         }
-        catch (Exception exception)
+        catch (Exception exception) when (!(exception is OperationCanceledException && cancellationToken.IsCancellationRequested))
         {
             _logger.LogWarning(
                 exception,
