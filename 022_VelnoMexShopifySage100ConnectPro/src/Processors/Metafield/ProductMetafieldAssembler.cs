@@ -40,6 +40,8 @@ internal static class ProductMetafieldAssembler
         List<ProductMetafieldKey> removedKeys = new List<ProductMetafieldKey>(rows.Count);
         List<string> rejectionReasons = new List<string>();
         HashSet<string> seenAddresses = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, ProductMetafieldValue> valueByAddress = new Dictionary<string, ProductMetafieldValue>(StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, ProductMetafieldKey> removedKeyByAddress = new Dictionary<string, ProductMetafieldKey>(StringComparer.OrdinalIgnoreCase);
 
         foreach (ProductMetafield row in rows)
         {
@@ -61,6 +63,16 @@ internal static class ProductMetafieldAssembler
             // the shop, on nothing more than the chance of a sorted stream.
             if (!seenAddresses.Add(address))
             {
+                if (valueByAddress.Remove(address, out var firstValue))
+                {
+                    values.Remove(firstValue);
+                }
+
+                if (removedKeyByAddress.Remove(address, out var firstKey))
+                {
+                    removedKeys.Remove(firstKey);
+                }
+
                 rejectionReasons.Add(
                   $"The view returns the metafield '{mapping.Namespace}.{mapping.MetafieldKey}' more than " +
                   "once for this article. Which value is the right one cannot be decided here, and picking one would write a value nobody chose.");
@@ -81,7 +93,9 @@ internal static class ProductMetafieldAssembler
             // An empty value marks the metafield as removed.
             if (string.IsNullOrWhiteSpace(row.Value))
             {
-                removedKeys.Add(new ProductMetafieldKey(mapping.Namespace, mapping.MetafieldKey));
+                ProductMetafieldKey removedKey = new ProductMetafieldKey(mapping.Namespace, mapping.MetafieldKey);
+                removedKeys.Add(removedKey);
+                removedKeyByAddress[address] = removedKey;
                 continue;
             }
 
@@ -97,7 +111,9 @@ internal static class ProductMetafieldAssembler
             }
 
             // The namespace, the key and the type come from the connector's own catalogue, not off the wire.
-            values.Add(new ProductMetafieldValue(mapping.Namespace, mapping.MetafieldKey, mapping.ValueType, id));
+            ProductMetafieldValue value = new ProductMetafieldValue(mapping.Namespace, mapping.MetafieldKey, mapping.ValueType, id);
+            values.Add(value);
+            valueByAddress[address] = value;
         }
 
         return new ProductMetafieldContainer
