@@ -38,9 +38,12 @@ internal class ProductMetafieldDefinitionInitializer
 
     public async Task EnsureAsync(short shopId, CancellationToken cancellationToken)
     {
-        if (_initialisedShopIds.Contains(shopId))
+        lock (_initialisedShopIds)
         {
-            return;
+            if (_initialisedShopIds.Contains(shopId))
+            {
+                return;
+            }
         }
 
         await _semaphore.WaitAsync(cancellationToken);
@@ -59,7 +62,7 @@ internal class ProductMetafieldDefinitionInitializer
                 await EnsureDefinitionAsync(shopId, mapping, cancellationToken);
             }
 
-            _initialisedShopIds.Add(shopId);
+            lock (_initialisedShopIds) { _initialisedShopIds.Add(shopId); }
         }
         finally
         {
@@ -92,7 +95,7 @@ internal class ProductMetafieldDefinitionInitializer
             _logger.LogInformation("Created the metafield definition {Namespace}.{Key} for products of shop {ShopId}.",
               mapping.Namespace, mapping.MetafieldKey, shopId);
         }
-        catch (Exception exception)
+        catch (Exception exception) when (exception is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
             // The values are written regardless; only their typed representation in the admin is missing.
             _logger.LogWarning(exception,
