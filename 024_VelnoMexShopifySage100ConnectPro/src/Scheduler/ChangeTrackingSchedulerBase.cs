@@ -90,6 +90,8 @@ public abstract class ChangeTrackingSchedulerBase(ILogger logger, SchedulerOptio
                 task => Logger.LogError(task.Exception, "The abandoned cycle of '{SchedulerName}' failed.", SchedulerName),
                 TaskContinuationOptions.OnlyOnFaulted);
 
+            _ = runningTask.ContinueWith(_ => cancellationTokenSource.Dispose(), TaskScheduler.Default);
+
             return;
         }
 
