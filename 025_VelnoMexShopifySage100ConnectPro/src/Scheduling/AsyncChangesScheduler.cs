@@ -71,6 +71,7 @@ namespace VelnoMex.Shopify.Sage100Connect.Processing.Service.Scheduling
             if (bulkOperationStatus == null)
             {
                 Logger.LogError("Unable to get the bulk status for bulk operation: '" + bulkId + "'!");
+                await SetProcessingStateAsync(ConnectivityProcessingState.BulkWaiting, changeRequests);
                 return false;
             }
 
