@@ -85,6 +85,7 @@ internal class WaitingForParentScheduler : ChangeTrackingSchedulerBase
         catch (Exception exception)
         {
             Logger.LogError(exception, "Re-evaluating the parked change request '{Guid}' ({ModelName}) failed.", changeRequest.Guid, changeRequest.ModelName);
+            await HandleStillWaitingAsync(changeRequest, toUpdate, toDelete);
             return;
         }
 
