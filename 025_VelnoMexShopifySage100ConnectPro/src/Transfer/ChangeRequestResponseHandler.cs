@@ -87,7 +87,7 @@ internal class ChangeRequestResponseHandler : IChangeRequestResponseHandler
 
         var additionalMappings = await _additionalModelKeyMappingProvider.ProvideAdditionalModelKeyMappingsAsync(
             modelName,
-            CrudOperationType.Create,
+            operationType == CrudOperationType.Update ? CrudOperationType.Upsert : operationType,
             successResult.ModelKeyMappings);
         if (!additionalMappings.IsNullOrEmpty()) modelKeyMappings.AddRange(additionalMappings);
 
