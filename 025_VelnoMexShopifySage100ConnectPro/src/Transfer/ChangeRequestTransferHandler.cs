@@ -362,7 +362,7 @@ internal class ChangeRequestTransferHandler : IChangeRequestTransferHandler
                 var currentResult = await this.TransferConnectivityObjectsByModelsAsync(shopId, modelName, changeRequestByShop);
                 if (!currentResult)
                 {
-                    return false;
+                    result = false;
                 }
                 
                 await this._sqlServerSafeMode.WaitIfCpuUsageOverAsync(70, 100); // Note: Throttle between model inserts
@@ -396,15 +396,16 @@ internal class ChangeRequestTransferHandler : IChangeRequestTransferHandler
                                                                                                               .GroupBy(x => x.TransferObject.OperationType)
                                                                                                               .ToDictionary(k => k.Key, v => v.ToList());
         
+        var result = true;
         foreach ((CrudOperationType operationType, List<ChangeRequestMapping> mappings) in connectivityObjects)
         {
             // Step 2: Transfer connectivity objects
             if (!await this.PerformTransferAsync(modelName, operationType, mappings, shopId))
             {
-                return false;
+                result = false;
             }
         }
-        return true;
+        return result;
     }
     
     /// <summary>
