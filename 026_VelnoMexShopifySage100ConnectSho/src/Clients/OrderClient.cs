@@ -109,7 +109,7 @@ public class OrderClient : BaseClient, IOrderClient
 
     /// <summary>
     /// Mark the specified <paramref name="fulfillmentOrderId"/> as created.
-    /// The mutation creates the fulfillment for all remaining items with the following values:
+    /// The mutation creates the fulfillment for all remaining items with the given tracking values, which default to:
     /// Carrier: "Processed by ERP", Tracking-Number: "", Tracking-URL: null
     /// </summary>
     public async Task<CreateFulfillmentWithEmptyTrackingData> MarkOrderAsCreatedAsync(
@@ -948,13 +948,17 @@ public class OrderClient : BaseClient, IOrderClient
     private string GetMarkOrderAsCreatedMutation()
         => @"mutation CreateFulfillmentAllRemaining(
   $fulfillmentOrderId: ID!
+  $carrier: String = ""Processed by ERP""
+  $trackingNumber: String = """"
+  $trackingUrl: URL
 ) {
   fulfillmentCreateV2(
     fulfillment: {
       notifyCustomer: false
       trackingInfo: {
-        company: ""Processed by ERP""
-        number: """"
+        company: $carrier
+        number: $trackingNumber
+        url: $trackingUrl
       }
       lineItemsByFulfillmentOrder: [
         {
