@@ -192,7 +192,7 @@ WriteAttributeValue("", 1406, Model.Value, 1406, 12, false);
             BeginWriteAttribute("maxlength", "\r\n                   maxlength=\"", 1419, "\"", 1468, 1);
 #nullable restore
 #line 34 "/src/VelnoMex.Shopify.Sage100Connect.Web/Views/Shared/_ConfigField.cshtml"
-WriteAttributeValue("", 1451, column.MaxLength, 1451, 17, false);
+WriteAttributeValue("", 1451, column.MaxLength > 0 ? column.MaxLength : 4000, 1451, 17, false);
 
 #line default
 #line hidden
