@@ -102,12 +102,16 @@ public sealed class SchedulerIntervalStore
             {
                 foreach ((string name, JsonNode? value) in intervalsObject)
                 {
-                    if (TimeSpan.TryParse(value?.GetValue<string>(), out TimeSpan interval))
+                    if (value is JsonValue intervalValue
+                        && intervalValue.TryGetValue(out string? intervalText)
+                        && TimeSpan.TryParse(intervalText, out TimeSpan interval))
                         intervals[name] = interval;
                 }
             }
 
-            TimeSpan? defaultInterval = TimeSpan.TryParse(schedulers[DefaultIntervalProperty]?.GetValue<string>(), out TimeSpan fallback)
+            TimeSpan? defaultInterval = schedulers[DefaultIntervalProperty] is JsonValue defaultValue
+                && defaultValue.TryGetValue(out string? defaultText)
+                && TimeSpan.TryParse(defaultText, out TimeSpan fallback)
                 ? fallback
                 : null;
 
@@ -117,7 +121,7 @@ public sealed class SchedulerIntervalStore
             {
                 foreach (JsonNode? entry in disabledArray)
                 {
-                    string? name = entry?.GetValue<string>();
+                    string? name = entry is JsonValue entryValue && entryValue.TryGetValue(out string? entryText) ? entryText : null;
 
                     if (!string.IsNullOrWhiteSpace(name))
                         disabled.Add(name.Trim());
