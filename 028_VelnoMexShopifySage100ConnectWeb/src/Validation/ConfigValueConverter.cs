@@ -103,6 +103,12 @@ public static class ConfigValueConverter
         if (bool.TryParse(text, out var boolean))
             return boolean;
 
-        return text is "1" or "-1" or "on" or "yes" or "ja";
+        var normalized = text.ToLowerInvariant();
+        if (normalized is "1" or "-1" or "on" or "yes" or "ja")
+            return true;
+        if (normalized is "0" or "off" or "no" or "nein")
+            return false;
+
+        throw new FormatException("Unrecognised flag value.");
     }
 }
