@@ -60,7 +60,7 @@ internal class OrderScheduler(
         {
             await orderProcessor.ImportOrdersAsync(shopId, cancellationToken);
         }
-        catch (Exception exception)
+        catch (Exception exception) when (exception is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
             logger.LogError(exception, $"Error importing orders for Shop {shopId}");
         }

@@ -38,7 +38,7 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Scheduling
                 {
                     await _orderShipmentProcessor.RunAsync(shop.ShopId, cancellationToken);
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
                 {
                     Logger.LogError(ex, $"Unable to process OrderShipments for shop '{shop.ShopId}'!");
                 }

@@ -39,7 +39,7 @@ internal class OrderStatusScheduler(
             {
                 await orderStatusProcessor.RunAsync(shop.ShopId, cancellationToken);
             }
-            catch (Exception exception)
+            catch (Exception exception) when (exception is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
                 Logger.LogError(exception, $"Unable to process OrderStatus updates for shop '{shop.ShopId}'!");
             }

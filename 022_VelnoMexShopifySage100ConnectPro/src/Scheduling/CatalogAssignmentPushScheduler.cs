@@ -48,7 +48,7 @@ internal class CatalogAssignmentPushScheduler : ChangeTrackingSchedulerBase
                     shop.ShopId);
                 break;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
                 _logger.LogError(ex, "Error in catalog assignment push for Shop {ShopId}", shop.ShopId);
             }

@@ -43,7 +43,7 @@ internal class CatalogProvisioningScheduler : ChangeTrackingSchedulerBase
                 _logger.LogWarning(tex, "Shopify throttled the provisioning for Shop {ShopId}; abandoning this cycle.", shop.ShopId);
                 break;
             }
-            catch (Exception e)
+            catch (Exception e) when (e is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
                 _logger.LogError(e, "Error provisioning markets/catalogs for Shop {ShopId}", shop.ShopId);
             }

@@ -46,7 +46,7 @@ internal class CatalogSyncScheduler : ChangeTrackingSchedulerBase
                 _logger.LogWarning(tex, "Shopify throttled the markets/catalogs refresh for Shop {ShopId}; abandoning this cycle.", shop.ShopId);
                 return;
             }
-            catch (Exception e)
+            catch (Exception e) when (e is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
                 _logger.LogError(e, "Error refreshing markets/catalogs for Shop {ShopId}", shop.ShopId);
             }
