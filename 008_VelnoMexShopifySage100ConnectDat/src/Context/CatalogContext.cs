@@ -244,7 +244,16 @@ public class CatalogContext : DataContext, ICatalogContext
         {
             // The bare rethrow after rollback hands the original exception, including
             // cancellation, to the caller.
-            await transaction.RollbackAsync(cancellationToken);
+            try
+            {
+                await transaction.RollbackAsync(CancellationToken.None);
+            }
+            catch
+            {
+                // A failed rollback is not reported; the open transaction is undone when the
+                // connection is disposed.
+            }
+
             throw;
         }
     }

@@ -131,7 +131,11 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Context
             {
                 // Any failure rolls back and is rethrown, unlike the single-row write, which turns
                 // SQL errors into results.
-                await transaction.RollbackAsync(cancellationToken);
+                if (transaction.Connection != null)
+                {
+                    await transaction.RollbackAsync(cancellationToken);
+                }
+
                 throw;
             }
         }

@@ -289,7 +289,11 @@ public sealed class ManualSyncContext(IDatabaseContext databaseContext, IQueryBu
         {
             // Rollback then rethrow, so callers still see the SqlException and turn it into a
             // Failed result.
-            await transaction.RollbackAsync(cancellationToken);
+            if (transaction.Connection != null)
+            {
+                await transaction.RollbackAsync(cancellationToken);
+            }
+
             throw;
         }
     }

@@ -87,7 +87,10 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Context
                     throw;
                 }
 
-                transaction.Rollback();
+                if (transaction.Connection != null)
+                {
+                    transaction.Rollback();
+                }
 
                 await connection.CloseAsync();
 
@@ -179,7 +182,11 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Context
             }
             catch (Exception)
             {
-                transaction.Rollback();
+                if (transaction.Connection != null)
+                {
+                    transaction.Rollback();
+                }
+
                 throw;
             }
         }
