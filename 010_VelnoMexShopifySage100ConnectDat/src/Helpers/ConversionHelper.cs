@@ -48,10 +48,13 @@ public static class ConversionHelper
             case TypeCode.String when StringHelper.AreEqual(expression as string, "true"):
                 return true;
 
+            case TypeCode.String when StringHelper.AreEqual(expression as string, "false"):
+                return false;
+
             case TypeCode.String:
             {
-                var result = ToInt32(expression as string);
-                return result != 0;
+                var result = ToNullableInt32(expression as string);
+                return result.HasValue ? result != 0 : null;
             }
 
             default:
