@@ -19,7 +19,7 @@ internal class ChangeDetectionCommandBuilder
     private readonly IPrimaryKeyManager _primaryKeyManager;
     private readonly ILogger<ChangeDetectionCommandBuilder> _logger;
     private readonly ITableDefinitionManager _tableDefinitionManager;
-    private static readonly ConcurrentDictionary<ApprovalColumnTypesKey, string> ApprovalColumnTypes = new();
+    private readonly ConcurrentDictionary<ApprovalColumnTypesKey, string> ApprovalColumnTypes = new();
 
     // Processing priority at or below which a change request is treated as high priority.
     private const int HighPriorityValue = 10;
