@@ -19,13 +19,13 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Processors;
 /// Consumes the order-status queue filled from Sage delivery notes and posts
 /// fulfillments to Shopify for delivered lines.
 ///
-/// Allocation, FOX-297: a delivery names the quantity per <c>OrderLineItemID</c>
+/// Allocation: a delivery names the quantity per <c>OrderLineItemID</c>
 /// and knows nothing about Shopify's fulfillment orders. The old code drove
 /// <c>fulfillmentCreateV2</c> off the fulfillment order lists returned by
 /// <c>order.fulfillmentOrders</c> and matched them to the entry by
 /// <c>orderPositionId</c> – bundle components are exactly the case the typed
 /// model exists to catch. Here the entries allocate the positions by id,
-/// independently of how many entries one delivery produced (FOX-298), and
+/// independently of how many entries one delivery produced, and
 /// fulfillment orders are only a means to move each allocation over.
 /// </summary>
 internal class OrderStatusProcessor {
@@ -36,7 +36,7 @@ internal class OrderStatusProcessor {
     // Transient failures can clear up, but a line whose order position no longer
     // exists or whose model keeps throwing never will. Without a counter those
     // entries stayed in the queue forever and the processor re-attempted them in
-    // a loop (FOX-322).
+    // a loop.
     private const int MaxTransferAttempts = 10;
 
     private const string FulfillmentModelName = "Fulfillment";
@@ -51,7 +51,7 @@ internal class OrderStatusProcessor {
 
     private static readonly HashSet<string> OpenFulfillmentOrderStates = FulfillmentOrderStates.Open;
 
-    // Which of the `Order.transactions` the refund may spend (FOX-319).
+    // Which of the `Order.transactions` the refund may spend.
     private static readonly HashSet<string> RefundableTransactionKinds = new(StringComparer.OrdinalIgnoreCase) {
         "SALE",
         "CAPTURE"
@@ -112,7 +112,7 @@ internal class OrderStatusProcessor {
     /// authoritative document carries one authoritative amount, so a second
     /// figure is either what the basis question tried to avoid or the same
     /// number twice – which would pay the customer for the goods once and for
-    /// the shipping again (FOX-318, dispute resolved 2026-05-19).</para>
+    /// the shipping again (dispute resolved 2026-05-19).</para>
     ///
     /// <para>Idempotent per document, because a refund done twice is money
     /// Shopify never hands back: after the HTTP call has succeeded, an exception
@@ -127,7 +127,7 @@ internal class OrderStatusProcessor {
             return;
         }
 
-        // Master switch (FOX-340). Looked up once per run, not once per entry –
+        // Master switch. Looked up once per run, not once per entry –
         // an entry waiting in the queue for days still obeys what is set when
         // the refund is actually about to happen.
         var cancelRefund = await _options.GetCancelRefundAsync(shopId, cancellationToken);
@@ -181,7 +181,7 @@ internal class OrderStatusProcessor {
         // The amount is what GetOrderStatusQueue already decided to carry.
         // Recomputing it here from whatever the wire carries now is what left
         // Shopify asked for 0.00 and refused it – Sage's UnitPriceNet feeds
-        // straight in as LinePriceGross with no tax on the line, so the FOX-318
+        // straight in as LinePriceGross with no tax on the line, so the
         // fold produced exactly nothing.
         if (entry.RefundAmount is not > 0) {
             await RecordErrorAsync(shopId, entry.OrderId, CreditModelName,
@@ -192,7 +192,7 @@ internal class OrderStatusProcessor {
             return;
         }
 
-        // No suffix without Sage's own number. FOX-318 finding 5: a credit note
+        // No suffix without Sage's own number: a credit note
         // posted against an already-credited order reaches this processor as a
         // second entry, and a run-scoped suffix gives it a note the marker check
         // below cannot recognise – so it would be refunded as well, paying the
@@ -233,7 +233,7 @@ internal class OrderStatusProcessor {
     /// <summary>
     /// The Sage document reference as Shopify will show it on the refund, or
     /// null if Sage sent none. No fallback, because a per-run counter cannot
-    /// be told apart from the next run's number (FOX-318 finding 5).
+    /// be told apart from the next run's number.
     /// </summary>
     private static string? BuildCreditNote(OrderStatusQueue entry) =>
         string.IsNullOrWhiteSpace(entry.Reason)
@@ -272,7 +272,7 @@ internal class OrderStatusProcessor {
             return;
         }
 
-        // Both are switched off by default (FOX-340): running a number again must
+        // Both are switched off by default: running a number again must
         // not cancel a live order or pay the customer back without being asked.
         // Read once per run, not once per entry – the values barely change and
         // every lookup is a Sage round trip on the request path.
@@ -300,7 +300,7 @@ internal class OrderStatusProcessor {
     }
 
     /// <summary>
-    /// Return-status entries from Sage (FOX-318 / FOX-308).
+    /// Return-status entries from Sage.
     ///
     /// A return coming from Sage is, in effect, put on the way back into the
     /// warehouse again – which changes what counts as "returned" in Shopify.
@@ -317,7 +317,7 @@ internal class OrderStatusProcessor {
             return;
         }
 
-        // Read once per run, like the cancellation switches (FOX-340).
+        // Read once per run, like the cancellation switches.
         var notifyCustomer = await _options.GetCancelNotifyCustomerAsync(shopId, cancellationToken);
         var refund = await _options.GetCancelRefundAsync(shopId, cancellationToken);
 
@@ -391,7 +391,7 @@ internal class OrderStatusProcessor {
         var returns = (await client.GetOrderReturnStateAsync(orderId, cancellationToken)).Order?.Returns?.Nodes ?? [];
 
         // A return an earlier run opened but never settled is finished first,
-        // instead of opening a second one over the same quantity (FOX-322).
+        // instead of opening a second one over the same quantity.
         var existingReturn = returns.FirstOrDefault(IsUnsettledOwnReturn);
         if (existingReturn is not null) {
             _logger.LogInformation($"Continuing the unsettled return '{existingReturn.Id}' on order '{orderId}'.");
@@ -650,8 +650,8 @@ internal class OrderStatusProcessor {
     }
 
     /// <summary>
-    /// The one idempotent payment used by credit notes and partial cancellations
-    /// (FOX-337): a single <c>refundCreate</c>, driven by an amount and the
+    /// The one idempotent payment used by credit notes and partial cancellations:
+    /// a single <c>refundCreate</c>, driven by an amount and the
     /// transaction Shopify says owes it – never a second call and never a metafield.
     /// </summary>
     private async Task RefundAmountAsync(
@@ -664,14 +664,14 @@ internal class OrderStatusProcessor {
         string modelName,
         string? note,
         CancellationToken cancellationToken) {
-        // Rounded to the cent (FOX-318 finding 3).
+        // Rounded to the cent.
         amount = decimal.Round(amount, 2, MidpointRounding.AwayFromZero);
         if (amount <= decimal.Zero) {
             return;
         }
 
-        // The originating transaction the refund is spent from (FOX-319:
-        // `parentId`/`gateway` were never sent at all, and nothing names a
+        // The originating transaction the refund is spent from
+        // (`parentId`/`gateway` were never sent at all, and nothing names a
         // provider). A refund without one is a request Shopify must reject.
         var transaction = context.Order?.Transactions?.FirstOrDefault(x =>
             string.Equals(x.Status, "SUCCESS", StringComparison.OrdinalIgnoreCase) &&
@@ -683,7 +683,7 @@ internal class OrderStatusProcessor {
             return;
         }
 
-        // No fulfillment is claimed here any more (FOX-337). A cancelled order
+        // No fulfillment is claimed here any more. A cancelled order
         // never had one, and a return names its lines itself – settling the
         // document is `returnProcess`'s job, not a refund side effect. The
         // call carries the settled transaction and the shipping amount passed in.
@@ -696,15 +696,15 @@ internal class OrderStatusProcessor {
             note,
             cancellationToken);
 
-        // HTTP 200 is not evidence of money changing hands (FOX-319).
+        // HTTP 200 is not evidence of money changing hands.
         await GuardRefundReachedTheCustomerAsync(shopId, orderId, modelName, amount, refundCreate, note);
     }
 
     /// <summary>
     /// Reads the outcome back through the fields Shopify reports it with. A
     /// user error, or a transaction left in a state that is not money, stays on
-    /// the server log and in the refund team's audit store (FOX-301) until
-    /// someone settles the order – it is never swallowed (FOX-337).
+    /// the server log and in the refund team's audit store until
+    /// someone settles the order – it is never swallowed.
     /// </summary>
     private async Task GuardRefundReachedTheCustomerAsync(
         short shopId,
@@ -734,12 +734,12 @@ internal class OrderStatusProcessor {
     }
 
     /// <summary>
-    /// Overlapping CANCELLED statuses let the same quantity be cut twice (FOX-322):
+    /// Overlapping CANCELLED statuses let the same quantity be cut twice:
     /// the order line is edited down to what Sage asks for, minus what the
     /// edit-session start already reports as cancelled.
     /// </summary>
     /// <remarks>
-    /// Paying the customer back afterwards (FOX-336), per the dispute resolution
+    /// Paying the customer back afterwards, per the dispute resolution
     /// (2026-05-19): shrinking the line does not pay anything, and "Save & Return"
     /// in the Shopify admin exists for exactly this. A surplus found after the
     /// commit is refunded once through a single `refundCreate` whose basis is
@@ -842,13 +842,13 @@ internal class OrderStatusProcessor {
     }
 
     /// <summary>
-    /// Translates what Sage asks into what Shopify will accept (FOX-336):
+    /// Translates what Sage asks into what Shopify will accept:
     /// <para>
     /// Sage asks for what REMAINS of a line; <c>calculatedLineItems</c> does
     /// not count what was already cut. The old code shrank the line by the
     /// requested amount and commit failed with <c>invalid('A fulfilled item
     /// can... not be cut back to less than its already fulfilled
-    /// quantity')</c>, discarding the edit session (FOX-322). So the request
+    /// quantity')</c>, discarding the edit session. So the request
     /// is replayed against the edit origin: <c>Quantity</c> is never cut (that
     /// would destroy the fulfilled part), <c>EditableQuantity</c> is what is
     /// left and shrinking it is allowed down to <c>Quantity</c>. Sage never
@@ -859,7 +859,7 @@ internal class OrderStatusProcessor {
     /// list. Sage addresses each position once (there is no FUNCTION pair where
     /// both a "change" and a "cancel" node exist for the same position), so the
     /// id is enough, and it keeps this processor independent of the grouping in
-    /// <c>GetOrderStatusQueue</c> (FOX-298).
+    /// <c>GetOrderStatusQueue</c>.
     /// </para>
     /// </summary>
     private async Task<(CalculatedLineItemNode Line, int TargetQuantity)?> ResolveTargetQuantityAsync(
@@ -889,7 +889,7 @@ internal class OrderStatusProcessor {
         var line = matching[0];
 
         // How many are already gone for good – fulfilled, or cut by the edit
-        // session start (which is where findings 5 and 6 of FOX-322 went).
+        // session start.
         var alreadyCut = line.Quantity - line.EditableQuantity;
         var targetQuantity = entry.Quantity.Value - alreadyCut;
 
@@ -979,7 +979,7 @@ internal class OrderStatusProcessor {
             catch (Exception exception) {
                 // One bad order (typically a transient Shopify error) must not poison the
                 // queue or abort the whole run: swallowing the error silently kept order 4
-                // queued forever while the processor kept re-attempting it (FOX-322).
+                // queued forever while the processor kept re-attempting it.
                 _logger.LogError(exception,
                     $"Unable to process fulfillments for order '{orderGroup.Key}'.");
                 await KeepOrDeadLetterAsync(orderGroup, shopId, orderGroup.Key, FulfillmentModelName, exception.Message, cancellationToken);
@@ -988,15 +988,15 @@ internal class OrderStatusProcessor {
     }
 
     /// <summary>
-    /// A delivery is allocated against what Shopify says is left to fulfil
-    /// (FOX-297/298): each entry asks for a quantity of an order position, the
+    /// A delivery is allocated against what Shopify says is left to fulfil:
+    /// each entry asks for a quantity of an order position, the
     /// open fulfillment orders say how much of it is still unfulfilled, and the
     /// two are matched by position – independently of how many entries one
     /// delivery happened to produce.
     /// </summary>
     /// <remarks>
     /// No fulfillment order containing a delivered position is NOT a reason to
-    /// discard (FOX-322): with both closed, the goods are already fulfilled – or
+    /// discard: with both closed, the goods are already fulfilled – or
     /// were never expected to be, when Shopify carries no fulfillment orders at
     /// all (a cancelled or manually fulfilled order typically has none). The
     /// inventory is present then, the queue entries are stale re-deliveries,
@@ -1018,7 +1018,7 @@ internal class OrderStatusProcessor {
     }
 
     /// <summary>
-    /// Allocates everything one delivery needs by ORDER POSITION (FOX-349). The
+    /// Allocates everything one delivery needs by ORDER POSITION. The
     /// old code allocated per queue entry, so a multi-line Sage document cost
     /// the order one fulfillment per document and left every line after the
     /// first permanently unfulfilled while the processor logged success – and
@@ -1053,7 +1053,7 @@ internal class OrderStatusProcessor {
         //   3. everything delivered is already fulfilled.
         // The old warning said "no open fulfillment order", which pointed at the wrong
         // cause for situation 1 and then exited the retry loop without touching the
-        // queue entry (FOX-322).
+        // queue entry.
         if (!fulfillable.HasFulfillmentOrders) {
             _logger.LogWarning(
                 "Order '{OrderId}' exposes no fulfillment order at all, so delivery '{DeliveryDocId}' " +
@@ -1062,7 +1062,7 @@ internal class OrderStatusProcessor {
                 deliveryEntries[0].OrderId,
                 deliveryEntries[0].DeliveryDocId,
                 Describe(deliveryEntries));
-            // Surfaced for the refund team (FOX-301) but still retried: Shopify's
+            // Surfaced for the refund team but still retried: Shopify's
             // fulfillment orders only exist AFTER the order is authorised, so a
             // delivery booked in Sage ahead of Shopify's own clock is the normal
             // case, and discarding would lose a fulfillment that the next run
@@ -1167,7 +1167,7 @@ internal class OrderStatusProcessor {
     /// more than that: the delivery document is exactly what Sage sent, and
     /// minting one fulfillment per order position regardless of the document
     /// produced the opposite bug – every event a new number, so a retransmitted
-    /// document was never collapsed (FOX-349).
+    /// document was never collapsed.
     /// </summary>
     private static List<FulfillmentOrderGroupInput> BuildFulfillmentGroups(OrderStatusQueue[] deliveryEntries, FulfillableLineItems fulfillable) =>
         deliveryEntries
@@ -1182,7 +1182,7 @@ internal class OrderStatusProcessor {
 
     private static IEnumerable<LineItemAllocation> AllocateEntry(OrderStatusQueue entry, FulfillableLineItems fulfillable) {
         if (string.IsNullOrWhiteSpace(entry.OrderPositionId)) {
-            // A delivery without a position identifies nothing to fulfil (FOX-349).
+            // A delivery without a position identifies nothing to fulfil.
             yield break;
         }
 
