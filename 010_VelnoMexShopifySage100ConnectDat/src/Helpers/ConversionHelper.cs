@@ -61,8 +61,7 @@ public static class ConversionHelper
                 {
                     try
                     {
-                        bool result = value.ToInt32(CultureInfo.InvariantCulture) != 0;
-                        return result;
+                        return value.ToInt32(CultureInfo.InvariantCulture) != 0;
                     }
                     catch
                     {
@@ -102,8 +101,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    byte finalResult = value.ToByte(null);
-                    return finalResult;
+                    return value.ToByte(null);
                 }
                 catch (Exception)
                 {
@@ -138,8 +136,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    byte finalResult = value.ToByte(null);
-                    return finalResult;
+                    return value.ToByte(null);
                 }
                 catch (Exception)
                 {
@@ -281,8 +278,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    decimal result = value.ToDecimal(format);
-                    return result;
+                    return value.ToDecimal(format);
                 }
                 catch (Exception)
                 {
@@ -416,8 +412,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    double result = value.ToDouble(format);
-                    return result;
+                    return value.ToDouble(format);
                 }
                 catch (Exception)
                 {
@@ -468,8 +463,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    double result = value.ToDouble(format);
-                    return result;
+                    return value.ToDouble(format);
                 }
                 catch (Exception)
                 {
@@ -507,8 +501,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    short finalResult = value.ToInt16(null);
-                    return finalResult;
+                    return value.ToInt16(null);
                 }
                 catch (Exception)
                 {
@@ -547,8 +540,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    short finalResult = value.ToInt16(null);
-                    return finalResult;
+                    return value.ToInt16(null);
                 }
                 catch (Exception)
                 {
@@ -587,8 +579,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    int finalResult = value.ToInt32(null);
-                    return finalResult;
+                    return value.ToInt32(null);
                 }
                 catch (Exception)
                 {
@@ -623,8 +614,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    int finalResult = value.ToInt32(null);
-                    return finalResult;
+                    return value.ToInt32(null);
                 }
                 catch (Exception)
                 {
@@ -664,8 +654,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    long finalResult = value.ToInt64(null);
-                    return finalResult;
+                    return value.ToInt64(null);
                 }
                 catch (Exception)
                 {
@@ -700,8 +689,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    long finalResult = value.ToInt64(null);
-                    return finalResult;
+                    return value.ToInt64(null);
                 }
                 catch (Exception)
                 {
@@ -777,8 +765,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    float finalResult = value.ToSingle(format);
-                    return finalResult;
+                    return value.ToSingle(format);
                 }
                 catch (Exception)
                 {
@@ -829,8 +816,7 @@ public static class ConversionHelper
             default:
                 try
                 {
-                    float finalResult = value.ToSingle(format);
-                    return finalResult;
+                    return value.ToSingle(format);
                 }
                 catch (Exception)
                 {
@@ -876,8 +862,7 @@ public static class ConversionHelper
 
         try
         {
-            var result = new Guid(Convert.ToString(expression) ?? "");
-            return result;
+            return new Guid(Convert.ToString(expression) ?? "");
         }
         catch (Exception)
         {
