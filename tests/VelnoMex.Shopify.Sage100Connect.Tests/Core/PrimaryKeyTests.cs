@@ -34,4 +34,12 @@ public class PrimaryKeyTests
         Assert.Equal("gid://shopify/Product/1", shopifyKey.ShopifyId);
         Assert.Equal(1, shopifyKey.ShopId);
     }
+
+    [Fact]
+    public void KeysEqualInAnotherOrderAndCasingCollapseToOneUnderDistinct()
+    {
+        ErpPrimaryKey[] keys = [new("Mandant=1&Kto=d100"), new("KTO=D100&mandant=1")];
+
+        Assert.Single(keys.Distinct());
+    }
 }

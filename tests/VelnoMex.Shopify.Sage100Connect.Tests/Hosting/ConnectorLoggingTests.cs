@@ -32,4 +32,29 @@ public sealed class ConnectorLoggingTests
             LoggerConfiguration.Configure(hierarchy => hierarchy.Root.RemoveAppender(memory));
         }
     }
+
+    [Fact]
+    public void A_static_Logger_call_without_metadata_reaches_the_log4net_root_and_a_scope_leaves_no_property_behind()
+    {
+        var builder = Host.CreateApplicationBuilder();
+        builder.Logging.AddConnectorLogging();
+        builder.Services.AddConnectorLoggingOptions();
+        var host = builder.Build().InitializeConnectorLogging();
+        var memory = new MemoryAppender();
+        LoggerConfiguration.Configure(hierarchy => hierarchy.Root.AddAppender(memory));
+        try
+        {
+            Logger.Error("Sync", "Run", "no metadata", (LoggingMetadata?)null);
+
+            var record = Assert.Single(memory.GetEvents(), e => e.MessageObject is LogMessage { Message: "no metadata" });
+            Assert.Equal(log4net.Core.Level.Error, record.Level);
+
+            using (host.Services.GetRequiredService<ILogger<ConnectorLoggingTests>>().BeginScope("{OrderId} {OrderId}", 1, 2)) { }
+            Assert.Null(log4net.LogicalThreadContext.Properties["OrderId"]);
+        }
+        finally
+        {
+            LoggerConfiguration.Configure(hierarchy => hierarchy.Root.RemoveAppender(memory));
+        }
+    }
 }

@@ -68,6 +68,23 @@ public class OfficeLineProcessorTests
     }
 
     [Fact]
+    public void Shipping_costs_become_a_surcharge_whose_tax_is_gross_less_net()
+    {
+        var beleg = NewBeleg((sql, _) =>
+            sql.Contains("SC_Config_Settings") && sql.EndsWith("Id=" + Settings.SHIPING_COSTS_MAPPING_ID) ? FakeErpDatabase.Row(("Value", "7")) :
+            sql.Contains("FROM KHKZuschlagsarten") ? FakeErpDatabase.Row(("Mandant", (short)1), ("ZuschlagID", 7), ("Zuschlagsart", "VK"), ("Erloescode", (short)3), ("Sachkonto", "8400"), ("Steuerklasse", (short)1)) :
+            sql.Contains("SC_Config_TaxationMapping") ? FakeErpDatabase.Row(("Mandant", (short)1), ("TaxRate", 0.2m), ("CountryCode", "AT"), ("Steuerklasse", (short)1)) :
+            null);
+        var order = NewOrder();
+        order.ShippingCosts = new OrderShippingCosts { TaxRate = 0.2m, GrossAmount = 12m, NetAmount = 10m, TaxAmount = 2m };
+
+        Assert.True(new SurchargeProcessor(new OfficeLineData()).AddShipping(beleg, order));
+
+        var shipping = Assert.Single(beleg.Zuschlaege);
+        Assert.Equal((7, 10m, 2m), (shipping.Handle, shipping.Zuschlagsbetrag, shipping.Steuerbetrag));
+    }
+
+    [Fact]
     public void Eu_foreign_address_with_a_vat_number_of_its_country_is_taxed_as_intra_community_delivery()
     {
         var beleg = NewBeleg((sql, _) =>

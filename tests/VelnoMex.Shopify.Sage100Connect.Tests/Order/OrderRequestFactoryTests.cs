@@ -68,6 +68,19 @@ public class OrderRequestFactoryTests
     }
 
     [Fact]
+    public void Guest_order_without_a_customer_becomes_a_request_without_customer_id_and_email_and_keeps_the_address()
+    {
+        var order = Read(ShopOrder.Replace("  \"customer\": { \"id\": \"gid://shopify/Customer/4\", \"defaultEmailAddress\": { \"emailAddress\": \"a@example.org\" } },\n", ""));
+        Assert.Null(order.Customer);
+
+        var request = NewFactory().CreateOrderRequest(1, order, OrderTranslationResolver.Empty);
+
+        Assert.Null(request.Customer.CustomerId);
+        Assert.Null(request.Customer.Email);
+        Assert.Equal(("Lovelace", "Hauptstr. 1", "10115", "Berlin"), (request.Customer.Address.LastName, request.Customer.Address.Street, request.Customer.Address.PostalCode, request.Customer.Address.City));
+    }
+
+    [Fact]
     public void Order_whose_total_is_not_explained_by_its_lines_is_refused()
     {
         var order = Read(ShopOrder.Replace("\"105.95\" } },\n  \"customer\"", "\"110.95\" } },\n  \"customer\""));

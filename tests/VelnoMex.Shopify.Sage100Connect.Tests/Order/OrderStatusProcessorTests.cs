@@ -35,4 +35,23 @@ public class OrderStatusProcessorTests
         Assert.Equal(2, client.ReceivedCalls().Count());
         Assert.Equal(entries, queue.ReceivedCalls().Where(call => call.GetMethodInfo().Name == nameof(IOrderStatusQueueContext.DeleteAsync)).Select(call => call.GetArguments()[0]));
     }
+
+    [Fact]
+    public async Task Credit_for_an_order_cancelled_with_refund_in_the_same_run_is_not_refunded_again_and_leaves_the_queue()
+    {
+        var client = Substitute.For<IOrderClient>();
+        var factory = Substitute.For<IGraphQLClientFactory>();
+        factory.GetOrderClient(1).Returns(client);
+        var credit = new OrderStatusQueue { ShopId = 1, OrderId = "gid://shopify/Order/2", StatusType = OrderStatusType.Credit, RefundAmount = 5m, Reason = "GS-7" };
+        var queue = Substitute.For<IOrderStatusQueueContext>();
+        queue.GetByShopIdAsync(1).Returns([new() { ShopId = 1, OrderId = "gid://shopify/Order/2", StatusType = OrderStatusType.Cancellation, Reason = "Kundenwunsch" }, credit]);
+        var options = Substitute.For<IOrderStatusOptions>();
+        options.GetCancelRefundAsync(1, Arg.Any<CancellationToken>()).Returns(true);
+
+        await new OrderStatusProcessor(NullLogger<OrderStatusProcessor>.Instance, factory, queue, Substitute.For<IProcessingErrorContext>(), options).RunAsync(1, CancellationToken.None);
+
+        await client.Received(1).CancelOrderAsync("gid://shopify/Order/2", Arg.Any<string>(), true, false, false, "Kundenwunsch", Arg.Any<CancellationToken>());
+        await client.DidNotReceiveWithAnyArgs().CreateRefundAsync(default!, default!, default, default, default, default!, default);
+        await queue.Received(1).DeleteAsync(credit, Arg.Any<CancellationToken>());
+    }
 }
