@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging.Abstractions;
+using NSubstitute;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.ModelAnalysis;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Model;
@@ -6,6 +7,7 @@ using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Configuration;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.ChangeTrackingActivation;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Model;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Core.Sdk.Const;
 
 namespace VelnoMex.Shopify.Sage100Connect.Tests.DataContext;
@@ -22,7 +24,8 @@ public class ConfigurationDataProviderTests
         public Task<IObjectProperty[]> GetObjectPropertiesAsync(string modelName) => Task.FromResult<IObjectProperty[]>([]);
         public Task UpsertObjectPropertyAsync(ModelProperty modelProperty) => Task.CompletedTask;
         public Task<IShopObjectRelation[]> GetShopObjectRelationsAsync(string modelName) => Task.FromResult<IShopObjectRelation[]>([]);
-        public Task<IShopObjectApprovalMapping[]> GetObjectApprovalMappings() => Task.FromResult<IShopObjectApprovalMapping[]>([]);
+        public IShopObjectApprovalMapping[] ApprovalMappings { get; init; } = [];
+        public Task<IShopObjectApprovalMapping[]> GetObjectApprovalMappings() => Task.FromResult(ApprovalMappings);
 
         public Task<IObjectOperation[]> GetObjectOperationsAsync() => Task.FromResult<IObjectOperation[]>(
         [
@@ -63,5 +66,21 @@ public class ConfigurationDataProviderTests
         Assert.Equal(["KHKAdressen", "KHKKontokorrent"], customer.CompleteSourceTables.Order());
         Assert.True(provider.FindModel("CustomerAddress").DeleteOperation);
         Assert.Null(provider.FindModel("Order"));
+    }
+
+    [Fact]
+    public async Task InitAsync_AddsAnApprovalMappingToTheModelWhateverTheCaseOfItsModelName()
+    {
+        var approval = Substitute.For<IShopObjectApprovalMapping>();
+        approval.ModelName = "customer";
+        approval.Table = "KHKKontokorrent";
+        approval.Column = "USER_ShopifyAnlage";
+        var config = new Config { ApprovalMappings = [approval] };
+        var provider = new ConfigurationDataProvider(config, NullLogger<ConfigurationDataProvider>.Instance,
+            config, config, config, config, config);
+
+        await provider.InitAsync(CancellationToken.None);
+
+        Assert.Contains(new SourceMapping("khkkontokorrent", "user_shopifyanlage"), provider.GetModel("Customer").CompleteSourceMappings);
     }
 }

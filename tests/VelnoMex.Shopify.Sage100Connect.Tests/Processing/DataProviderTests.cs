@@ -87,6 +87,17 @@ public class DataProviderTests
         Assert.Equal(("gid://product/7", 2, CrudOperationType.Create), (container.ShopifyProductId, container.Components.Length, ready.Objects[0].OperationType));
     }
 
+    [Fact]
+    public async Task AProductWithoutRowsInItsViewIsEmpty()
+    {
+        _data.GetModelsAsync<Model.Sdk.Erp.Product.ProductVariant>(1, Arg.Any<ErpPrimaryKey>()).Returns([]);
+        var provider = new ProductDataProvider(_views, Substitute.For<IProductContext>(), _data, _keys);
+
+        var result = await provider.ProvideModelsAsync(new ModifiedChangeDetectionOperation(Key), Model("Product"), 1);
+
+        Assert.Equal(ModelProvisionStatus.Empty, result.Status);
+    }
+
     private static SynchronizedModel Model(string name) => new() { ClassName = name, ProcessingPriority = new(), ModelPriority = ConnectivityModelPriority.High };
 
     private static CatalogPrice Price(string variantId, decimal? price) => new() { Id = variantId, Artikelnummer = "A1", ShopifyPriceListId = "pl1", Price = price, CurrencyCode = "EUR" };

@@ -75,6 +75,18 @@ public class SchedulerTests
     }
 
     [Fact]
+    public async Task AsyncChangesPutsABulkWithoutStatusBackToWaiting()
+    {
+        var unknown = Request("Product", bulkId: "bulk-1");
+        _changeDetection.GetPendingAsyncOperationsAsync(ConnectivityProcessingState.BulkWaiting, Arg.Any<CancellationToken>()).Returns([unknown]);
+        _dataTransfer.GetAsyncPendingOperationStatusAsync("bulk-1", 1).Returns((IBulkOperationStatus)null!);
+
+        await new AsyncChangesScheduler(NullLogger<AsyncChangesScheduler>.Instance, _dataTransfer, [], _changeDetection, _options).RunOnceAsync();
+
+        Assert.Equal(ConnectivityProcessingState.BulkWaiting, unknown.ProcessingState);
+    }
+
+    [Fact]
     public async Task ImageFileBatchCompletesProcessedFilesRetriesFailedOnesAndKeepsTheRestWaiting()
     {
         var done = Request("ImageFile", shopifyId: "file-1");

@@ -30,6 +30,7 @@ public class TransferTests
     private readonly IDataTransferModule _dataTransfer = Substitute.For<IDataTransferModule>();
     private readonly IObjectCreationModule _objectCreation = Substitute.For<IObjectCreationModule>();
     private readonly IProcessingErrorContext _processingErrors = Substitute.For<IProcessingErrorContext>();
+    private readonly IAdditionalModelKeyMappingProvider _additionalMappings = Substitute.For<IAdditionalModelKeyMappingProvider>();
     private readonly ChangeRequestResponseHandler _responseHandler;
     private readonly ChangeRequestTransferHandler _transferHandler;
 
@@ -41,7 +42,7 @@ public class TransferTests
         validator.ValidateAsync(Arg.Any<IConnectivityChangeRequest>()).Returns(true);
         _objectCreation.ValidateAsync(default!, default!, default!).ReturnsForAnyArgs(TransferObjectValidationResult.Success());
         _changeDetection.CreateChildrenAsync(default!, default, default!).ReturnsForAnyArgs(true);
-        _responseHandler = new ChangeRequestResponseHandler(NullLogger<ChangeRequestResponseHandler>.Instance, _objectCreation, _changeDetection, _processingErrors, Substitute.For<IAdditionalModelKeyMappingProvider>());
+        _responseHandler = new ChangeRequestResponseHandler(NullLogger<ChangeRequestResponseHandler>.Instance, _objectCreation, _changeDetection, _processingErrors, _additionalMappings);
         _transferHandler = new ChangeRequestTransferHandler(Substitute.For<ISqlServerSafeMode>(), _dataTransfer, _objectCreation, _changeDetection, validator, gate, NullLogger<ChangeRequestTransferHandler>.Instance, _responseHandler);
     }
 
@@ -100,6 +101,28 @@ public class TransferTests
     }
 
     [Fact]
+    public async Task AFailedGateDoesNotStopTheGatesAfterItInTheBatch()
+    {
+        var update = Request("Product", CrudOperationType.Update, article: "A1");
+        var delete = Request("Product", CrudOperationType.Delete, article: "A2");
+        var variant = Request("ProductVariant", CrudOperationType.Update, article: "A3");
+        foreach (var request in new[] { update, delete, variant })
+        {
+            var ready = ModelProvisionResult.Ready([TransferObject(request, request.OperationType)]);
+            _objectCreation.GetConnectivityObjectsAsync(request).Returns(ready);
+        }
+        var mapping = new ModelKeyMapping { ErpPrimaryKey = update.PrimaryKey, ShopifyPrimaryKey = new ShopifyPrimaryKey(1, "gid://p/1"), ModelName = "Product", OperationType = CrudOperationType.Update };
+        _dataTransfer.TransferConnectivityObjectsAsync(default, default!, default, default, default!).ReturnsForAnyArgs(TransferResult.Success([mapping]));
+        // The gates go out in no fixed order, so the first one sent fails and the rest succeed.
+        _changeDetection.CreateChildrenAsync(default!, default, default!).ReturnsForAnyArgs(false, true);
+
+        Assert.False(await _transferHandler.SynchronizeChangeRequests_BatchAsync([update, delete, variant], CancellationToken.None));
+
+        foreach (var (model, operation) in new[] { ("Product", CrudOperationType.Update), ("Product", CrudOperationType.Delete), ("ProductVariant", CrudOperationType.Update) })
+            await _dataTransfer.Received(1).TransferConnectivityObjectsAsync(1, model, operation, ConnectivityProcessingState.Waiting, Arg.Any<SortedList<int, IShopifyTransferObject>>());
+    }
+
+    [Fact]
     public async Task ResultsBecomeStatesOfTheirChangeRequests()
     {
         var bulk = Request("Product");
@@ -123,6 +146,19 @@ public class TransferTests
     }
 
     [Fact]
+    public async Task AnUpdatedObjectGetsTheAdditionalKeyMappingsOfAnUpsert()
+    {
+        var request = Request("Product", CrudOperationType.Update);
+        var mapping = new ModelKeyMapping { ErpPrimaryKey = request.PrimaryKey, ShopifyPrimaryKey = new ShopifyPrimaryKey(1, "gid://p/1"), ModelName = "Product", OperationType = CrudOperationType.Update };
+        var inventoryItem = new ModelKeyMapping { ErpPrimaryKey = request.PrimaryKey, ShopifyPrimaryKey = new ShopifyPrimaryKey(1, "gid://i/1"), ModelName = "InventoryItem", OperationType = CrudOperationType.Update };
+        _additionalMappings.ProvideAdditionalModelKeyMappingsAsync("Product", CrudOperationType.Upsert, Arg.Any<IModelKeyMapping[]>()).Returns([inventoryItem]);
+
+        await _responseHandler.ProcessTransferResultAsync(CrudOperationType.Update, "Product", [request], TransferResult.Success([mapping]));
+
+        await _objectCreation.Received(1).UpdatePrimaryKeyMappingsAsync(Arg.Is<IEnumerable<IModelKeyMapping>>(x => x.Contains(inventoryItem)));
+    }
+
+    [Fact]
     public void RetryBackoffDoublesUpToAnHour()
     {
         Assert.Equal(TimeSpan.FromMinutes(1), RetryPolicy.ComputeBackoff(0));
@@ -132,6 +168,6 @@ public class TransferTests
         Assert.True(RetryPolicy.IsExhausted(RetryPolicy.MaxAttempts));
     }
 
-    private static IShopifyTransferObject TransferObject(IConnectivityChangeRequest request) =>
-        new ShopifyTransferObject { ModelName = request.ModelName, OperationType = CrudOperationType.Update, ErpPrimaryKey = request.PrimaryKey, Model = new object(), ShopId = 1 };
+    private static IShopifyTransferObject TransferObject(IConnectivityChangeRequest request, CrudOperationType operationType = CrudOperationType.Update) =>
+        new ShopifyTransferObject { ModelName = request.ModelName, OperationType = operationType, ErpPrimaryKey = request.PrimaryKey, Model = new object(), ShopId = 1 };
 }

@@ -45,6 +45,24 @@ public sealed class AdminServicesTests
     }
 
     [Fact]
+    public void Scheduler_settings_with_an_unreadable_entry_keep_their_readable_values_through_a_save()
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "appsettings.json"),
+            """{"Schedulers":{"DefaultInterval":"00:02:00","Intervals":{"OrderScheduler":"00:10:00","PriceUpdateScheduler":300},"Disabled":["ImageChangesScheduler",1]}}""");
+        var environment = Substitute.For<IHostEnvironment>();
+        environment.ContentRootPath.Returns(folder);
+        var store = new SchedulerIntervalStore(environment, NullLogger<SchedulerIntervalStore>.Instance);
+
+        store.Write(store.Read());
+        SchedulerIntervalSet saved = store.Read();
+
+        Assert.Equal(TimeSpan.FromMinutes(10), saved.Intervals.GetValueOrDefault("OrderScheduler"));
+        Assert.Equal(TimeSpan.FromMinutes(2), saved.DefaultInterval);
+        Assert.Contains("ImageChangesScheduler", saved.Disabled);
+    }
+
+    [Fact]
     public async Task Wrong_passwords_count_towards_the_lockout_and_a_locked_account_stays_closed()
     {
         var hasher = new PasswordHasher<WebUser>();
