@@ -13,7 +13,7 @@ public class ColumnManager : IColumnManager
 {
     private static IColumnManager _instance;
     private int _currentId;
-    public static IColumnManager Instance => _instance ?? System.Threading.Interlocked.CompareExchange(ref _instance, new ColumnManager(), null) ?? _instance;
+    public static IColumnManager Instance => _instance ?? Interlocked.CompareExchange(ref _instance, new ColumnManager(), null) ?? _instance;
 
     readonly Dictionary<string, int> _columns = new ();
     readonly object _lock = new ();
