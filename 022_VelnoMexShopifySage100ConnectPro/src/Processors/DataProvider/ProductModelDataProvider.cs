@@ -1,5 +1,6 @@
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.DataTransfer;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Request;
+using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Result;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Contracts.Processing.Transfer;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Context;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Database;
@@ -9,11 +10,11 @@ using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer.Models;
 
 namespace VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.DataProvider;
 
-internal class ProductModelDataProvider : BaseModelDataProvider<Product>
+internal class ProductModelDataProvider : BaseModelDataProvider<Model.Sdk.DataTransfer.Models.Product>
 {
     protected override CrudOperationType[] SupportedOperationTypes =>
     [
-        CrudOperationType.Insert,
+        CrudOperationType.Create,
         CrudOperationType.Update
     ];
 
@@ -31,7 +32,7 @@ internal class ProductModelDataProvider : BaseModelDataProvider<Product>
         return Task.FromResult(model.ClassName.Equals("Product", StringComparison.OrdinalIgnoreCase));
     }
 
-    public override async Task<IShopifyTransferObject[]> ProvideModelsAsync(IChangeDetectionOperation operation,
+    public override async Task<ModelProvisionResult> ProvideModelsAsync(IChangeDetectionOperation operation,
         SynchronizedModel model, short shopId)
     {
         var view = await ViewContext.GetViewAsync(model.ClassName) ??
@@ -41,11 +42,11 @@ internal class ProductModelDataProvider : BaseModelDataProvider<Product>
                              throw new InvalidOperationException(
                                  $"View for model does not exist: '{nameof(ProductSeo)}'!");
 
-        var product = await ViewDataContext.GetDataAsync<Product>(shopId, view.ViewName, operation.PrimaryKey);
+        var product = await ViewDataContext.GetDataAsync<Model.Sdk.DataTransfer.Models.Product>(shopId, view.ViewName, operation.PrimaryKey);
 
         if (product == null)
         {
-            return [];
+            return ModelProvisionResult.Empty();
         }
 
         product.ProductSeo = await ViewDataContext.GetDataAsync<ProductSeo>(shopId, productSeoView.ViewName, operation.PrimaryKey);
@@ -59,6 +60,6 @@ internal class ProductModelDataProvider : BaseModelDataProvider<Product>
             ShopId = shopId
         };
 
-        return [transferObject];
+        return ModelProvisionResult.Ready([transferObject]);
     }
 }
