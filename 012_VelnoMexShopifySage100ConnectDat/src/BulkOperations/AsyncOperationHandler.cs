@@ -72,10 +72,8 @@ internal class AsyncOperationHandler
         if (waitingOperation.Any())
             return BatchOperationResponse.Waiting(waitingOperation);
 
-        // A FAILED file with no error entries is left out of both lists, so if it is the only
-        // failure the batch still reports Succeeded.
+        // A FAILED file counts as failed whether or not it comes with error entries.
         var failedOperation = nodes.Where(x => x.FileStatus.Equals("FAILED", StringComparison.OrdinalIgnoreCase))
-            .Where(x => x.FileErrors?.Any() == true)
             .Select(CreateBatchFileStatus).ToArray();
         var successfulOperation = nodes.Where(x => x.FileStatus.Equals("READY", StringComparison.OrdinalIgnoreCase))
             .Select(CreateBatchFileStatus).ToArray();
