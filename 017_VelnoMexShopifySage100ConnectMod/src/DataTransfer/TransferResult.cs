@@ -30,11 +30,13 @@ public abstract class TransferResult(bool isOk) : ITransferResult
 
     public static ProductOperationTransferResult ProductOperation(
         SortedList<int, IShopifyTransferObject> transferObjects, 
-        SortedList<int, string> operationIds) =>
+        SortedList<int, string> operationIds,
+        SortedList<int, IShopifyTransferObject>? skipped = null) =>
         new()
         {
             TransferObjects = transferObjects,
-            OperationIds = operationIds
+            OperationIds = operationIds,
+            Skipped = skipped ?? new SortedList<int, IShopifyTransferObject>()
         };
 
     public static BulkPostponedTransferResult BulkPostponed() => new();
@@ -97,6 +99,7 @@ public abstract class TransferResult(bool isOk) : ITransferResult
     {
         public required SortedList<int, IShopifyTransferObject> TransferObjects { get; init; }
         public required SortedList<int, string> OperationIds { get; init; }
+        public SortedList<int, IShopifyTransferObject> Skipped { get; init; } = [];
     }
 
     public class PartiallySucceededTransferResult() : TransferResult(true)

@@ -214,7 +214,15 @@ internal class ChangeRequestResponseHandler : IChangeRequestResponseHandler
     private async Task<bool> ProcessProductOperationTransferAsync(ProductOperationTransferResult productOperationResult, IConnectivityChangeRequest[] changeRequests, CrudOperationType operationType)
     {
         var transferObjects = PairWithChangeRequests(productOperationResult.TransferObjects, changeRequests, _logger);
-        return await _changeDetectionModule.SetProductOperationAsync(operationType, transferObjects, productOperationResult.OperationIds);
+        var isMarked = await _changeDetectionModule.SetProductOperationAsync(operationType, transferObjects, productOperationResult.OperationIds);
+
+        var skippedRequests = PairWithChangeRequests(productOperationResult.Skipped, changeRequests, _logger).Values.ToArray();
+        if (skippedRequests.Length > 0)
+        {
+            await RescheduleFailedAsync(skippedRequests, ProcessingErrorType.General, "The product operation could not be started.");
+        }
+
+        return isMarked;
     }
 
     /// <summary>

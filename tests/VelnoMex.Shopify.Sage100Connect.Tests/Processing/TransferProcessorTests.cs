@@ -12,6 +12,7 @@ using VelnoMex.Shopify.Sage100Connect.Model.Sdk.DataTransfer.Models;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Catalog;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Erp.Product;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk;
+using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bundles;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk.File;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.Bulk.Response;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Shopify.PriceList;
@@ -100,6 +101,42 @@ public class TransferProcessorTests
         Assert.Equal(["A1:Farbe=Rot,Größe=S", "A2:Farbe=Blau,Größe=S"],
             input["variants"]!.Select(v => $"{v["sku"]}:{string.Join(",", v["optionValues"]!.Select(o => $"{o["optionName"]}={o["name"]}"))}"));
     }
+
+    [Fact]
+    public async Task ABundleThatCannotStartAfterAnotherStartedIsSkippedAndTheStartedOperationIsKept()
+    {
+        var bundles = Substitute.For<IProductBundleClient>();
+        _clients.GetProductBundleClient(1).Returns(bundles);
+        bundles.GetComponentOptionsAsync(default!, default).ReturnsForAnyArgs(new ComponentProductOptionsContainerDto
+        {
+            Nodes = [new ComponentProductDto
+            {
+                Id = "p1", Options = [new ComponentProductOptionDto { Id = "o1", Name = "Farbe" }],
+                Variants = new ComponentVariantConnectionDto { Nodes = [new ComponentVariantDto { Sku = "E1;0", SelectedOptions = [new SelectedOptionDto { Name = "Farbe", Value = "Rot" }] }] }
+            }]
+        });
+        bundles.CreateBundleAsync(default!, default).ReturnsForAnyArgs(new ProductBundleCreateContainerDto
+        {
+            ProductBundleCreate = new ProductBundleMutationPayloadDto { ProductBundleOperation = new ProductBundleOperationDto { Id = "op-1" } }
+        });
+        var objects = new SortedList<int, IShopifyTransferObject> { [0] = BundleOf("B1", 1m), [1] = BundleOf("B2", 1.5m) };
+        var processor = new BundleTransferProcessor(_clients, new Lazy<INoUpdateFieldConfiguration>(Substitute.For<INoUpdateFieldConfiguration>()), NullLogger<BundleTransferProcessor>.Instance);
+
+        var result = (TransferResult.ProductOperationTransferResult)await processor.ProcessAsync(1, "Bundle", CrudOperationType.Create, ConnectivityProcessingState.Waiting, CrudOperationType.Create, objects);
+
+        Assert.Equal("op-1", result.OperationIds[0]);
+        Assert.Equal([1], result.Skipped.Keys);
+    }
+
+    private static IShopifyTransferObject BundleOf(string article, decimal quantity) => new ShopifyTransferObject
+    {
+        ModelName = "Bundle", OperationType = CrudOperationType.Create, ShopId = 1, ErpPrimaryKey = new ErpPrimaryKey { ["Artikelnummer"] = article },
+        Model = new BundleContainer
+        {
+            Artikelnummer = article, Mandant = 1, ShopId = 1, Title = article,
+            Components = [new Bundle { Artikelnummer = article, ElementArtikelnummer = "E1", ElementProductId = "p1", Quantity = quantity }]
+        }
+    };
 
     private static ProductGroupMember Member(string article, string color, int sortOrder) => new()
     {

@@ -30,7 +30,8 @@ namespace VelnoMex.Shopify.Sage100Connect.Processing.Models.Processors.DataTrans
 /// container object.
 ///
 /// The bundle mutation is asynchronous on Shopify's side; this processor returns the
-/// started operation ids.
+/// started operation ids. Once an operation has started, a bundle that cannot be resolved
+/// or started is skipped and retried, so the operations already started keep their requests.
 ///
 /// Component selection: ERP maintains only the component record (its article and
 /// variant), but a product bundle component is addressed by product id plus named
@@ -102,6 +103,7 @@ internal class BundleTransferProcessor : ITransferProcessor
         IReadOnlyDictionary<string, ComponentProductDto> optionsByProduct = await GetComponentOptionsAsync(client, productIds);
 
         var operationIds = new SortedList<int, string>();
+        var skipped = new SortedList<int, IShopifyTransferObject>();
 
         foreach ((int key, IShopifyTransferObject transferObject) in transferObjects)
         {
@@ -123,7 +125,13 @@ internal class BundleTransferProcessor : ITransferProcessor
             {
                 _logger.LogError(ex, "Unable to resolve bundle components for '{Article}'.", container.Artikelnummer);
 
-                return TransferResult.Error(ProcessingErrorType.Validation, ex.Message, ex);
+                if (operationIds.Count == 0)
+                {
+                    return TransferResult.Error(ProcessingErrorType.Validation, ex.Message, ex);
+                }
+
+                skipped.Add(key, transferObject);
+                continue;
             }
 
             string? operationId = transferObject.OperationType == CrudOperationType.Create
@@ -132,16 +140,22 @@ internal class BundleTransferProcessor : ITransferProcessor
 
             if (string.IsNullOrWhiteSpace(operationId))
             {
-                return TransferResult.Error(
-                    ProcessingErrorType.General,
-                    $"Unable to start the bundle operation for '{container.Artikelnummer}'.",
-                    null);
+                if (operationIds.Count == 0)
+                {
+                    return TransferResult.Error(
+                        ProcessingErrorType.General,
+                        $"Unable to start the bundle operation for '{container.Artikelnummer}'.",
+                        null);
+                }
+
+                skipped.Add(key, transferObject);
+                continue;
             }
 
             operationIds.Add(key, operationId!);
         }
 
-        return TransferResult.ProductOperation(transferObjects, operationIds);
+        return TransferResult.ProductOperation(transferObjects, operationIds, skipped);
     }
 
     private async Task<string?> StartCreateAsync(
