@@ -57,4 +57,12 @@ public class DataTransferModuleTests
 
         Assert.Equal("f2", Assert.Single(status.FailedFiles).FileId);
     }
+
+    [Fact]
+    public async Task ABatchWithAFailedFileIsNotSuccessful()
+    {
+        var status = await BatchStatusAsync(new FileCreationStatus { FileId = "f1", FileStatus = "FAILED", FileErrors = [new FileError { Message = "too large" }] });
+
+        Assert.False(status.Success);
+    }
 }

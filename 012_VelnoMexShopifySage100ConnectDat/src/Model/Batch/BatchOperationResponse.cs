@@ -53,15 +53,15 @@ public class BatchOperationResponse : IBatchOperationResponse
 
 
     /// <summary>
-    /// Also marks the batch complete and successful even though some files failed, so callers must
-    /// read FailedFiles to find failures. Each factory copies its input arrays, so later changes to
-    /// the caller's arrays do not show up in the response.
+    /// A complete batch where some files failed, so it is not successful; FailedFiles names them.
+    /// Each factory copies its input arrays, so later changes to the caller's arrays do not show up
+    /// in the response.
     /// </summary>
     public static BatchOperationResponse Failed(IBatchFileStatus[] succeeded, IBatchFileStatus[] failed)
     {
         return new BatchOperationResponse
         {
-            Success = true,
+            Success = false,
             Completed = true,
             SucceededFiles = succeeded.ToArray(),
             FailedFiles = failed.ToArray(),
