@@ -46,11 +46,10 @@ internal class SDataClient : ISDataClient
                 return;
             }
 
+            // The lookup comes first, so a failed lookup leaves ShopId and the connection unchanged.
+            _sDataConnection = _officeLineConfiguration.GetSDataConnection(value)
+                               ?? throw new InvalidOperationException($"SDataConnection {value} not configured");
             shopIdInternal = value;
-            // The field is set before the lookup, so a failed lookup leaves ShopId changed while
-            // the previous connection stays in use.
-            _sDataConnection = _officeLineConfiguration.GetSDataConnection(shopIdInternal)
-                               ?? throw new InvalidOperationException($"SDataConnection {shopIdInternal} not configured");
 
             SetDefaultHeaders(_httpClient, _sDataConnection);
         }

@@ -41,4 +41,21 @@ public class SDataWireTests
         Assert.StartsWith("Internal server error", result.Message);
         Assert.Contains(result.Details, detail => detail.StartsWith("Fehler: OrderProcessor.ProcessOrder: [1/gid://shopify/Order/7]"));
     }
+
+    [Fact]
+    public void ShopId_keeps_the_old_shop_when_the_new_shop_has_no_connection()
+    {
+        var configuration = new OfficeLineConfigurationManager(new ServiceSettingsSection
+        {
+            SDataConnections = [new SDataConnection { ShopId = 1, Mandant = 1, Database = "erp", BaseAddress = "127.0.0.1:1", Unsecure = true }]
+        });
+        var httpClients = new ServiceCollection().AddSDataClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
+        var client = new SDataClientFactory(httpClients, configuration, new SDataHelper(new PhysicalFileProvider(Path.GetTempPath()))).CreateSDataClient(1);
+        var shopId = client.GetType().GetProperty("ShopId")!;
+
+        var error = Assert.Throws<System.Reflection.TargetInvocationException>(() => shopId.SetValue(client, (short)2));
+
+        Assert.IsType<InvalidOperationException>(error.InnerException);
+        Assert.Equal((short)1, shopId.GetValue(client));
+    }
 }
