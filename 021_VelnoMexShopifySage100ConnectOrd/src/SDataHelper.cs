@@ -100,14 +100,13 @@ public class SDataHelper : ISDataHelper
         }
 
         // Convert to versions
-        var possibleVersions = minorVersionDirectories.Select(x => x.Split('.').Select(int.Parse).ToList()).ToList();
+        var possibleVersions = minorVersionDirectories.Select(ParseVersion).Where(x => x is not null).ToList();
 
         // Filter major version folders to get only the correct major version
         var correctMajor = possibleVersions.Where(x => x[0] == major).ToArray();
 
-        // Each subfolder name above was split on dots and parsed with int.Parse, and x[0] to x[2]
-        // are indexed. Every subfolder must therefore be dot-separated integers with at least
-        // three parts; a name such as "backup" throws rather than being skipped.
+        // Only subfolder names of three dot-separated integers count as versions; a name such as
+        // "backup" is skipped.
         if (!correctMajor.Any())
         {
             Core.Sdk.Logging.Logger.Error(nameof(ISDataHelper), nameof(GetAppServerVersion),

@@ -58,4 +58,14 @@ public class SDataWireTests
         Assert.IsType<InvalidOperationException>(error.InnerException);
         Assert.Equal((short)1, shopId.GetValue(client));
     }
+
+    [Fact]
+    public void GetAppServerVersion_skips_a_version_folder_whose_name_is_no_version()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(root, "AppServer", "OrderService", "9.0.10"));
+        Directory.CreateDirectory(Path.Combine(root, "AppServer", "OrderService", "backup"));
+
+        Assert.Equal("9.0.10", new SDataHelper(new PhysicalFileProvider(root)).GetAppServerVersion(9, 0, 10));
+    }
 }
