@@ -501,8 +501,7 @@ public class SDataHelper : ISDataHelper
         // The stream is disposed when the method returns, after its bytes have been read.
         await using var stream = asm;
         var content = GetAssemblyBytes(stream);
-        // In this branch the hash covers only the joined path strings in their given order and
-        // with their quotes; file size and write time do not affect it.
+        // Both branches hash the same fingerprint, so one state gives one hash.
         var contentString = Convert.ToBase64String(content);
 
         return new Sage100Connect.OrderService.SData.Standard.Sdk.Models.AssemblyInfo
@@ -511,7 +510,7 @@ public class SDataHelper : ISDataHelper
             OLVersion = targetAppServerVersion,
             AssemblyVersion = assemblyVersion,
             AssemblyContent = contentString,
-            Hash = GetHash(string.Join(";", loadedAssemblies))
+            Hash = GetAssembliesFingerprint(loadedAssemblies)
         };
     }
 

@@ -68,4 +68,21 @@ public class SDataWireTests
 
         Assert.Equal("9.0.10", new SDataHelper(new PhysicalFileProvider(root)).GetAppServerVersion(9, 0, 10));
     }
+
+    [Fact]
+    public async Task GetAssemblyInfoAsync_gives_the_same_hash_with_and_without_the_content()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(root, "AppServer"));
+        var prefix = (string)typeof(SDataHelper).GetField("AppNamePrefix", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!;
+        File.WriteAllBytes(Path.Combine(root, "AppServer", prefix + "OrderService.dll"), [1, 2, 3]);
+        var order = Path.Combine(root, "Order.dll");
+        File.WriteAllBytes(order, [4, 5]);
+        var helper = new SDataHelper(new PhysicalFileProvider(root));
+
+        var asked = await helper.GetAssemblyInfoAsync("9.0.10", ["\"" + order + "\""], "id", "OrderService", false);
+        var uploaded = await helper.GetAssemblyInfoAsync("9.0.10", ["\"" + order + "\""], "id", "OrderService", true);
+
+        Assert.Equal(asked.Hash, uploaded.Hash);
+    }
 }
