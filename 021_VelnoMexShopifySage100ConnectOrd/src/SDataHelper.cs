@@ -643,8 +643,9 @@ public class SDataHelper : ISDataHelper
             return false;
         }
 
-        // Standard output is read to the end before waiting, so the process does not block on a
-        // full output pipe. Standard error is read only after a non-zero exit.
+        // Standard error is read while standard output is read to the end before waiting, so the
+        // process blocks on neither pipe.
+        var stdErrTask = process.StandardError.ReadToEndAsync();
         var stdOut = await process.StandardOutput.ReadToEndAsync();
         await process.WaitForExitAsync();
 
@@ -657,7 +658,7 @@ public class SDataHelper : ISDataHelper
         }
         else
         {
-            var stdErr = await process.StandardError.ReadToEndAsync();
+            var stdErr = await stdErrTask;
             Core.Sdk.Logging.Logger.Error(nameof(ISDataHelper), nameof(PackAppServerAssemblyAsync),
                 $"Error: ilrepack.exe exited with code {process.ExitCode}.\n\n\n StdOut: {stdOut}" +
                 $"\n\n\nStderr: {stdErr}\n\n\nArgs: {arguments}");

@@ -85,4 +85,19 @@ public class SDataWireTests
 
         Assert.Equal(asked.Hash, uploaded.Hash);
     }
+
+    [Fact]
+    public async Task PackAppServerAssemblyAsync_ends_when_the_tool_writes_much_to_standard_error()
+    {
+        var root = Directory.CreateTempSubdirectory().FullName;
+        var tool = Path.Combine(root, "ilrepack.exe");
+        File.WriteAllText(tool, "#!/bin/sh\nhead -c 200000 /dev/zero >&2\n");
+        File.SetUnixFileMode(tool, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var args = new AppServerAssemblyArgs { AppName = "OrderService", AppPath = root, AppServerPath = root, IlRepackPath = tool, CombinedPaths = [] };
+
+        var pack = new SDataHelper(new PhysicalFileProvider(root)).PackAppServerAssemblyAsync(args);
+
+        Assert.Same(pack, await Task.WhenAny(pack, Task.Delay(TimeSpan.FromSeconds(30))));
+        Assert.True(await pack);
+    }
 }
