@@ -119,13 +119,24 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Processing.Client
                 if (request == null)
                 {
                     VelnoMex.Shopify.Sage100Connect.OrderService.Core.Sdk.Logging.Logger.Error("OrderServiceClient", "CreateOrderAsync", "Could not create ExecuteMethodRequest.", null);
+                    res.AddRange(groupedCustomerRequest.Select(customerRequest => new CustomerResult()
+                    {
+                        CustomerId = customerRequest.CustomerId,
+                        Success = false,
+                        Message = "In [OrderServiceClient.CreateCustomersAsync]: Customer creation failed. Could not create ExecuteMethodRequest. Maybe SData-Connection failed."
+                    }));
                     continue;
                 }
 
                 List<CustomerResult>? response = await _sDataClientFactory.CreateSDataClient(groupedCustomerRequest.Key)
                     .ExecuteMethodAsync<List<CustomerResult>>(request);
 
-                res.AddRange(response ?? []);
+                res.AddRange(response ?? groupedCustomerRequest.Select(customerRequest => new CustomerResult()
+                {
+                    CustomerId = customerRequest.CustomerId,
+                    Success = false,
+                    Message = "In [OrderServiceClient.CreateCustomersAsync]: The Sage AppServer returned no result for the customer creation."
+                }).ToList());
             }
             return res;
         }

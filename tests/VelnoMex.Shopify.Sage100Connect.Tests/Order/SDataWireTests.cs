@@ -100,4 +100,20 @@ public class SDataWireTests
         Assert.Same(pack, await Task.WhenAny(pack, Task.Delay(TimeSpan.FromSeconds(30))));
         Assert.True(await pack);
     }
+
+    [Fact]
+    public async Task CreateCustomersAsync_reports_the_customers_as_failed_when_the_call_cannot_be_prepared()
+    {
+        // Nothing listens on port 1, so the version request fails and no method request is made.
+        var configuration = new OfficeLineConfigurationManager(new ServiceSettingsSection
+        {
+            SDataConnections = [new SDataConnection { ShopId = 1, Mandant = 1, Database = "erp", BaseAddress = "127.0.0.1:1", Unsecure = true }]
+        });
+        var httpClients = new ServiceCollection().AddSDataClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
+        var client = new OrderServiceClient(new SDataClientFactory(httpClients, configuration, new SDataHelper(new PhysicalFileProvider(Path.GetTempPath()))));
+
+        var results = await client.CreateCustomersAsync([new CustomerRequest { ShopId = 1, CustomerId = "gid://shopify/Customer/3" }]);
+
+        Assert.Equal(("gid://shopify/Customer/3", false), results.Select(result => (result.CustomerId, result.Success)).Single());
+    }
 }
