@@ -23,7 +23,7 @@ namespace VelnoMex.Shopify.Sage100Connect.OrderService.Core.Mapping.Provider
         {
             var customerGroupId = reader.GetNullableInt32(ColumnCustomerGroupId) ?? 0;
             // * is the wildcard for languages
-            var locale = reader.IsDBNull(reader.GetOrdinal(ColumnLanguageId)) ? "*" : reader.GetString(ColumnLanguageId);
+            var locale = reader.IsDBNull(reader.GetOrdinal(ColumnLanguageId)) ? "*" : reader.GetInt16(ColumnLanguageId).ToString();
             var belegart = reader.GetString(ColumnOrderType);
             var mandant = reader.GetInt16(ColumnMandant);
             var shopId = reader.GetInt16(ColumnShopId);
