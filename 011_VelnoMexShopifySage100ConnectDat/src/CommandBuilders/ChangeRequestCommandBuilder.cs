@@ -305,7 +305,8 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.CommandBuilder
                 commandText.AppendLine($"FROM CHANGETABLE(CHANGES {tableName}, @Last_Sync_Version) AS CT");
                 commandText.AppendLine($"LEFT JOIN {viewName} V");
                 commandText.AppendLine($"ON {String.Join(" AND ", joinColumns.Select(x => $"V.[{x.ModelColumn}] = CT.[{x.SourceColumn}]"))}");
-                commandText.AppendLine("INNER JOIN [dbo].[SC_Config_Shops] Shops (NOLOCK)").AppendLine("ON Shops.Mandant = V.Mandant");
+                // A deleted source row has no view row, so its Mandant comes from the change table.
+                commandText.AppendLine("INNER JOIN [dbo].[SC_Config_Shops] Shops (NOLOCK)").AppendLine(joinColumnsByModelColumn.TryGetValue("mandant", out var mandantColumn) ? $"ON Shops.Mandant = ISNULL(V.Mandant, CT.[{mandantColumn.SourceColumn}])" : "ON Shops.Mandant = V.Mandant");
 
                 var sourceTableMappings = mappingsArray.Where(x => x.TableName.Equals(tableName, StringComparison.OrdinalIgnoreCase)).ToArray();
                 var hasSilentUpdateColumn = sourceTableMappings.Any(x => !x.IsUpdateRelevant);

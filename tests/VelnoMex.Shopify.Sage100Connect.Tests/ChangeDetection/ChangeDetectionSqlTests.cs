@@ -58,6 +58,20 @@ public class ChangeDetectionSqlTests
     }
 
     [Fact]
+    public async Task ADeletedSourceRowWithoutViewRowStillFindsTheShopsOfItsMandant()
+    {
+        var model = new SynchronizedModel
+        {
+            ClassName = "Article", RootClassName = "Article", ProcessingPriority = new(), ModelPriority = default, CompleteSourceMappings = [new SourceMapping("KHKArtikel", "Bezeichnung1")]
+        };
+        var tracking = new ChangeTracking { ModelName = "Article", ProcessingDescription = "", LastChangeTrackingVersion = 40, TargetChangeTrackingVersion = 50 };
+
+        var command = await ChangeRequestCommandBuilder.GetInsertPendingOperationsCommandAsync(model, tracking, false, [Articles], "[dbo].[SC_vwData_Article]", ["mandant", "artikelnummer"]);
+
+        Assert.Contains("INNER JOIN [dbo].[SC_Config_Shops] Shops (NOLOCK)\nON Shops.Mandant = ISNULL(V.Mandant, CT.[mandant])\n", command.CommandText.ReplaceLineEndings("\n"));
+    }
+
+    [Fact]
     public async Task TransferAllCountsOrInsertsTheShopsViewRows()
     {
         var keys = new DataTable();
