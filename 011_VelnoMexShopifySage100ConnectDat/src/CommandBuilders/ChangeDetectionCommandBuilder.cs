@@ -38,7 +38,8 @@ internal class ChangeDetectionCommandBuilder
     /// <summary>
     /// States that count as an in-flight workload for a change request's key.
     /// A pending request is only selected while no other request with the same
-    /// model, shop and ERP key is in one of these states.
+    /// model, shop and ERP key is in one of these states; a New request holds back
+    /// only the later New ones, so the earliest of them goes first.
     /// </summary>
     private static readonly ConnectivityProcessingState[] InFlightStates =
     [
@@ -77,13 +78,16 @@ internal class ChangeDetectionCommandBuilder
         }
 
         sb.AppendLine($"      AND InFlight.[ProcessingState] IN ({inFlightStates})");
+        sb.AppendLine($"      AND (InFlight.[ProcessingState] <> {ConnectivityProcessingState.New:D} OR InFlight.[CreatedAt] < KeySource.[CreatedAt]");
+        sb.AppendLine("        OR (InFlight.[CreatedAt] = KeySource.[CreatedAt] AND InFlight.[Guid] < KeySource.[Guid]))");
         sb.AppendLine(")");
     }
 
     /// <summary>
     /// Selects the pending change requests that are due. While any due high-priority request
     /// exists, only high-priority requests are returned (with a widened limit); otherwise all
-    /// due requests are returned. Requests whose key has another request in flight are skipped.
+    /// due requests are returned. Requests whose key has another request in flight, or an
+    /// earlier new one, are skipped.
     /// </summary>
     public SqlCommand GetPendingChangeRequestObjects(int limit)
     {

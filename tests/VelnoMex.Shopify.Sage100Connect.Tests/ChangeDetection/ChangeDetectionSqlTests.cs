@@ -96,6 +96,15 @@ public class ChangeDetectionSqlTests
     }
 
     [Fact]
+    public void OfTwoNewRequestsForOneKeyOnlyTheLaterWaitsForTheOther()
+    {
+        var sql = new ChangeDetectionCommandBuilder(null!, null!, NullLogger<ChangeDetectionCommandBuilder>.Instance, null!).GetPendingChangeRequestObjects(10).CommandText.ReplaceLineEndings("\n");
+
+        Assert.Contains($"AND (InFlight.[ProcessingState] <> {(int)ConnectivityProcessingState.New} OR InFlight.[CreatedAt] < KeySource.[CreatedAt]\n"
+                        + "        OR (InFlight.[CreatedAt] = KeySource.[CreatedAt] AND InFlight.[Guid] < KeySource.[Guid]))\n)", sql);
+    }
+
+    [Fact]
     public void ParkedChangeRequestsAreReleasedAsNewForTheirParentAndShop()
     {
         var park = ChangeRequestCommandBuilder.GetParkWaitersCommand([Guid.Empty], "Product");
