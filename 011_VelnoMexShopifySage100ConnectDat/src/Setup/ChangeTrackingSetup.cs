@@ -48,11 +48,11 @@ internal class ChangeTrackingSetup : IChangeTrackingSetup
             if (cancellationToken.IsCancellationRequested)
                 return;
 
-            await InitializeSetupAsync();
-            await CancelInProgressModelsAsync();
-
             try
             {
+                await InitializeSetupAsync();
+                await CancelInProgressModelsAsync();
+
                 _logger.LogInformation("Connectivity ChangeDetection setup started...");
 
                 await PerformSetupAsync();

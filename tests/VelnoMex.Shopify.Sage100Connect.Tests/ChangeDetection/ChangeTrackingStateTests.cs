@@ -4,7 +4,11 @@ using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Configuration;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Contracts.Database;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection;
+using VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.Contracts.Activation;
+using VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.Contracts.Setup;
 using VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.Domain;
+using VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.Model;
+using VelnoMex.Shopify.Sage100Connect.Data.SqlChangeDetection.Setup;
 using VelnoMex.Shopify.Sage100Connect.Model.Sdk.Database;
 using Microsoft.Extensions.Logging.Abstractions;
 using NSubstitute;
@@ -57,5 +61,23 @@ public class ChangeTrackingStateTests
             manager.UpdateLastChangeTrackingVersionAsync(tracking, 9);
             manager.UpdateChangeTrackingProcessingStateAsync(tracking, ConnectivityProcessingState.Finished, "done");
         });
+    }
+
+    [Fact]
+    public async Task SetupIsRetriedWhenReadingTheChangeTrackingsFailsOnce()
+    {
+        var manager = Substitute.For<IChangeTrackingManager>();
+        manager.GetChangeTrackingsAsync().Returns(Task.FromException<List<ChangeTracking>>(new TimeoutException()), Task.FromResult(new List<ChangeTracking>()));
+        var definitions = Substitute.For<IChangeTrackingDefinitionManager>();
+        definitions.GetChangeTrackingDefinitionsAsync().Returns(new List<ChangeTrackingDefinition>());
+        var validator = Substitute.For<IChangeDetectionSetupValidator>();
+        validator.IsSetupValidAsync(default!).ReturnsForAnyArgs(true);
+        var setup = new ChangeTrackingSetup(NullLogger<ChangeTrackingSetup>.Instance, new Lazy<IConfigurationData>(() => new ConfigurationData()), manager, validator,
+            Substitute.For<IChangeTrackingActivationManager>(), definitions, []);
+
+        await setup.SetupAsync(CancellationToken.None);
+
+        Assert.True(setup.IsSetup);
+        await manager.Received(2).GetChangeTrackingsAsync();
     }
 }
