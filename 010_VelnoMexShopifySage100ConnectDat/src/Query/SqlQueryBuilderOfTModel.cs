@@ -240,9 +240,9 @@ public class SqlQueryBuilder<TModel> : SqlQueryBuilder where TModel : class
   {
     var columnName = propertyAccessor.GetPropertyNameFromLambda();
 
-    // The placeholder is named after the bare column, with no prefix, and the values come from the
-    // models passed here.
-    Parameters.AddDynamicParams(models.ToList());
+    // The placeholder is named after the bare column, with no prefix, and holds that property's
+    // values from the models passed here, as a list that Dapper expands, e.g. for IN.
+    Parameters.Add(columnName, models.Select(propertyAccessor.Compile()).ToList());
 
     return (SqlQueryBuilder<TModel>)WhereParameter(columnName, compareOperator, columnName);
   }

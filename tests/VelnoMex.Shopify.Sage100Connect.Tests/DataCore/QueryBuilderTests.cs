@@ -54,6 +54,19 @@ public class QueryBuilderTests
     }
 
     [Fact]
+    public void SqlBuilder_WhereListBindsTheValuesOfTheModels()
+    {
+        TestRow[] rows = [new() { ShopId = 1 }, new() { ShopId = 2 }];
+        var builder = _factory.GetSqlBuilder<TestRow>()
+            .Select()
+            .From("[dbo].[SC_Test]", noLock: false)
+            .WhereList(x => x.ShopId, "IN", rows);
+
+        Assert.Equal("SELECT *\nFROM [dbo].[SC_Test]\nWHERE [ShopId] IN @ShopId\n", Sql(builder));
+        Assert.Equal(new short[] { 1, 2 }, (IEnumerable<short>)Param(builder.GetQueryParameter(), "ShopId")!);
+    }
+
+    [Fact]
     public void Insert_ListsMappedColumnsAndValues()
     {
         var guid = Guid.NewGuid();
