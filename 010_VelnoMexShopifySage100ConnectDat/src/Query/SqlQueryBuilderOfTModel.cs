@@ -225,6 +225,13 @@ public class SqlQueryBuilder<TModel> : SqlQueryBuilder where TModel : class
     // "pu_".
     var parameterName = $"pw_{columnName}";
 
+    // A further predicate on the same column, such as an upper after a lower bound, gets a
+    // numbered name, so the earlier value is kept.
+    for (var index = 2; Parameters.ParameterNames.Contains(parameterName); index++)
+    {
+      parameterName = $"pw_{columnName}_{index}";
+    }
+
     Parameters.Add(parameterName, value);
 
     return (SqlQueryBuilder<TModel>)WhereParameter(columnName, compareOperator, parameterName);

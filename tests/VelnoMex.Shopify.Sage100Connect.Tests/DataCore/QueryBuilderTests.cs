@@ -67,6 +67,20 @@ public class QueryBuilderTests
     }
 
     [Fact]
+    public void SqlBuilder_TwoBoundsOnOneColumnKeepBothValues()
+    {
+        var builder = _factory.GetSqlBuilder<TestRow>()
+            .Select()
+            .From("[dbo].[SC_Test]", noLock: false)
+            .Where(x => x.ShopId, ">=", (short)2)
+            .Where(x => x.ShopId, "<=", (short)5);
+
+        Assert.Equal("SELECT *\nFROM [dbo].[SC_Test]\nWHERE [ShopId] >= @pw_ShopId\nAND [ShopId] <= @pw_ShopId_2\n", Sql(builder));
+        Assert.Equal((short)2, Param(builder.GetQueryParameter(), "pw_ShopId"));
+        Assert.Equal((short)5, Param(builder.GetQueryParameter(), "pw_ShopId_2"));
+    }
+
+    [Fact]
     public void Insert_ListsMappedColumnsAndValues()
     {
         var guid = Guid.NewGuid();
