@@ -119,7 +119,8 @@ namespace VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Helpers
 		{
 			foreach (var filterValue in filterValues)
 			{
-				var and = EscapeColumnName(filterValue.Key) + " = @" + filterValue.Key;
+				// A bracketed or table-qualified column such as [t].[c] gives the parameter name t_c.
+				var and = EscapeColumnName(filterValue.Key) + " = @" + filterValue.Key.Replace("[", "").Replace("]", "").Replace('.', '_');
 				filterBuilder.ClauseAnd(and);
 			}
 		}

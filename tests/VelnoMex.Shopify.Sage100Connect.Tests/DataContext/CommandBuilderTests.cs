@@ -1,8 +1,10 @@
+using System.Text;
 using System.Text.RegularExpressions;
 using Dapper;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Const.ChangeDetection;
 using VelnoMex.Shopify.Sage100Connect.Core.Sdk.Model.Jobs;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.CommandBuilders;
+using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Helpers;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.Config;
 using VelnoMex.Shopify.Sage100Connect.Data.Context.Sdk.Model.ManualSync;
@@ -136,6 +138,15 @@ public class CommandBuilderTests
                      + "    SELECT 1 FROM [dbo].[SC_PrimaryKeys_Product] AS [existing] WITH(READUNCOMMITTED)\n"
                      + "    WHERE [existing].[Mandant] = s.[Mandant] AND [existing].[Artikelnummer] = s.[Nr] AND [existing].[ShopId] = @shopId\n"
                      + ")\n  AND (s.[Mandant] = @mandant)\n", sql);
+    }
+
+    [Fact]
+    public void DatabaseHelper_FilterOnATableQualifiedColumnUsesAPlainParameterName()
+    {
+        var filter = new StringBuilder();
+        DatabaseHelper.FilterAnd(filter, new DatabaseColumnDictionary([new DatabaseColumn("SC_Test.ShopId=3")]));
+
+        Assert.Equal("[SC_Test].[shopid] = @SC_Test_shopid", filter.ToString());
     }
 
     [Fact]
