@@ -26,12 +26,7 @@ public class SDataWireTests
         Directory.CreateDirectory(Path.Combine(root, "tools"));
         File.WriteAllBytes(Path.Combine(root, "tools", "ilrepack.exe"), []);
 
-        var configuration = new OfficeLineConfigurationManager(new ServiceSettingsSection
-        {
-            SDataConnections = [new SDataConnection { ShopId = 1, Mandant = 1, Database = "erp", BaseAddress = $"127.0.0.1:{port}", Unsecure = true }]
-        });
-        var httpClients = new ServiceCollection().AddSDataClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
-        var client = new OrderServiceClient(new SDataClientFactory(httpClients, configuration, new SDataHelper(new PhysicalFileProvider(root))));
+        var client = new OrderServiceClient(SDataClients($"127.0.0.1:{port}", root));
         var order = new OrderRequest { ShopId = 1, OrderId = "gid://shopify/Order/7", ReferenceNumber = "#1007", Customer = new CustomerRequest { ShopId = 1 } };
 
         var result = await client.CreateOrderAsync(order);
@@ -45,12 +40,7 @@ public class SDataWireTests
     [Fact]
     public void ShopId_keeps_the_old_shop_when_the_new_shop_has_no_connection()
     {
-        var configuration = new OfficeLineConfigurationManager(new ServiceSettingsSection
-        {
-            SDataConnections = [new SDataConnection { ShopId = 1, Mandant = 1, Database = "erp", BaseAddress = "127.0.0.1:1", Unsecure = true }]
-        });
-        var httpClients = new ServiceCollection().AddSDataClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
-        var client = new SDataClientFactory(httpClients, configuration, new SDataHelper(new PhysicalFileProvider(Path.GetTempPath()))).CreateSDataClient(1);
+        var client = SDataClients("127.0.0.1:1", Path.GetTempPath()).CreateSDataClient(1);
         var shopId = client.GetType().GetProperty("ShopId")!;
 
         var error = Assert.Throws<System.Reflection.TargetInvocationException>(() => shopId.SetValue(client, (short)2));
@@ -105,15 +95,21 @@ public class SDataWireTests
     public async Task CreateCustomersAsync_reports_the_customers_as_failed_when_the_call_cannot_be_prepared()
     {
         // Nothing listens on port 1, so the version request fails and no method request is made.
-        var configuration = new OfficeLineConfigurationManager(new ServiceSettingsSection
-        {
-            SDataConnections = [new SDataConnection { ShopId = 1, Mandant = 1, Database = "erp", BaseAddress = "127.0.0.1:1", Unsecure = true }]
-        });
-        var httpClients = new ServiceCollection().AddSDataClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
-        var client = new OrderServiceClient(new SDataClientFactory(httpClients, configuration, new SDataHelper(new PhysicalFileProvider(Path.GetTempPath()))));
+        var client = new OrderServiceClient(SDataClients("127.0.0.1:1", Path.GetTempPath()));
 
         var results = await client.CreateCustomersAsync([new CustomerRequest { ShopId = 1, CustomerId = "gid://shopify/Customer/3" }]);
 
         Assert.Equal(("gid://shopify/Customer/3", false), results.Select(result => (result.CustomerId, result.Success)).Single());
+    }
+
+    /// <summary>The SData client factory for shop 1 at the given address, with the build files under the given root.</summary>
+    private static SDataClientFactory SDataClients(string baseAddress, string root)
+    {
+        var configuration = new OfficeLineConfigurationManager(new ServiceSettingsSection
+        {
+            SDataConnections = [new SDataConnection { ShopId = 1, Mandant = 1, Database = "erp", BaseAddress = baseAddress, Unsecure = true }]
+        });
+        var httpClients = new ServiceCollection().AddSDataClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>();
+        return new SDataClientFactory(httpClients, configuration, new SDataHelper(new PhysicalFileProvider(root)));
     }
 }
